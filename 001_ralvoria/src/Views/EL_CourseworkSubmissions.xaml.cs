@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using ralvoria.Model;
+using ralvoria.Libraries;
+using Acr.UserDialogs;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.Net.Http;
+using Newtonsoft.Json;
+
+namespace ralvoria.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class EL_CourseworkSubmissions : ContentPage
+    {
+        /// <summary>
+        /// One client per page instance, reused by every refresh on this page.
+        /// </summary>
+        HttpClient _client = new HttpClient();
+        
+        public EL_CourseworkSubmissions()
+        {
+            InitializeComponent();
+            var header = new ralvoria.Libraries.EL_Headers();
+            this.lbl_headerText.Text = header.class_header ?? "";
+        }
+
+        public async Task OpenBrowserAsync(Uri uri)
+        {
+            await Launcher.OpenAsync(uri);
+        }
+
+        protected async Task RefreshResults()
+        {
+            try
+            {
+
+                if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+                {
+                    //Connection to internet is available
+                    try
+                    {
+                        var campus_address  = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
+                        // Campus and coursework id come from preferences; with none stored the
+                        // request uses "-" and id 0.
+                        var address = campus_address+String.Format("staff_api.aspx?data=CourseWorkSubmissions&id={0}"
+                           , Preferences.Get("cwid", "0"));                      
+                       
+                        string response = await _client.GetStringAsync(address);
+
+                        // An empty array is not written to the cache, so the last non-empty list
+                        // for any coursework id survives under the same key.
+                        if (response != @"[]")
+                        {
+                            // The cache key holds no coursework id, so another coursework's list
+                            // can show here until a download replaces it.
+                            Preferences.Set("coursework_submission", response);
+                            DisplayResults();         
+                        }
+                        else
+                        {
+                            UserDialogs.Instance.Alert("No Results Found");
+                        }
+                        // Runs after both branches, so on a "[]" response the list still shows the
+                        // previously cached submissions rather than clearing.
+                        DisplayResults();
+                    }
+                    catch (Exception ex)
+                    {
+                        UserDialogs.Instance.Alert("General Error: " + ex.Message);
+                    }
+                }
+                else
+                {
+                    //No connection to internet
+                    UserDialogs.Instance.Alert("No Internet Connection");
+                }
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.Alert("Error! " + ex.Message);
+            }
+            // Runs on every path, including offline and after errors, so the page always falls
+            // back to the cached list.
+            DisplayResults();
+        }
+
+        protected override async void OnAppearing()
+        {
+            // Disposing the loading dialog hides it once the refresh finishes, including when
+            // RefreshResults catches an error.
+            using (UserDialogs.Instance.Loading("Loading..."))
+            {
+                await RefreshResults();
+            }
+            base.OnAppearing();
+        }
+
+        private void DisplayResults()
+        {
+            try
+            {                
+                // With nothing cached the default "[]" yields an empty list rather than null.
+                string response = Preferences.Get("coursework_submission", "[]");
+                var responseList = new List<EL_CourseworkSubmissionModel>(JsonConvert.DeserializeObject<List<EL_CourseworkSubmissionModel>>(response));
+                lv_CourseWorkSubmissions.ItemsSource = responseList;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private async void lv_view_students_Refreshing(object sender, EventArgs e)
+        {
+            await RefreshResults();
+        }
+
+
+        private async void onChangeStatus(object sender, EventArgs e)
+        {
+            await RefreshResults();
+        }
+
+        private async void onChangeStream(object sender, EventArgs e)
+        {
+            await RefreshResults();
+        }
+
+        private void txtSearch_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
+        {
+            Search();
+        }
+
+        private void Search()
+        {
+            try
+            {                
+                string response = Preferences.Get("coursework_submission", "[]");
+                var responseList1 = new List<EL_CourseworkSubmissionModel>(JsonConvert.DeserializeObject<List<EL_CourseworkSubmissionModel>>(response));
+                var searchText = "";
+                var responseList = responseList1;
+                        // searchText is always empty here, so the filter keeps every row whose
+                        // name and registration number are non-null; a null field throws and the
+                        // list is left unchanged.
+                        responseList = responseList.Where(c => (c.stud_name).Contains((searchText).ToUpper())
+               || (c.stud_reg_no).Contains((searchText).ToUpper()))
+              .ToList();
+                lv_CourseWorkSubmissions.ItemsSource = responseList;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private async void lv_CourseWorkSubmissions_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+         bool answer = await DisplayAlert("Coursework Submissions", "View Document?", "Yes", "No");
+            if (answer == true)
+            {
+                var selectedItem = (EL_CourseworkSubmissionModel)e.Item;
+                // The document name is appended as-is to the campus link, so a name with spaces or
+                // reserved characters shapes the resulting Uri.
+                var uri = new Uri(MobileConfig.GetCourseWorkLink(Preferences.Get("campus", "-")) + selectedItem.doc_name);
+                await OpenBrowserAsync(uri);
+            }
+        }
+
+        private void cmdClose_Clicked(object sender, EventArgs e)
+        {
+            this.Navigation.PopAsync();
+        }
+    }
+}

@@ -1,0 +1,182 @@
+using Acr.UserDialogs;
+using HtmlLabel.Forms.Plugin.Abstractions;
+using ralvoria.IpManager;
+using ralvoria.Libraries;
+using ralvoria.Source.ImageResizer;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ralvoria.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+
+    public partial class pop_exam_results_editor : Rg.Plugins.Popup.Pages.PopupPage
+    {
+
+        HttpClient _client = new HttpClient();
+        /// <summary>
+        /// Kept for the save request, where it is sent as the "exid" parameter.
+        /// </summary>
+        double _EXID = 0;
+
+
+        /// <summary>
+        /// Each mark is written into its entry with the current culture's ToString, and CheckData
+        /// reads it back the same way.
+        /// </summary>
+        public pop_exam_results_editor(double q1, double q2, double q3, double q4, double q5, double q6, double q7, double q8, double q9, double q10, double exid, string header)
+        {
+            InitializeComponent();
+
+            txtAss1.Text = q1.ToString();
+            txtAss2.Text = q2.ToString();
+            txtAss3.Text = q3.ToString();
+            txtAss4.Text = q4.ToString();
+            txtAss5.Text = q5.ToString();
+            txtAss6.Text = q6.ToString();
+            txtAss7.Text = q7.ToString();
+            txtAss8.Text = q8.ToString();
+            txtAss9.Text = q9.ToString();
+            txtAss10.Text = q10.ToString();
+
+
+            _EXID = exid;
+            lbl_csheader.Text = "EXAM MARKS\n" + header;
+
+            // Uses the same "examstat" value that SaveExamUpdates later sends as "typ".
+            this.Title = "Edit " + Preferences.Get("examstat", "Regular")+" Results";
+
+
+        }
+
+        private async void onSaveChangesTapped(object sender, EventArgs e)
+        {
+            // The loading dialog closes when SaveExamUpdates finishes or throws.
+            using (UserDialogs.Instance.Loading("Saving Changes...")) // Show Progress Dialog
+            {
+                await SaveExamUpdates();
+            }
+        }
+        private void CloseForm(object sender, EventArgs e)
+        {
+            // Not awaited, so the handler returns before the popup's closing animation ends.
+            Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Navigation, true);
+        }
+        public async Task SaveExamUpdates()
+        {
+            // Only a full internet connection is accepted; a constrained or local-only network
+            // gets the alert below.
+            if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+            {
+                // CheckData runs again in the else branch so the alert can show its message.
+                if (CheckData() == "OK")
+                {
+                    // Every value goes into the query string escaped, and the POST body is null.
+                    // The "examstat" preference picks the result type and also sets the title,
+                    // with "Regular" when unset.
+                    string cs = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=MobileUpdateExamMarks&q1={0}&q2={1}&q3={2}&q4={3}&q5={4}&q6={5}&q7={6}&q8={7}&q9={8}&q10={9}&typ={10}&exid={11}&regno={12}", Uri.EscapeDataString(txtAss1.Text), Uri.EscapeDataString(txtAss2.Text), Uri.EscapeDataString(txtAss3.Text), Uri.EscapeDataString(txtAss4.Text), Uri.EscapeDataString(txtAss5.Text), Uri.EscapeDataString(txtAss6.Text), Uri.EscapeDataString(txtAss7.Text), Uri.EscapeDataString(txtAss8.Text), Uri.EscapeDataString(txtAss9.Text), Uri.EscapeDataString(txtAss10.Text), Uri.EscapeDataString(Preferences.Get("examstat", "Regular")), Uri.EscapeDataString(_EXID.ToString()), Uri.EscapeDataString(Preferences.Get("cur_regno", "-")));
+                    // The status code is never checked, so an error page from the server is shown
+                    // as the toast text.
+                    HttpResponseMessage res = await _client.PostAsync(cs, null);
+
+                    string Body = await res.Content.ReadAsStringAsync();
+                    UserDialogs.Instance.Toast(Body);
+                }
+                else
+                {
+                    UserDialogs.Instance.Alert(CheckData());
+                }
+            }
+            else
+            {
+                UserDialogs.Instance.Alert("Sorry. Internet Connection not available");
+            }
+        }
+        /// <summary>
+        /// Returns "OK" or the message for the first question whose mark exceeds its maximum;
+        /// checks run Q1 to Q10 and stop at the first failure. A mark equal to its maximum passes.
+        /// </summary>
+        private string CheckData()
+        {
+            // A missing "max_N" preference reads as 0.0, so any positive mark on that question
+            // fails. The value is formatted and parsed again with the current culture.
+            double a1 = double.Parse(Preferences.Get("max_1", 0.0).ToString());
+            double a2 = double.Parse(Preferences.Get("max_2", 0.0).ToString());
+            double a3 = double.Parse(Preferences.Get("max_3", 0.0).ToString());
+            double a4 = double.Parse(Preferences.Get("max_4", 0.0).ToString());
+            double a5 = double.Parse(Preferences.Get("max_5", 0.0).ToString());
+            double a6 = double.Parse(Preferences.Get("max_6", 0.0).ToString());
+            double a7 = double.Parse(Preferences.Get("max_7", 0.0).ToString());
+            double a8 = double.Parse(Preferences.Get("max_8", 0.0).ToString());
+            double a9 = double.Parse(Preferences.Get("max_9", 0.0).ToString());
+            double a10 = double.Parse(Preferences.Get("max_10", 0.0).ToString());
+
+
+            // double.Parse throws on an empty or non-numeric entry, and that exception reaches the
+            // caller of SaveExamUpdates. Negative marks are not rejected.
+            double q1 = double.Parse(txtAss1.Text);
+            double q2 = double.Parse(txtAss2.Text);
+            double q3 = double.Parse(txtAss3.Text);
+            double q4 = double.Parse(txtAss4.Text);
+            double q5 = double.Parse(txtAss5.Text);
+            double q6 = double.Parse(txtAss6.Text);
+            double q7 = double.Parse(txtAss7.Text);
+            double q8 = double.Parse(txtAss8.Text);
+            double q9 = double.Parse(txtAss9.Text);
+            double q10 = double.Parse(txtAss10.Text);
+
+            if (a1 < q1)
+            {
+                return "Error! Maximum mark for Q1 is " + a1;
+            }
+            else if (a2 < q2)
+            {
+                return "Error! Maximum mark for Q2 is " + a2;
+            }
+            else if (a3 < q3)
+            {
+                return "Error! Maximum mark for Q3 is " + a3;
+            }
+            else if (a4 < q4)
+            {
+                return "Error! Maximum mark for Q4 is " + a4;
+            }
+            else if (a5 < q5)
+            {
+                return "Error! Maximum mark for Q5 is " + a5;
+            }
+            else if (a6 < q6)
+            {
+                return "Error! Maximum mark for Q6 is " + a6;
+            }
+            else if (a7 < q7)
+            {
+                return "Error! Maximum mark for Q7 is " + a7;
+            }
+            else if (a8 < q8)
+            {
+                return "Error! Maximum mark for Q8 is " + a8;
+            }
+            else if (a9 < q9)
+            {
+                return "Error! Maximum mark for Q9 is " + a9;
+            }
+            else if (a10 < q10)
+            {
+                return "Error! Maximum mark for Q10 is " + a10;
+
+            }
+            else
+            {
+                return "OK";
+            }
+
+
+        }
+    }
+}

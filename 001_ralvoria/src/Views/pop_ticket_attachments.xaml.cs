@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xamarin.Forms.PancakeView;
+using Rg.Plugins.Popup.Services;
+using Rg.Plugins.Popup.Extensions;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Newtonsoft.Json;
+using ralvoria.Model;
+using Acr.UserDialogs;
+
+namespace ralvoria.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class pop_ticket_attachments : Rg.Plugins.Popup.Pages.PopupPage
+    {
+        int _tid;
+        HttpClient _client = new HttpClient();
+        public pop_ticket_attachments(int tid, string subject)
+        {
+            InitializeComponent();
+            _tid = tid;
+            this.lbl_header.Text = "TICKET: " + subject.ToUpper();
+        }
+
+        protected async Task RefreshTicketProgress()
+        {
+            try
+            {
+                string _uri0 = Libraries.MobileConfig.Version4api + string.Format("CompDocumentsWebAPI/Get?ticketID={0}", _tid);
+                // The response body is wrapped in brackets so it parses as a one-element list;
+                // DisplayProgressInfo reads element [0].data from it.
+                Preferences.Set("ticket_docs", "[" + await _client.GetStringAsync(_uri0) + "]");
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        private void DisplayProgressInfo()
+        {
+            try
+            {
+                List<TicketDocuments> _datalist = new List<TicketDocuments>(JsonConvert.DeserializeObject<List<TicketDocumentsData>>(Preferences.Get("ticket_docs", "[]"))[0].data);
+                this.lv_ticket_docs.ItemsSource = _datalist;
+
+                if (_datalist.Count == 0)
+                {
+                    DisplayAlert("No Attachments", "There are no attachments", "OK");
+                }
+            }
+            catch (Exception)
+            {
+                // Reached on a parse error, an empty cached array or a null data field, not only
+                // when there are no documents.
+                DisplayAlert("No Progress", "Sorry! There is no progress yet", "OK");
+
+            }
+        }
+
+        protected override async void OnAppearing()
+        {
+            using (UserDialogs.Instance.Loading("Loading...", null, null, true))
+            {
+                // On failure the fetch is swallowed and the cached list from a previous load is
+                // shown instead, possibly from a different ticket.
+                await RefreshTicketProgress();
+            }
+
+            // Runs after the loading dialog is disposed, so alerts are not shown behind it.
+            DisplayProgressInfo();
+
+            base.OnAppearing();
+        }
+
+        private async void cmdClose_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PopPopupAsync();
+        }
+
+        public async Task OpenBrowserAsync(Uri uri)
+        {
+            await Launcher.OpenAsync(uri);
+        }
+
+        private async void lv_ticket_docs_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            TicketDocuments _tdata = (TicketDocuments)e.Item;
+
+            // DocLink is appended unescaped; a value that is not a valid URI makes the Uri
+            // constructor throw.
+            String file_url = "https://portal.example/images/staff_images/" + _tdata.DocLink;
+
+            await OpenBrowserAsync(new Uri(file_url));
+
+           
+        }
+    }
+}
