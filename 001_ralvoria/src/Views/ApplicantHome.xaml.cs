@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using DLToolkit.Forms.Controls;
 using Acr.UserDialogs;
-using HtmlLabel.Forms.Plugin.Abstractions;
 using ralvoria.Model;
 
 namespace ralvoria.Views

@@ -9,7 +9,6 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using ralvoria.ViewModels;
 
 namespace ralvoria.Views
 {

@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Extensions;
 using Acr.UserDialogs;
-using ralvoria.Views.ComplaintViews;
 
 namespace ralvoria.Views
 {

@@ -1,15 +1,14 @@
 using ralvoria.Libraries;
 using ralvoria.Model;
-using Stringch;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using System;
 using System.Collections.Generic;
 using Acr.UserDialogs;
-using ralvoria.ViewModel;
 using Rg.Plugins.Popup.Services;
 using System.Net.Http;
+using Xamarin.Forms.Xaml;
 
 using System.Net;
 using Newtonsoft.Json;

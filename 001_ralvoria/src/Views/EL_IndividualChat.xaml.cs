@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using ralvoria.Model;
 using ralvoria.Libraries;
 using Xamarin.Essentials;
-using ralvoria.DataAccess;
 using Rg.Plugins.Popup.Extensions;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Pages;

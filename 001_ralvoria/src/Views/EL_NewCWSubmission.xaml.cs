@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ralvoria.Libraries;
 using ralvoria.Model;
-using ralvoria.ViewModel;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;

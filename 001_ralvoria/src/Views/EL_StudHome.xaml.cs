@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using ralvoria.Libraries;
 using ralvoria.Model;
-using ralvoria.Services;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
 using System;

@@ -95,7 +95,7 @@ namespace ralvoria.Views
                 }
             }
             else if (Preferences.Get("internet", "-") == "-")
-                await Navigation.PushPopupAsync(new ralvoria.pop_nointernet());
+                await Navigation.PushPopupAsync(new pop_nointernet());
 
             // With nothing cached, the "[]" default yields an empty list rather than an error.
             List<ExamTimetableModel> newList = new List<ExamTimetableModel>(
@@ -152,7 +152,7 @@ namespace ralvoria.Views
         {
             try
             {
-                List<TimetableModel> newList = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("myexamtimetabledata", "[]")));
+                List<ExamTimetableModel> newList = new List<ExamTimetableModel>(JsonConvert.DeserializeObject<List<ExamTimetableModel>>(Preferences.Get("myexamtimetabledata", "[]")));
                 lv_timetable.ItemsSource = newList;
             }
             catch (Exception)

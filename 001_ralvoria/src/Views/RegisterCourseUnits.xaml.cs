@@ -9,8 +9,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ralvoria.Libraries;
-using ralvoria.Libraries.Controllers;
-using ralvoria.Libraries.Data.model;
 using ralvoria.Model;
 
 namespace ralvoria.Views

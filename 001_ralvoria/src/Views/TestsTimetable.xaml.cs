@@ -131,7 +131,7 @@ namespace ralvoria.Views
         {
             try
             {
-                List<TimetableModel> dataList = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("myteststimetabledata", "[]")));
+                List<ExamTimetableModel> dataList = new List<ExamTimetableModel>(JsonConvert.DeserializeObject<List<ExamTimetableModel>>(Preferences.Get("myteststimetabledata", "[]")));
                 lv_timetable.ItemsSource = dataList;
             }
             catch (Exception)

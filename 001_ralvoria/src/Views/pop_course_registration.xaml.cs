@@ -17,7 +17,6 @@ using ZXing;
 using ZXing.Common;
 
 using ralvoria.Libraries;
-using ralvoria.Helpers;
 using ralvoria.Model;
 
 namespace ralvoria.Views
@@ -51,7 +50,7 @@ namespace ralvoria.Views
         } 
         protected override async void OnAppearing()
         {
-            using (UserDialogs.Instance.Loading(message: "Loading...", cancelText: null, maskType: MaskType.Clear))
+            using (UserDialogs.Instance.Loading(title: "Loading...", cancelText: null, maskType: MaskType.Clear))
             {
                 if (type == "Regular")
                 {
@@ -74,7 +73,7 @@ namespace ralvoria.Views
             RegistrationCourseModel coursedata = (RegistrationCourseModel)e.Item;
             if (await DisplayAlert("Confirmation", $"Do you want to Register {coursedata.course_name}?", "Yes", "No"))
             {
-                using (UserDialogs.Instance.Loading(message: "Registering...", cancelText: null, maskType: MaskType.Clear))
+                using (UserDialogs.Instance.Loading(title: "Registering...", cancelText: null, maskType: MaskType.Clear))
                 {
                     if (type == "Regular")
                     {

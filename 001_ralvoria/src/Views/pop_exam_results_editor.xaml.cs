@@ -1,8 +1,5 @@
 using Acr.UserDialogs;
-using HtmlLabel.Forms.Plugin.Abstractions;
-using ralvoria.IpManager;
 using ralvoria.Libraries;
-using ralvoria.Source.ImageResizer;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Net.Http;
