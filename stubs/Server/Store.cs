@@ -13,6 +13,11 @@ public class Store
     readonly Dictionary<string, byte[]> files = new(StringComparer.OrdinalIgnoreCase);
     int seq;
     static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data");
+    static readonly int AcadStart = DateTime.Today.Month < 7 ? DateTime.Today.Year - 1 : DateTime.Today.Year;
+    // Seed files write the current academic year and semester (as the app's pickers default to them) as
+    // $ACAD ("2026/2027"), $PREVACAD (the year before) and $SEM ("1": Jul-Dec, "2": Jan-May, "3": June).
+    public static readonly string Acad = AcadStart + "/" + (AcadStart + 1), PrevAcad = (AcadStart - 1) + "/" + AcadStart,
+        Sem = DateTime.Today.Month >= 7 ? "1" : DateTime.Today.Month <= 5 ? "2" : "3";
 
     public List<JObject> T(string table) =>
         tables.TryGetValue(table, out var rows) ? rows : tables[table] = new List<JObject>();
@@ -33,7 +38,7 @@ public class Store
             tables.Clear(); files.Clear(); seq = 1000;
             var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
             foreach (var f in Directory.GetFiles(Data, "*.json").OrderBy(f => f))
-                foreach (var t in JsonConvert.DeserializeObject<JObject>(File.ReadAllText(f), settings).Properties())
+                foreach (var t in JsonConvert.DeserializeObject<JObject>(File.ReadAllText(f).Replace("$PREVACAD", PrevAcad).Replace("$ACAD", Acad).Replace("$SEM", Sem), settings).Properties())
                     foreach (JObject row in t.Value)
                     {
                         T(t.Name).Add(row);

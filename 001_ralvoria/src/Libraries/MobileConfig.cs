@@ -50,13 +50,13 @@ namespace ralvoria.Libraries
 
         /// <summary>
         /// The current period of the study system: quarters 1-4 by calendar quarter; semesters and
-        /// terms 1-3 of an academic year that starts in August.
+        /// terms 1-3 of an academic year that starts in July (as the pages' year lists do).
         /// </summary>
         public static string DefaultSemester(string studySystem, string campus)
         {
             int month = DateTime.Today.Month;
             if (studySystem == "Quarter") return ((month - 1) / 3 + 1).ToString();
-            return month >= 8 ? "1" : month <= 5 ? "2" : "3";
+            return month >= 7 ? "1" : month <= 5 ? "2" : "3";
         }
     }
 }
