@@ -12,7 +12,7 @@ public static class ServerApp
     {
         Store = new Store();
         Store.Reset();
-        foreach (var map in new Action[] { AccountApi.Map, AdmissionsApi.Map, ElearningApi.Map, SocialApi.Map,
+        foreach (var map in new Action[] { AccountApi.Map, AdmissionsApi.Map, ElearningApi.Map, CourseworkApi.Map, SocialApi.Map,
                      AcademicsApi.Map, ExamsPassoutsApi.Map, ComplaintsClaimsApi.Map }) map();
         var b = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
         b.Logging.SetMinimumLevel(LogLevel.Warning);
