@@ -52,6 +52,14 @@ public static class AccountApi
             r.Store.Outbox("email", r.Q("receipient"), r.Q("subject"), r.Q("message"));
             return "Email Sent Successfully.";
         });
+        // The SMS gateway (SMSSenderDLL): one message to each number of a comma-separated list.
+        Routes.On("sms_gateway.aspx", null, r =>
+        {
+            var phones = (r.Q("phones") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            if (phones.Length == 0) return "Error! No phone number given.";
+            foreach (var p in phones) r.Store.Outbox("sms", p, r.Q("sender"), r.Q("message"));
+            return $"Message sent to {phones.Length} number(s).";
+        });
         Routes.On("DataFinder.aspx", "singlestaffprofile", r =>
         {
             var u = User(r.Store, r.Q("scode"));
