@@ -28,6 +28,7 @@ namespace ralvoria.Views
                 {
                     var serverCall = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + String.Format("remote_login.aspx?dataFormat=PasswordChange&unm={0}&ups={2}&newups={1}", Preferences.Get("userno", "-"), Uri.EscapeDataString(txt_newpassword.Text ?? ""), Uri.EscapeDataString(txt_curpassword.Text ?? ""));
                     var content = await _client.GetStringAsync(serverCall);
+                    if (!content.ToLower().Contains("error")) Preferences.Set("password", txt_newpassword.Text ?? "");
 
                     await DisplayAlert("NORNETOR Mobile", content ?? "", "OK");
                 }
