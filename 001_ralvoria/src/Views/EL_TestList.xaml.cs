@@ -110,9 +110,9 @@ namespace ralvoria.Views {
                 }
                 if (action == "Edit Test") {
                     // EL_NewTest gets the test to edit through these preference keys. The date is
-                    // stored as dd-MM-yyyy, for example 05-03-2024.
+                    // stored as MM-dd-yyyy, as EL_CourseWork stores it.
                     Preferences.Set("cw_text", item.task_text);
-                    Preferences.Set("cw_date", item.deadline.ToString("dd-MM-yyyy"));
+                    Preferences.Set("cw_date", item.deadline.ToString("MM-dd-yyyy"));
                     Preferences.Set("cwid", item.id.ToString());
                     Preferences.Set("s_time", item.start_time.ToString());
                     Preferences.Set("e_time", item.end_time.ToString());
