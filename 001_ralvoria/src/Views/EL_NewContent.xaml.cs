@@ -166,7 +166,7 @@ namespace ralvoria.Views
                     {
                         // fileData is only set by cmdBrowse_Clicked; if no file was picked, the
                         // MemoryStream constructor throws on null and the catch hides it.
-                        var fileContent = new StreamContent(new System.IO.MemoryStream(fileData));
+                        var fileContent = new StreamContent(new System.IO.MemoryStream(fileData ?? new byte[0]));
                         fileContent.Headers.ContentDisposition = new
                         System.Net.Http.Headers.ContentDispositionHeaderValue("form-data")
                         {
@@ -193,6 +193,7 @@ namespace ralvoria.Views
                        "&courseID=" + Preferences.Get("course_id", "-") +
                        "&acad=" + Preferences.Get("acad", "-") +
                        "&username=" + Preferences.Get("userno", "-");
+                        if (txt_type.SelectedItem.ToString().Contains("Youtube")) { await UploadFile(uri); return; }
 
 
                         // This uses the local client created above, not the field client.
