@@ -30,7 +30,7 @@ namespace ralvoria.Views
             {
                 using (UserDialogs.Instance.Loading("Loading...", null, null, true))
                 {
-                    try
+                    if (txt_year.Items.Count == 0) try
                     {
                         int yr = DateTime.Today.Year;
                         // The academic year starts in July, so before July it belongs to the
