@@ -184,10 +184,7 @@ namespace ralvoria.Views
                 {
                     if (searchText != null)
                     {
-                        // Search reads the "graduationlist_json" key as GraduandModel, which this
-                        // page never writes; it does not filter the admission list saved under
-                        // "admissionlist_json".
-                        List<GraduandModel> req = new List<GraduandModel>(JsonConvert.DeserializeObject<List<GraduandModel>>(Preferences.Get("graduationlist_json", "[]")));
+                        List<ApplicFormModel> req = new List<ApplicFormModel>(JsonConvert.DeserializeObject<List<ApplicFormModel>>(Preferences.Get("admissionlist_json", "[]")));
 
                         // Names are matched against the upper-cased query, so a search for "ali"
                         // finds only names stored as "ALI".
@@ -201,7 +198,7 @@ namespace ralvoria.Views
                     }
                     else
                     {
-                        List<GraduandModel> req = new List<GraduandModel>(JsonConvert.DeserializeObject<List<GraduandModel>>(Preferences.Get("graduationlist_json", "[]")));
+                        List<ApplicFormModel> req = new List<ApplicFormModel>(JsonConvert.DeserializeObject<List<ApplicFormModel>>(Preferences.Get("admissionlist_json", "[]")));
                         lv_graduands.ItemsSource = req;
                     }
 
