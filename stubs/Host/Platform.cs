@@ -43,7 +43,7 @@ sealed class Platform : IPlatformServices
     public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input)));
     public Color GetNamedColor(string name) => Color.Default;
     public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-    public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+    public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
     public void OpenUriAction(Uri uri) => Xamarin.Essentials.Launcher.OpenAsync(uri);
     public void QuitApplication() { }
     public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new();
@@ -77,6 +77,19 @@ sealed class Platform : IPlatformServices
         protected override void EnableTimer() { }
         protected override void DisableTimer() { }
     }
+}
+
+// The app's private storage (UriImageSource keeps its image cache there): a folder in the temp directory.
+sealed class AppStorage : IIsolatedStorageFile
+{
+    static readonly string root = Path.Combine(Path.GetTempPath(), "ralvoria-host");
+    static string P(string path) => Path.Combine(root, path);
+    public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(P(path)); return Task.CompletedTask; }
+    public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+    public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+    public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(P(path))));
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(P(path), mode, access, share));
 }
 
 sealed class SystemResources : ISystemResourcesProvider
