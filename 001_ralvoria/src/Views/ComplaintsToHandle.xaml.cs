@@ -152,14 +152,15 @@ namespace ralvoria.Views
 
 		void txt_new_status_SelectedIndexChanged(System.Object sender, System.EventArgs e)
 		{
-			// Has no try/catch, unlike RefreshMyTickets: an empty cache or a null SelectedItem
-			// throws out of this event handler.
+			// Caught: a throw out of this handler (empty cache) would leave the picker stuck.
+			try {
 			var mypods = JsonConvert.DeserializeObject<List<ralvoria.Model.ComplaintTicketData>>(Preferences.Get("handle_tickets", "[]"));
 			var mydata = new List<ralvoria.Model.ComplaintTickets>(mypods[0].data);
 			mydata = mydata.Where(a => a.CompStatus == this.txt_new_status.SelectedItem.ToString()).ToList();
 
 			this.lv_mytickets.ItemsSource = mydata;
 			this.lv_mytickets.IsRefreshing = false;
+			} catch (Exception) { }
 		}
 	}
 }
