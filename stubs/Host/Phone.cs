@@ -21,6 +21,7 @@ public sealed class Phone
 {
     static Phone current;
     static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
+    static readonly object ear = new(); // MessagingCenter holds its subscribers weakly: this one must live
     readonly UiThread ui = new();
     readonly List<object> dialogs = new(); // Alert/ActionSheet/PromptArguments; the last is on top
     List<Page> shown = new();
@@ -42,7 +43,6 @@ public sealed class Phone
             Device.PlatformServices = new Platform();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<Xamarin.Forms.Internals.ISystemResourcesProvider, SystemResources>();
-            var ear = new object();
             MessagingCenter.Subscribe<Page, AlertArguments>(ear, Page.AlertSignalName, (_, a) => current.Show(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(ear, Page.ActionSheetSignalName, (_, a) => current.Show(a));
             MessagingCenter.Subscribe<Page, PromptArguments>(ear, Page.PromptSignalName, (_, a) => current.Show(a));

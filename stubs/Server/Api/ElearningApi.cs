@@ -76,7 +76,8 @@ public static class ElearningApi
                 Tile("Students", Count("enrolments", e => (string)e["SID"] == r.Q("cid")), "enrolled"),
                 Tile("Period", c["acad_year"], c["study_system"] + " " + c["semester"]),
                 Tile("Coursework", Count("coursework", w => (string)w["class_id"] == r.Q("cid")), "tasks set"),
-                Tile("Content", Count("content", x => (string)x["course_id"] == (string)c["course_id"] && (string)x["acadyear"] == r.Q("acad")), "items uploaded")
+                Tile("Content", Count("content", x => (string)x["course_id"] == (string)c["course_id"] && (string)x["acadyear"] == r.Q("acad")), "items uploaded"),
+                Tile("Chats", Count("chats", m => (string)m["partner_id"] == r.Q("cid")), "class messages")
             };
         });
         Routes.On("DataFinder.aspx", "mycourses", r => Classes(r, r.Q("acad"), r.Q("sem"))

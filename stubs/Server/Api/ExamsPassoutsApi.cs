@@ -119,5 +119,7 @@ public static class ExamsPassoutsApi
             if (to == "RETURNED") p["ReturnDate"] = DateTime.Now.ToString("dd MMM yyyy HH:mm");
             return $"Success! Passout No {p["id"]} is now {to}.";
         });
+        Routes.On("DataFinder.aspx", "DeletePassout", r =>
+            r.Store.T("passouts").RemoveAll(p => S(p["id"]) == r.Q("_id")) > 0 ? "Passout Deleted Successfully." : "Error! Passout not found.");
     }
 }
