@@ -9,11 +9,14 @@ namespace ralvoria.Tests
 {
     public class AccountTests : AppTest
     {
-        // MyAccount is reached from EL_CourseHome's quick tiles (another area's lists); opened directly here.
+        // MyAccount is reached from a class home's quick tiles: its CHATS tile.
         void OpenMyAccount(string userno, string password, string campus = "Main Campus")
         {
             LoginAs(userno, password, campus);
-            phone.Open("MyAccount");
+            phone.TapRow("Digital Classes");
+            phone.TapRow(userno == "EMP0402" || userno == "2303104077" ? "FOUNDATIONS OF EDUCATION" : "DATA STRUCTURES AND ALGORITHMS");
+            phone.TapRow("mainFeatures", 4);
+            Assert.IsType<MyAccount>(phone.Page);
         }
 
         // The profile picture's address, and that the server serves the user's seeded photo there.

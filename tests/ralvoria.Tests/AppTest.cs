@@ -1,4 +1,5 @@
 using Host;
+using ralvoria.Views;
 using Server;
 using Xamarin.Essentials;
 using Xunit;
@@ -13,7 +14,7 @@ namespace ralvoria.Tests
     public abstract class AppTest
     {
         static readonly object started = ServerApp.Start();
-        protected readonly Phone phone;
+        protected Phone phone;
 
         protected AppTest()
         {
@@ -33,9 +34,39 @@ namespace ralvoria.Tests
             phone.Tap("Login");
         }
 
+        /// <summary>Another user on another phone: the app started afresh; the server keeps what was written.</summary>
+        protected void SwitchTo(string userno, string password, string campus = "Main Campus")
+        {
+            phone = Phone.Start();
+            LoginAs(userno, password, campus);
+        }
+
         protected void LoginStudent() => LoginAs("2301103045", "amina123");
         protected void LoginStaff() => LoginAs("EMP0101", "okello123");
 
         protected static string Pref(string key) => Preferences.Get(key, null);
+
+        /// <summary>
+        /// From the user's home (or the class home), opens a page of a class as the user reaches it: Digital Classes, the class, then the
+        /// class home's menu row for that page.
+        /// </summary>
+        protected void OpenClassPage(string page, string course = "DATA STRUCTURES AND ALGORITHMS")
+        {
+            bool student = Pref("role") == "Student";
+            var row = page switch
+            {
+                "EL_CourseWork" => "Course Work", "EL_TestList" => "Class Tests", "EL_ClassAnnoucements" => "Class Announcements",
+                "EL_ClassChat" => "Class Chatroom", "EL_Discussions" => "Class Discussions", "EL_LiveLectures" => "Live Lectures",
+                "EL_StudentEnrolmentCentre" => student ? "Classmates" : "Student Enrolment",
+                "EL_MyChatList" => student ? "Lecturer Chats" : "Student Chats", _ => page
+            };
+            if (phone.Page is not EL_CourseHome)
+            {
+                phone.TapRow("Digital Classes");
+                phone.TapRow(course);
+            }
+            phone.TapRow(row);
+            Assert.Equal(page, phone.Page.GetType().Name);
+        }
     }
 }

@@ -17,23 +17,12 @@ namespace ralvoria.Tests
         const string Sorting = "bubble sort", Bst = "binary search tree", Test1 = "Test 1", Test2 = "Test 2";
         const string Link = "https://erpmc.campus.example/coursework/";
 
-        // Logs `user` in (logging out whoever is in) and opens `page` of class 501 with the preferences EL_CourseHome's
-        // class lists set when the class is tapped.
+        // Logs `user` in on a phone of their own and opens `page` of class 501 from the class home.
         void Enter(string page, string user = Staff)
         {
-            if (Pref("userno") != null)
-            {
-                while (phone.Page is not (EL_StaffHome or EL_StudHome)) phone.Back();
-                phone.Tap("Logout");
-                phone.Answer("Yes");
-            }
             var u = AccountApi.User(Store, user);
-            LoginAs(user, (string)u["password"], (string)u["campus"]);
-            var c = Store.T("classes").First(x => (string)x["SID"] == "501");
-            foreach (var (pref, col) in new[] { ("cid", "SID"), ("prog_name", "prog_name"), ("course_id", "course_id"),
-                         ("course_name", "course_name"), ("acad", "acad_year"), ("sem", "semester"), ("staffno", "staff_code") })
-                Preferences.Set(pref, (string)c[col]);
-            phone.Open(page);
+            SwitchTo(user, (string)u["password"], (string)u["campus"]);
+            OpenClassPage(page);
         }
 
         // Taps the list row containing `row`, then gives the answers to the dialogs that follow.

@@ -15,24 +15,8 @@ namespace ralvoria.Tests
     {
         const string Api = "https://erpmc.campus.example/api/";
 
-        // Opens a class page as the course home leaves it: the class's details stored as EL_StaffAllocations stores them.
-        void OpenClassPage(string page, string sid = "501")
-        {
-            var c = Store.T("classes").First(x => (string)x["SID"] == sid);
-            foreach (var (key, field) in new[] { ("cid", "SID"), ("prog_name", "prog_name"), ("course_id", "course_id"),
-                         ("course_name", "course_name"), ("acad", "acad_year"), ("sem", "semester"), ("staffno", "staff_code") })
-                Preferences.Set(key, (string)c[field]);
-            phone.Open(page);
-        }
-
-        // Back to the home page, log out and log in as another user.
-        void Relogin(string userno, string password)
-        {
-            while (phone.Page is not EL_StudHome and not EL_StaffHome) phone.Back();
-            phone.Tap("Logout");
-            phone.Answer("Yes");
-            LoginAs(userno, password);
-        }
+        // Another user, on their own phone.
+        void Relogin(string userno, string password) => SwitchTo(userno, password);
 
         // The picture addresses shown in the rows of list `list`.
         List<string> Photos(string list)
@@ -193,13 +177,14 @@ namespace ralvoria.Tests
             Assert.Contains("Fri 18 December, 2026 14:00 - 16:00", phone.Screen());
             phone.TapRow("Graph traversal");
             phone.Answer("Start Live Class");
+            var started = phone.Opened.Last();
             Relogin("2301103045", "amina123");
             OpenClassPage("EL_LiveLectures");
             phone.TapRow("Graph traversal");
             phone.Answer("Join Live Class");
             var id = (string)Store.T("live_lectures").Last()["id"];
             Assert.Equal(new Uri(Api + $"staff_api.aspx?data=JoinClass&vid={id}&username=2301103045"), phone.Opened.Last());
-            foreach (var joined in phone.Opened)
+            foreach (var joined in phone.Opened.Prepend(started))
                 Assert.Equal("https://meet.example/dsa-graphs", Browse(joined).Headers.Location?.ToString());
             phone.Refresh();
             Assert.Contains("Attendance: 2", phone.Screen());
@@ -313,8 +298,10 @@ namespace ralvoria.Tests
         public void Without_a_connection_the_no_internet_page_shows()
         {
             LoginStudent();
+            phone.TapRow("Digital Classes");
+            phone.TapRow("DATA STRUCTURES AND ALGORITHMS");
             phone.Online = false;
-            OpenClassPage("EL_Discussions");
+            phone.TapRow("Class Discussions");
             Assert.IsType<pop_nointernet>(phone.Page);
         }
 
