@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -17,12 +18,24 @@ namespace ralvoria.Views
     public partial class StudentResults : ContentPage
     {
         HttpClient _client = new HttpClient();
-        string _campus;
-        public StudentResults(string campus)
+        string _campus, _dataFormat;
+        public StudentResults(string campus) : this(campus, "studentresults", "Results", "MY RESULTS")
+        {
+        }
+
+        /// <summary>
+        /// The same page for another list of result lines (dataFormat) of the signed-in student.
+        /// </summary>
+        protected StudentResults(string campus, string dataFormat, string title, string header)
         {
             InitializeComponent();
             _campus = campus;
+            _dataFormat = dataFormat;
+            Title = title;
+            lbl_header.Text = header;
         }
+
+        protected virtual IEnumerable Parse(string json) => new List<ResultStringModel>(JsonConvert.DeserializeObject<List<ResultStringModel>>(json));
 
         protected override async void OnAppearing()
         {
@@ -34,7 +47,7 @@ namespace ralvoria.Views
         }
 
         /// <summary>
-        /// A good reply is cached in "studentresults_json"; the list is always shown from that cache, so offline
+        /// A good reply is cached in "{dataFormat}_json"; the list is always shown from that cache, so offline
         /// the last results are shown.
         /// </summary>
         protected async Task RefreshResults()
@@ -43,10 +56,10 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    string url = MobileConfig.GetWebAddress(_campus) + "DataFinder.aspx?dataFormat=studentresults&regno=" + Preferences.Get("userno", "-");
+                    string url = MobileConfig.GetWebAddress(_campus) + "DataFinder.aspx?dataFormat=" + _dataFormat + "&regno=" + Preferences.Get("userno", "-");
                     string response = await _client.GetStringAsync(url);
-                    new List<ResultStringModel>(JsonConvert.DeserializeObject<List<ResultStringModel>>(response));
-                    Preferences.Set("studentresults_json", response);
+                    Parse(response);
+                    Preferences.Set(_dataFormat + "_json", response);
                 }
                 catch (Exception ex)
                 {
@@ -57,7 +70,7 @@ namespace ralvoria.Views
             {
                 await Navigation.PushPopupAsync(new pop_nointernet());
             }
-            lv_results.ItemsSource = new List<ResultStringModel>(JsonConvert.DeserializeObject<List<ResultStringModel>>(Preferences.Get("studentresults_json", "[]")));
+            lv_results.ItemsSource = Parse(Preferences.Get(_dataFormat + "_json", "[]"));
             lv_results.IsRefreshing = false;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the university web server: the Academics area's operations (see /work/shared/spec): exam and test
+// Stand-in for the university web server: the Academics area's operations: exam and test
 // timetables, semester and course-unit registration, class marks and the results computed from them.
 // Tables (data/academics.json): curriculum (courses of a programme's year and semester), semester_registrations,
 // course_registrations (typ Regular|Retake), class_marks (one row a student and class: cw[5], q[10]; its id is both

@@ -1,4 +1,4 @@
-// Stand-in for the university web server: the Admissions area's operations (see /work/shared/spec). Applicant
+// Stand-in for the university web server: the Admissions area's operations. Applicant
 // accounts and their application forms ({AdmissionsLink}api.aspx, op=...; keyed on applicant no and form no), the
 // programme catalogue (DataFinder.aspx gradprogrammelist) and the admission lists of submitted forms
 // (admissionapi.aspx). Seed data/admissions.json: a pending applicant with payments, two submitted applicants, the

@@ -1,4 +1,4 @@
-// Stand-in for the university web server: the ExamsPassouts area's operations (see /work/shared/spec).
+// Stand-in for the university web server: exam cards, exam attendance and passouts.
 // Exam-card verification: faculties, exam sittings (one per class SID of data/classes.json), students' exam cards
 // (regid is the card's QR code) and the attendance invigilators upload, kept once per (SID, regno).
 // Passouts: female students' leave requests, processed by staff whose user row has a passout_role (Warden, Security).

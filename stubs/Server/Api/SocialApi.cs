@@ -1,5 +1,5 @@
 // Stand-in for the university web server: the e-learning social area (class discussions, announcements, chats, live
-// lectures, e-resources, the digital library, class lists and lecturer evaluation; see /work/shared/spec).
+// lectures, e-resources, the digital library, class lists and lecturer evaluation).
 // Tables (data/social.json): discussions, discussion_comments, announcements (TargetCategory = class SID), chats (one
 // message each: user_id sends to partner_id in class class_id; partner_id = class_id is the class chatroom), live_lectures,
 // lecture_attendance, eresources, library_resources (files at digitallib/mobile/content/), library_loans,
