@@ -1,4 +1,4 @@
-// Stand-in for the Acr.UserDialogs package: the dialogs the app calls, shown as Forms alerts/action sheets (the host answers them); loadings and toasts are recorded.
+// Stand-in for the Acr.UserDialogs package: the dialogs the app calls, shown as Forms alerts/action sheets (the host answers them); the loading shown and the toasts are recorded.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -23,7 +23,6 @@ namespace Acr.UserDialogs
     public static class UserDialogs
     {
         public static IUserDialogs Instance { get; set; } = new UserDialogsImpl();
-        public static List<string> Loadings = new List<string>();
         public static List<string> Toasts = new List<string>();
         public static string Busy;
     }
@@ -44,7 +43,6 @@ namespace Acr.UserDialogs
 
         public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
         {
-            UserDialogs.Loadings.Add(title);
             UserDialogs.Busy = title;
             return new Shown(() => UserDialogs.Busy = null);
         }

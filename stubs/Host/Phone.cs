@@ -53,7 +53,6 @@ public sealed class Phone
         FilePicker.Next = null;
         Connectivity.NetworkAccess = NetworkAccess.Internet;
         UserDialogs.Toasts.Clear();
-        UserDialogs.Loadings.Clear();
         UserDialogs.Busy = null;
         var phone = current = new Phone();
         Platform.Ui = phone.ui;
