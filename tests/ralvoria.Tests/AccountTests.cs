@@ -68,15 +68,16 @@ namespace ralvoria.Tests
         public void Password_change_is_kept_and_MyAccount_still_refreshes()
         {
             OpenMyAccount("EMP0101", "okello123");
-            ChangePassword("okello123", "newpass456");
+            ChangePassword("okello123", "Kampala#2026&+");
             Assert.Contains("Password Changed Successfully", phone.Dialog);
             phone.Answer("OK");
-            Assert.Equal("newpass456", (string)User("EMP0101")["password"]);
+            Assert.Equal("Kampala#2026&+", (string)User("EMP0101")["password"]);
             phone.Back();
             Assert.IsType<MyAccount>(phone.Page);
             phone.Tap("Refresh Data");
             Assert.Null(phone.Dialog);
             Assert.Equal("EMP0101", Pref("userno"));
+            Assert.Contains("OKELLO JAMES", phone.Screen());
         }
 
         [Fact]

@@ -41,10 +41,10 @@ namespace ralvoria.Tests
 
         static byte[] Get(Uri uri) { using var http = new HttpClient(); return http.GetByteArrayAsync(uri).Result; }
 
-        void AdmissionList(string prog, string year, string month)
+        void AdmissionList(string prog, string year, string month, string campus = "Main Campus")
         {
             phone.TapRow("Admission Lists");
-            phone.Answer("Main Campus");
+            phone.Answer(campus);
             phone.Pick("txtProgramme", prog);
             phone.Pick("txt_year", year);
             phone.Pick("txt_month", month);
@@ -83,6 +83,8 @@ namespace ralvoria.Tests
             phone.TapRow("Entry Requirements");
             Assert.Equal("https://erpmc.campus.example/admissions/admission_req.pdf", phone.Opened.Single().ToString());
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(Get(phone.Opened[0]), 0, 4));
+            phone.Back();
+            Assert.IsType<Login>(phone.Page);
         }
 
         [Fact]
@@ -105,6 +107,11 @@ namespace ralvoria.Tests
 
             phone.Pick("txt_level", "MASTER");
             phone.Pick("txtProgramme", "MASTER OF BUSINESS ADMINISTRATION");
+            Assert.Contains("No Data Found", phone.Dialog);
+            phone.Answer("OK");
+
+            phone.Back();
+            AdmissionList("BACHELOR OF SCIENCE IN COMPUTER SCIENCE", Server.Store.Acad[..4], "AUGUST", "Arua Campus");
             Assert.Contains("No Data Found", phone.Dialog);
         }
 
@@ -146,6 +153,15 @@ namespace ralvoria.Tests
             Assert.IsType<ApplicantHome>(phone.Page);
             Assert.Equal("APP0901", Pref("applic_no"));
             Assert.Equal("0", Pref("formlock"));
+        }
+
+        [Fact]
+        public void Submitted_applicant_sees_the_form_locked()
+        {
+            Apply("APP0911");
+            Assert.Contains("Submitted", phone.Screen());
+            phone.TapRow("My Application Form");
+            Assert.Contains("<Save Bio Data> (disabled)", phone.Screen());
         }
 
         [Fact]

@@ -104,6 +104,8 @@ namespace ralvoria.Tests
         public void Lecturer_adds_edits_and_deletes_a_task()
         {
             Enter("EL_CourseWork");
+            Act(Sorting, "View Submissions");
+            phone.Back();
             phone.Tap("cmdAddNew");
             phone.Type("txtTitle", "Implement a stack with an array.");
             var due = DateTime.Today.AddDays(20);
@@ -114,6 +116,7 @@ namespace ralvoria.Tests
             Assert.Equal(due.ToString("s"), (string)task["deadline"]);
 
             phone.Tap("Close");
+            Assert.Contains(Sorting, phone.Screen());
             Act("stack with an array", "Edit Task");
             phone.Type("txtTitle", "Implement a stack with a linked list.");
             Submit("Submit Question", "Coursework Task Saved Successfully.");
@@ -194,7 +197,11 @@ namespace ralvoria.Tests
         [Fact]
         public void Lecturer_adds_edits_and_deletes_a_test()
         {
-            Enter("EL_TestList");
+            Enter("EL_CourseWork");
+            Act(Sorting, "Manage Attachments", "OK");
+            phone.Back();
+            phone.Back();
+            phone.TapRow("Class Tests");
             phone.Tap("cmdAddNew");
             var day = new DateTime(DateTime.Today.Year + 1, 3, 20);
             phone.Type("txtTitle", "Test 2: answer all questions.");
@@ -208,6 +215,7 @@ namespace ralvoria.Tests
 
             phone.Tap("Close");
             Assert.Contains("07:30 PM", Line(Test2));
+            Assert.Contains("Locked", Line(Test1));
             Act(Test2, "Edit Test");
             phone.Type("txtTitle", "Test 2: answer any three questions.");
             phone.Pick("txtEndTime", "06:30 PM");

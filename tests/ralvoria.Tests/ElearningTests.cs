@@ -95,6 +95,9 @@ namespace ralvoria.Tests
             phone.TapRow("BUSINESS STATISTICS");
             Assert.IsType<EL_CourseHome>(phone.Page);
             Assert.Equal("502", Pref("cid"));
+            phone.Back();
+            Assert.IsType<EL_StudAllocations>(phone.Page);
+            phone.Back();
 
             phone.Tap("Logout");
             phone.Answer("Yes");
@@ -233,8 +236,8 @@ namespace ralvoria.Tests
             phone.Pick("txt_type", "Youtube Video");
             phone.Type("txtYoutubeLink", "https://www.youtube.com/watch?v=abc123");
             phone.Tap("Upload Content");
-            Assert.Contains("<Close>", phone.Screen());
-            phone.Back();
+            phone.Tap("Close");
+            Assert.Contains("Linked Lists Explained | Content Type: | Youtube Video", phone.Screen());
             phone.Tap("cmdAddNew");
             phone.Type("txtTitle", "Week 2 Slides");
             phone.Pick("txt_type", "Document");
@@ -274,6 +277,20 @@ namespace ralvoria.Tests
             phone.TapRow("CSC2101");
             Assert.IsType<CourseContentList>(phone.Page);
             Assert.Contains("Week 1 Lecture Notes", phone.Screen());
+
+            var doc = Path.Combine(Path.GetTempPath(), "statistics notes.pdf");
+            File.WriteAllText(doc, "mean, median, mode");
+            phone.Back();
+            phone.TapRow("BBA2203");
+            phone.Tap("cmdAddNew");
+            Assert.Contains("BBA2203 :: BUSINESS STATISTICS", phone.Screen());
+            phone.Type("txtTitle", "Statistics Notes");
+            phone.Pick("txt_type", "Document");
+            phone.ChooseFile(doc);
+            phone.Tap("Select File");
+            phone.Tap("Upload Content");
+            phone.Back();
+            Assert.Contains("Statistics Notes | Content Type: | Document", phone.Screen());
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace ralvoria.Tests
         }
 
         [Fact]
-        public void Attendance_uploads_are_kept_once_per_exam_and_student()
+        public void Attendance_upload_records_each_exam_with_its_own_candidates()
         {
             OpenScannerForBusinessStatistics();
             phone.Scan("11");
@@ -70,15 +70,25 @@ namespace ralvoria.Tests
             phone.Answer("OK");
             phone.Tap("CLOSE");
             phone.Tap("UPLOAD ATTENDANCE DATA");
-            Sees("Success! 1 new attendance record(s)");
-            phone.Tap("UPLOAD ATTENDANCE DATA");
-            Sees("Success! 0 new attendance record(s); 1 candidate(s) recorded for BBA2203");
-
-            var row = Assert.Single(Store.T("exam_attendance"));
-            Assert.Equal(("502", "2301103045", "-", "EMP0101", "HALL A"),
-                ((string)row["SID"], (string)row["regno"], (string)row["scriptno"], (string)row["invig_code"], (string)row["room_no"]));
+            Sees("Success! 1 new attendance record(s); 1 candidate(s) recorded for BBA2203");
             phone.Tap("CLOSE SCANNER");
             Assert.Contains("1 CANDIDATE(S) RECORDED", phone.Screen());
+
+            phone.Pick("txt_faculty", "FACULTY OF SCIENCE");
+            phone.Tap("UPDATE CARD DATA");
+            phone.Answer("OK");
+            phone.TapRow("CSC2101");
+            phone.Tap("STOP SCANNING");
+            phone.Tap("RESUME SCANNING");
+            phone.Scan("12");
+            phone.Type("txt_script_no", "5120");
+            phone.Tap("RECORD ATTENDANCE");
+            phone.Answer("OK");
+            phone.Tap("CLOSE");
+            phone.Tap("UPLOAD ATTENDANCE DATA");
+            Sees("Success! 1 new attendance record(s); 1 candidate(s) recorded for CSC2101");
+            Assert.Equal(new[] { ("502", "2301103045", "-", "EMP0101", "HALL A"), ("501", "2302205012", "5120", "EMP0101", "LAB 2") },
+                Store.T("exam_attendance").Select(a => ((string)a["SID"], (string)a["regno"], (string)a["scriptno"], (string)a["invig_code"], (string)a["room_no"])));
         }
 
         [Fact]

@@ -61,6 +61,8 @@ namespace ralvoria.Tests
             Assert.IsType<Login>(phone.Page);
             Assert.Null(Pref("userno"));
             Assert.Null(Pref("role"));
+            phone.Tap("Login");
+            Assert.Contains("Data Error!", phone.Dialog);
         }
     }
 }

@@ -169,12 +169,12 @@ namespace ralvoria.Tests
             phone.Tap("CLOSE");
             phone.TapRow("Graph traversal");
             phone.Answer("Edit Lecture");
-            phone.Type("txtDateTime", "Fri 18 December, 2026 14:00 - 16:00");
+            phone.Type("txtTitle", "Graph traversal: BFS and DFS");
             phone.Tap("Submit Info");
             Assert.Contains("Lecture Updated Successfully", phone.Dialog);
             phone.Answer("OK");
             phone.Tap("CLOSE");
-            Assert.Contains("Fri 18 December, 2026 14:00 - 16:00", phone.Screen());
+            Assert.Contains("Graph traversal: BFS and DFS | Thu 17 December, 2026 10:00 - 12:00", phone.Screen());
             phone.TapRow("Graph traversal");
             phone.Answer("Start Live Class");
             var started = phone.Opened.Last();

@@ -22,9 +22,7 @@ namespace ralvoria.Views
         }
 
         protected override bool OnBackButtonPressed() {
-            // Login is pushed onto the stack before the default back handling runs, so back leads
-            // to the login page rather than only closing this one.
-            Navigation.PushAsync(new Login());
+            // The default back handling closes this page, back to the login page beneath it.
             return base.OnBackButtonPressed();
         }
       

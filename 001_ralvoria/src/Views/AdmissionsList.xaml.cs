@@ -93,15 +93,15 @@ namespace ralvoria.Views
                     string weburl = "https://erpmc.campus.example/api/";
                     // Any campus value other than the three named ones, including the "-" default,
                     // keeps the first address.
-                    if (Preferences.Get("campus", "-").ToString() == "Kampala Campus")
+                    if (Preferences.Get("AdmissionCampus", "-").ToString() == "Kampala Campus")
                     {
                         weburl = "https://erpkc.campus.example/api/";   
                     }
-                    else if (Preferences.Get("campus", "-").ToString() == "Females Campus")
+                    else if (Preferences.Get("AdmissionCampus", "-").ToString() == "Females Campus")
                     {
                         weburl = "https://erpfc.campus.example/api/";   
                     }
-                    else if (Preferences.Get("campus", "-").ToString() == "Arua Campus")
+                    else if (Preferences.Get("AdmissionCampus", "-").ToString() == "Arua Campus")
                     {
                         weburl = "https://erpac.campus.example/api/";
                     }

@@ -99,14 +99,9 @@ namespace ralvoria.Views
                                             Preferences.Set("applic_phone", m.phone_no);
                                             Preferences.Set("applic_email", m.email);
                                             Preferences.Set("applic_status", m.account_stat);
-                                            if (m.account_stat == "Pending")
-                                            {
-                                                // formlock is only written for Pending accounts. For
-                                                // any other status it keeps whatever value it
-                                                // already had on the device.
-                                                Preferences.Set("formlock", "0");
-
-                                            }
+                                            // A Pending account may still fill its form; any other
+                                            // status has submitted it, so the form is locked.
+                                            Preferences.Set("formlock", m.account_stat == "Pending" ? "0" : "1");
 
                                         }
 

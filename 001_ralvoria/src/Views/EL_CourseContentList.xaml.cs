@@ -19,12 +19,14 @@ namespace ralvoria.Views
         string _empcode;
         string _acadyear;
         string _courseID;
+        string _courseName;
         public CourseContentList(string empcode, string acadyear, string courseID, string courseName)
         {
             InitializeComponent();
             _empcode = empcode;
             _acadyear = acadyear;
             _courseID = courseID;
+            _courseName = courseName;
 
             lbl_headerText.Text = courseName + "\n [" + courseID + "]";
 
@@ -182,6 +184,10 @@ new string[] { "View Content", option });
 
         private void cmdNewContent_Clicked(object sender, EventArgs e)
         {
+            // EL_NewContent reads the course it uploads to from these keys.
+            Preferences.Set("course_id", _courseID);
+            Preferences.Set("course_name", _courseName);
+            Preferences.Set("acad", _acadyear);
             Navigation.PushAsync(new EL_NewContent());
         }
     }

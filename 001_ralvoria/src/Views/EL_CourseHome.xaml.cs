@@ -35,7 +35,6 @@ namespace ralvoria.Views
 
         protected override bool OnBackButtonPressed()
         {
-            Navigation.PushAsync(new Login());
             return base.OnBackButtonPressed();
         }
 

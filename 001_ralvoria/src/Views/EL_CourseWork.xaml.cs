@@ -203,6 +203,8 @@ namespace ralvoria.Views
 
         void cmdAddNew_Clicked(System.Object sender, System.EventArgs e)
         {
+            // The editor takes any "cwid" but "0" as an edit; a task opened before leaves its id.
+            Preferences.Set("cwid", "0");
             Navigation.PushAsync(new EL_NewCourseWork());
         }
     }

@@ -29,10 +29,11 @@ namespace ralvoria.Views
                 txtDateTime.Text = Preferences.Get("txtDateTime", "");
                 txtRecordedLink.Text = Preferences.Get("txtRecordedLink", "");
             }
-
-            // This runs after the stored values are restored, so the date field always shows today
-            // even when editing.
-            txtDateTime.Text = DateTime.Today.ToString("ddd dd MMMM, yyyy");
+            else
+            {
+                // A new lecture's date field starts at today; an edit keeps the stored date.
+                txtDateTime.Text = DateTime.Today.ToString("ddd dd MMMM, yyyy");
+            }
         }
 
         protected override void OnDisappearing()

@@ -45,6 +45,12 @@ namespace ralvoria.Views
         /// </summary>
         private async void cmdAddNew_Clicked(object sender, EventArgs e)
         {
+            // After a YouTube link is sent the button reads "Close" and closes the page.
+            if (cmdAddNew.Text == "Close")
+            {
+                await Navigation.PopAsync();
+                return;
+            }
             using (UserDialogs.Instance.Loading("Uploading...", null, "Cancel"))
             {
 
@@ -164,8 +170,8 @@ namespace ralvoria.Views
                 {
                     using (var content = new MultipartFormDataContent())
                     {
-                        // fileData is only set by cmdBrowse_Clicked; if no file was picked, the
-                        // MemoryStream constructor throws on null and the catch hides it.
+                        // fileData is only set by cmdBrowse_Clicked; if no file was picked, an
+                        // empty file is sent.
                         var fileContent = new StreamContent(new System.IO.MemoryStream(fileData ?? new byte[0]));
                         fileContent.Headers.ContentDisposition = new
                         System.Net.Http.Headers.ContentDispositionHeaderValue("form-data")

@@ -165,6 +165,8 @@ namespace ralvoria.Views {
         }
         
         private void cmdAddNew_Clicked(object sender, EventArgs e) {
+            // The editor takes any "cwid" but "0" as an edit; a test opened before leaves its id.
+            Preferences.Set("cwid", "0");
             Navigation.PushAsync(new EL_NewTest());
         }
     }

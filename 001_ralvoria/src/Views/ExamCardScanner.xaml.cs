@@ -88,6 +88,9 @@ namespace ralvoria.Views
 
                         var SuccessResponse = responseContent;
 
+                        // Once the server has taken the list, the next exam starts from an empty one.
+                        if (SuccessResponse.Contains("Success")) Preferences.Set("stud_list", null);
+
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             UserDialogs.Instance.Alert(SuccessResponse);
@@ -103,8 +106,8 @@ namespace ralvoria.Views
 
         private void cmdStop_Clicked(object sender, EventArgs e)
         {
-            // The button text doubles as state: "STOP" pauses and hides the scanner, and any other
-            // text closes the page.
+            // The button text doubles as state: "STOP" pauses and hides the scanner, and "RESUME"
+            // shows it and scans again.
             if (cmdStop.Text.Contains("STOP"))
             {
                 zxing.IsScanning = false;
@@ -115,7 +118,10 @@ namespace ralvoria.Views
             }
             else 
             {
-                Navigation.PopAsync();
+                zxing.IsVisible = true;
+                zxing.IsScanning = true;
+                cmdStop.Text = "STOP SCANNING";
+                cmdStop.BackgroundColor = Color.Red;
             }
             
         }

@@ -76,6 +76,8 @@ namespace ralvoria.Views
                                     Preferences.Set("email", user.user_email);
                                     Preferences.Set("role", user.user_role);
                                     Application.Current.Properties["role"] = user.user_role;
+                                    // Login shows again after a logout: it keeps no password.
+                                    txtpassword.Text = "";
                                     if (user.user_role == "Student")
                                     {
                                         await Navigation.PushAsync(new EL_StudHome());

@@ -51,7 +51,7 @@ namespace ralvoria.Views
                 try
                 {
                     aadd = MobileConfig.GetWebAddress(Preferences.Get("campus", "0").ToString()) + "remote_login.aspx";
-                    var requestAddress = aadd + "?dataFormat=Login&unm=" + Preferences.Get("userno", "0") + "&passwd=" + Preferences.Get("password", "0");
+                    var requestAddress = aadd + "?dataFormat=Login&unm=" + Preferences.Get("userno", "0") + "&passwd=" + Uri.EscapeDataString(Preferences.Get("password", "0"));
                     var responce = await client.GetStringAsync(requestAddress);
                     if (responce != "[]")
                     {

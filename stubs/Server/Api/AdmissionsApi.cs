@@ -152,11 +152,11 @@ public static class AdmissionsApi
         Routes.On("DataFinder.aspx", "gradprogrammelist", r => r.Store.T("adm_programmes"));
         // Submitted forms with a choice of the programme, for an entry year (a seeded "2026/2027" counts as 2026) and intake.
         Routes.On("admissionapi.aspx", "AdmissionList", r => r.Store.T("applic_forms")
-            .Where(f => Submitted(f) && ((string)f["stud_entry_year"]).StartsWith(r.Q("entyear")) && Is(f["stud_intake"], r.Q("intake"))
+            .Where(f => Submitted(f) && Is(f["stud_campus"], r.Campus) && ((string)f["stud_entry_year"]).StartsWith(r.Q("entyear")) && Is(f["stud_intake"], r.Q("intake"))
                 && All(r, "applic_choices", "firmNo", (string)f["firmNo"]).Any(c => Is(c["prog_id"], r.Q("prog"))))
             .Select(f => new JObject
             {
-                ["stud_name"] = f["stud_name"], ["stud_reg_no"] = f["user_name"], ["stud_sex"] = (string)f["stud_sex"] == "FEMALE" ? "F" : "M",
+                ["stud_name"] = f["stud_name"], ["stud_reg_no"] = f["user_name"], ["stud_sex"] = (string)f["stud_sex"] switch { "FEMALE" => "F", "MALE" => "M", var saved => saved },
                 ["stud_nationality"] = f["stud_nationality"], ["statusName"] = f["statusName"]
             }).ToList());
     }
