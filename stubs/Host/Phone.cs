@@ -116,6 +116,7 @@ public sealed class Phone
         ListView l => $"list {Name(l)}:",
         ActivityIndicator { IsRunning: true } => "(busy)",
         ZXingScannerView => "[scanner]",
+        WebView w => $"[{Name(w)} web page] {(w.Source as UrlWebViewSource)?.Url}",
         View v when Tappable(v) => $"<{Name(v) ?? File(v)}>",
         _ => null,
     };
@@ -157,6 +158,7 @@ public sealed class Phone
     public void Type(string entry, string text)
     {
         var input = Find<InputView>(entry, Placeholder);
+        if (input.IsReadOnly || !input.IsEnabled) throw Fail($"'{entry}' is read-only.");
         Input(() => input.Text = text);
     }
 

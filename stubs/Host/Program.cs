@@ -30,6 +30,7 @@ for (string line; (line = Console.ReadLine()) != null;)
     if (a.Count == 0) continue;
     string Rest(int from) => a.Count > from ? string.Join(" ", a.Skip(from)) : null;
     Console.WriteLine("> " + line);
+    int toasts = phone.Toasts.Count, opened = phone.Opened.Count;
     try
     {
         switch (a[0].ToLowerInvariant())
@@ -59,5 +60,7 @@ for (string line; (line = Console.ReadLine()) != null;)
     }
     catch (Exception e) when (e is PhoneException) { Console.WriteLine("! " + e.Message); continue; }
     catch (Exception e) { Console.WriteLine("! " + e); }
+    foreach (var toast in phone.Toasts.Skip(toasts)) Console.WriteLine($"(toast: {toast})");
+    foreach (var uri in phone.Opened.Skip(opened)) Console.WriteLine($"(opened: {uri})");
     Console.WriteLine(phone.Screen());
 }

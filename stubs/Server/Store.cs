@@ -63,10 +63,14 @@ public class Store
 
     public bool DeleteFile(string folder, string name) => files.Remove(folder.Trim('/') + "/" + name);
 
-    // E-mails and SMS the server would send are recorded in table "outbox", not sent.
-    public JObject Outbox(string kind, string to, string subject, string message) => Add("outbox", new JObject
+    // E-mails and SMS the server would send are recorded in table "outbox", not sent, and shown on the console.
+    public JObject Outbox(string kind, string to, string subject, string message)
     {
-        ["kind"] = kind, ["to"] = to, ["subject"] = subject, ["message"] = message,
-        ["time"] = DateTime.Now.ToString("s")
-    });
+        Console.WriteLine($"[{kind} to {to}] {subject}: {message}");
+        return Add("outbox", new JObject
+        {
+            ["kind"] = kind, ["to"] = to, ["subject"] = subject, ["message"] = message,
+            ["time"] = DateTime.Now.ToString("s")
+        });
+    }
 }

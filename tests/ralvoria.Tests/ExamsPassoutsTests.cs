@@ -144,6 +144,9 @@ namespace ralvoria.Tests
         [Fact]
         public void Warden_approves_security_checks_out_and_in_and_the_student_sees_it()
         {
+            // Passout 302 is due back in a week, so it is checked in on time whatever the date.
+            var due = Store.T("passouts").Single(p => (int)p["id"] == 302);
+            (due["ExitDate"], due["ExpectedReturnDate"]) = (DateTime.Today.AddDays(4).ToString("s"), DateTime.Today.AddDays(7).ToString("s"));
             LoginAs("EMP0310", "zahra123");
             phone.Open("PassoutAdmin");
             phone.TapRow("NAMULI HALIMA");

@@ -105,7 +105,7 @@ namespace ralvoria.Tests
             phone.TapRow("Lab session moved");
             phone.Answer("Delete Announcement");
             Assert.Contains("Announcement Deleted", phone.Toasts);
-            Relogin("2302205012", "yusuf123");
+            SwitchTo("2302205012", "yusuf123", "Kampala Campus");
             OpenClassPage("EL_ClassAnnoucements");
             var screen = phone.Screen();
             Assert.Contains("Test moved to Monday", screen);

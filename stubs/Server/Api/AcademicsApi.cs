@@ -88,7 +88,7 @@ public static class AcademicsApi
             && Eq(c["acad_year"], r.Q("acad")) && Eq(c["semester"], r.Q("sem")) && Eq(c["c_year"], r.Q("cyear"))
             && Eq(c["prog_id"], r.Q("prog")) && Eq(c["session"], r.Q("sess"))).ToList();
         foreach (var c in classes)
-            foreach (var e in r.Store.T("enrolments").Where(e => Eq(e["SID"], (string)c["SID"])).ToList())
+            foreach (var e in ElearningApi.Enrolments(r.Store).Where(e => Eq(e["SID"], (string)c["SID"])).ToList())
             {
                 var no = (string)e["stud_reg_no"];
                 var m = r.Store.T("class_marks").FirstOrDefault(m => Eq(m["SID"], (string)c["SID"]) && Eq(m["stud_reg_no"], no))

@@ -13,12 +13,15 @@ public static class AccountApi
 
     static bool IsStudent(JObject u) => (string)u?["role"] == "Student";
 
+    // Each campus is its own server: it knows only the users of its campus.
+    static bool OtherCampus(Req r, JObject u) => (string)u["campus"] != r.Campus;
+
     public static void Map()
     {
         Routes.On("remote_login.aspx", "Login", r =>
         {
             var u = User(r.Store, r.Q("unm"));
-            if (u == null || (string)u["password"] != r.Q("passwd")) return new JArray();
+            if (u == null || OtherCampus(r, u) || (string)u["password"] != r.Q("passwd")) return new JArray();
             var folder = IsStudent(u) ? "students" : "staff";
             return new JArray(new JObject
             {
@@ -39,6 +42,7 @@ public static class AccountApi
         {
             var u = User(r.Store, r.Q("unm"));
             var email = r.Q("email")?.Trim();
+            if (u != null && OtherCampus(r, u)) return $"Error! Permission Denied: {u["user_no"]} is not a user of {r.Campus}.";
             if (u == null || string.IsNullOrEmpty(email) || !string.Equals((string)u["email"], email, StringComparison.OrdinalIgnoreCase))
                 return "Error! The e-mail address does not match our records.";
             u["password"] = Random.Shared.Next(100000, 1000000).ToString();
@@ -92,7 +96,7 @@ public static class AccountApi
             if (!IsStudent(u)) return new JArray();
             var no = (string)u["user_no"];
             var classes = r.Store.T("classes").Select(c => (string)c["SID"]).ToHashSet();
-            var mine = r.Store.T("enrolments").Where(e => (string)e["stud_reg_no"] == no && classes.Contains((string)e["SID"]))
+            var mine = ElearningApi.Enrolments(r.Store).Where(e => (string)e["stud_reg_no"] == no && classes.Contains((string)e["SID"]))
                 .Select(e => (string)e["SID"]).ToHashSet();
             var chats = r.Store.T("chats").Count(m => (string)m["partner_id"] == no);
             var deadlines = r.Store.T("coursework").Count(w => mine.Contains((string)w["class_id"])

@@ -53,6 +53,9 @@ public static class ElearningApi
         return "Content Uploaded Successfully.";
     }
 
+    // The enrolments that stand: a Pending one (awaiting the lecturer) is listed only by the class list's "Pending" filter.
+    public static IEnumerable<JObject> Enrolments(Store s) => s.T("enrolments").Where(e => ((string)e["status"] ?? "Enrolled") == "Enrolled");
+
     public static void Map()
     {
         Routes.On("ContentUpload.aspx", null, r =>
@@ -61,7 +64,7 @@ public static class ElearningApi
 
         Routes.On("stud_api.aspx", "DigitalClasses", r =>
         {
-            var mine = r.Store.T("enrolments").Where(e => (string)e["stud_reg_no"] == r.Q("username")).Select(e => (string)e["SID"]).ToHashSet();
+            var mine = Enrolments(r.Store).Where(e => (string)e["stud_reg_no"] == r.Q("username")).Select(e => (string)e["SID"]).ToHashSet();
             return Classes(r, r.Q("acad"), r.Q("sem")).Where(c => mine.Contains((string)c["SID"])).Select(Allocation).ToList();
         });
         Routes.On("staff_api.aspx", "StaffAllocations", r => Classes(r, r.Q("acad"), r.Q("sem"))
@@ -73,7 +76,7 @@ public static class ElearningApi
             int Count(string table, Func<JObject, bool> f) => r.Store.T(table).Count(f);
             return new[]
             {
-                Tile("Students", Count("enrolments", e => (string)e["SID"] == r.Q("cid")), "enrolled"),
+                Tile("Students", Enrolments(r.Store).Count(e => (string)e["SID"] == r.Q("cid")), "enrolled"),
                 Tile("Period", c["acad_year"], c["study_system"] + " " + c["semester"]),
                 Tile("Coursework", Count("coursework", w => (string)w["class_id"] == r.Q("cid")), "tasks set"),
                 Tile("Content", Count("content", x => (string)x["course_id"] == (string)c["course_id"] && (string)x["acadyear"] == r.Q("acad")), "items uploaded"),

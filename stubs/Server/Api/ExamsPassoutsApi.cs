@@ -114,9 +114,13 @@ public static class ExamsPassoutsApi
             var ok = role == "Security" ? (from, to) is ("APPROVED", "EXITED") or ("EXITED", "RETURNED")
                 : role == "Warden" && decided.Contains(from) && decided.Contains(to);
             if (!ok) return $"Error! You cannot change a {from} passout to {to}.";
-            p["PassoutStatus"] = to;
             if (role == "Warden") p["PassoutComments"] = r.Q("comments");
-            if (to == "RETURNED") p["ReturnDate"] = DateTime.Now.ToString("dd MMM yyyy HH:mm");
+            if (to == "RETURNED")
+            {
+                p["ReturnDate"] = DateTime.Now.ToString("dd MMM yyyy HH:mm");
+                if (DateTime.Today > DateTime.Parse(S(p["ExpectedReturnDate"]), CultureInfo.InvariantCulture)) to = "RETURNED LATE";
+            }
+            p["PassoutStatus"] = to;
             return $"Success! Passout No {p["id"]} is now {to}.";
         });
         Routes.On("DataFinder.aspx", "DeletePassout", r =>

@@ -17,7 +17,7 @@ public static class SocialApi
 
     // The classes student `reg` is enrolled in.
     static IEnumerable<JObject> Enrolled(Store s, string reg) =>
-        s.T("enrolments").Where(e => Is(e, "stud_reg_no", reg)).Select(e => Class(s, (string)e["SID"])).Where(c => c != null);
+        ElearningApi.Enrolments(s).Where(e => Is(e, "stud_reg_no", reg)).Select(e => Class(s, (string)e["SID"])).Where(c => c != null);
 
     // The row of `table` whose `keys` hold the request's values of the same names; added if missing.
     static JObject Upsert(Req r, string table, params string[] keys)
