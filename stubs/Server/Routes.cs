@@ -53,6 +53,7 @@ public static class Routes
 
     internal static async Task Handle(HttpContext c)
     {
+        if (ServerApp.Down) { c.Abort(); return; }
         var path = Regex.Replace(c.Request.Path.Value ?? "", "/+", "/").Trim('/');
         if (path.StartsWith("api/", StringComparison.OrdinalIgnoreCase)) path = path[4..];
         var r = new Req { Ctx = c, Path = path };

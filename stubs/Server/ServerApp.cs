@@ -7,6 +7,7 @@ namespace Server;
 public static class ServerApp
 {
     public static Store Store;
+    public static bool Down; // tests: the server unreachable, every request's connection dropped
 
     public static WebApplication Start(string url = "https://127.0.0.1:443")
     {

@@ -20,6 +20,7 @@ namespace ralvoria.Tests
         {
             _ = started;
             ServerApp.Store.Reset();
+            ServerApp.Down = false;
             phone = Phone.Start();
         }
 
