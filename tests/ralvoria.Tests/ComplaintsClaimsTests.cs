@@ -192,5 +192,59 @@ namespace ralvoria.Tests
             phone.TapRow("Teaching Claims");
             Assert.IsType<pop_nointernet>(phone.Page);
         }
+
+        [Fact]
+        public void Ticket_reaches_a_department_named_with_an_ampersand_with_the_authors_contacts()
+        {
+            Store.T("comp_managers").Add(new JObject { ["Id"] = 7, ["DeptName"] = "ESTATES & WORKS", ["StaffCode"] = "EMP0101", ["StaffName"] = "OKELLO JAMES", ["CampusId"] = 1 });
+            LoginStudent();
+            phone.Open("CompNewTicket");
+            phone.Type("txt_subject", "Broken window");
+            phone.Pick("txt_category", "Estates");
+            phone.Pick("txt_priority", "Normal");
+            phone.Pick("txt_department", "ESTATES & WORKS");
+            phone.Tap("Submit Complaint");
+            Assert.Contains("Ticket Info Success!", phone.Dialog);
+            var t = Ticket("Broken window");
+            Assert.Equal(("ESTATES & WORKS", "amina.nakato@mail.example", "0772100101"),
+                ((string)t["CompDept"], (string)t["ComplainantEmail"], (string)t["ComplainantPhone"]));
+        }
+
+        [Fact]
+        public void Progress_and_attachments_that_fail_to_load_are_not_another_tickets()
+        {
+            LoginStudent();
+            MyTicket("E-learning login fails", "View Progress");
+            phone.Tap("Close");
+            phone.TapRow("E-learning login fails");
+            phone.Answer("View Attachments");
+            Assert.Contains("Error screenshot", phone.Screen());
+            phone.Tap("Close");
+            ServerApp.Down = true;
+            phone.TapRow("Lab 3 projector");
+            phone.Answer("View Progress");
+            Assert.DoesNotContain("Your account is being checked", phone.Screen());
+            while (phone.Dialog != null) phone.Answer("OK");
+            phone.Tap("Close");
+            phone.TapRow("Lab 3 projector");
+            phone.Answer("View Attachments");
+            Assert.DoesNotContain("Error screenshot", phone.Screen());
+            Assert.Equal(2, phone.Alerts.Count(a => a.StartsWith(": Error!")));
+        }
+
+        [Fact]
+        public void Attachment_that_fails_to_upload_says_so()
+        {
+            LoginStudent();
+            MyTicket("Lab 3 projector", "Add New Attachment");
+            var file = Path.Combine(Path.GetTempPath(), "socket_photo.jpg");
+            File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+            phone.ChooseFile(file);
+            phone.Tap("Select File...");
+            phone.Type("txtTitle", "Photo of the socket");
+            ServerApp.Down = true;
+            phone.Tap("Upload");
+            Assert.StartsWith("alert Alert:", phone.Dialog);
+        }
     }
 }

@@ -114,8 +114,9 @@ namespace ralvoria.Views
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Alert", ex.Message, "OK");
             }
         }
         async void cmdBrowse_Clicked(object sender, EventArgs e)

@@ -106,13 +106,13 @@ namespace ralvoria.Views
                     + "CompTicketsWebAPI/MobileCreateTicket?campus=" + MobileConfig.GetCampusCode(Preferences.Get("campus", "Main Campus"))
                     + "&subject=" + Uri.EscapeDataString(txt_subject.Text ?? "")
                     + "&ticket_text=" + Uri.EscapeDataString(txtTicketDetails.Text ?? "")
-                    + "&dept=" + manager.DeptName
-                    + "&ticket_cat=" + txt_category.SelectedItem
-                    + "&priority=" + txt_priority.SelectedItem
-                    + "&authorcode=" + Preferences.Get("userno", "")
-                    + "&author_name=" + Preferences.Get("username", "")
-                    + "&authoremail=" + Preferences.Get("phone", "")
-                    + "&authorphone=" + Preferences.Get("email", "");
+                    + "&dept=" + Uri.EscapeDataString(manager.DeptName ?? "")
+                    + "&ticket_cat=" + Uri.EscapeDataString(txt_category.SelectedItem?.ToString() ?? "")
+                    + "&priority=" + Uri.EscapeDataString(txt_priority.SelectedItem?.ToString() ?? "")
+                    + "&authorcode=" + Uri.EscapeDataString(Preferences.Get("userno", "") ?? "")
+                    + "&author_name=" + Uri.EscapeDataString(Preferences.Get("username", "") ?? "")
+                    + "&authoremail=" + Uri.EscapeDataString(Preferences.Get("email", "") ?? "")
+                    + "&authorphone=" + Uri.EscapeDataString(Preferences.Get("phone", "") ?? "");
 
                     var response = await _client.GetStringAsync(endpoint);
                     string jsonResult = "[" + response + "]";

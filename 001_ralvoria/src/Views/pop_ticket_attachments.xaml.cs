@@ -32,12 +32,12 @@ namespace ralvoria.Views
             {
                 string _uri0 = Libraries.MobileConfig.Version4api + string.Format("CompDocumentsWebAPI/Get?ticketID={0}", _tid);
                 // The response body is wrapped in brackets so it parses as a one-element list;
-                // DisplayProgressInfo reads element [0].data from it.
-                Preferences.Set("ticket_docs", "[" + await _client.GetStringAsync(_uri0) + "]");
+                // DisplayProgressInfo reads element [0].data from it. Each ticket has its own cache.
+                Preferences.Set("ticket_docs_" + _tid, "[" + await _client.GetStringAsync(_uri0) + "]");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                UserDialogs.Instance.Alert("Error! " + ex.Message, null, null);
             }
         }
 
@@ -45,7 +45,7 @@ namespace ralvoria.Views
         {
             try
             {
-                List<TicketDocuments> _datalist = new List<TicketDocuments>(JsonConvert.DeserializeObject<List<TicketDocumentsData>>(Preferences.Get("ticket_docs", "[]"))[0].data);
+                List<TicketDocuments> _datalist = new List<TicketDocuments>(JsonConvert.DeserializeObject<List<TicketDocumentsData>>(Preferences.Get("ticket_docs_" + _tid, "[]"))[0].data);
                 this.lv_ticket_docs.ItemsSource = _datalist;
 
                 if (_datalist.Count == 0)
@@ -66,8 +66,8 @@ namespace ralvoria.Views
         {
             using (UserDialogs.Instance.Loading("Loading...", null, null, true))
             {
-                // On failure the fetch is swallowed and the cached list from a previous load is
-                // shown instead, possibly from a different ticket.
+                // On failure the error is shown and the list saved for this ticket by a previous
+                // load is shown instead.
                 await RefreshTicketProgress();
             }
 

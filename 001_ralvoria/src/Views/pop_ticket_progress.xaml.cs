@@ -39,12 +39,13 @@ namespace ralvoria.Views
                 var result = await _client.GetStringAsync(url);
 
                 // The response is wrapped in brackets so the cache always holds a JSON array;
-                // DisplayProgressInfo reads element 0 of it.
-                Preferences.Set("ticket_progress", "[" + result + "]");
+                // DisplayProgressInfo reads element 0 of it. Each ticket has its own cache.
+                Preferences.Set("ticket_progress_" + _tid, "[" + result + "]");
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Acr.UserDialogs.UserDialogs.Instance.Alert("Error! " + ex.Message, null, null);
             }
         }
 
@@ -54,7 +55,7 @@ namespace ralvoria.Views
             {
                 // With nothing cached the default "[]" gives an empty list, users_[0] throws, and
                 // the catch shows the same no-progress alert.
-                var users_ = JsonConvert.DeserializeObject<List<TicketProgressData>>(Preferences.Get("ticket_progress", "[]"));
+                var users_ = JsonConvert.DeserializeObject<List<TicketProgressData>>(Preferences.Get("ticket_progress_" + _tid, "[]"));
 
                 var _list = new List<TicketProgress>(users_[0].data);
                 lv_salary_summary.ItemsSource = _list;
@@ -80,7 +81,7 @@ namespace ralvoria.Views
             }
 
             // Runs after the loading dialog is disposed, so a failed fetch falls back to whatever
-            // ticket_progress holds from an earlier ticket.
+            // was saved for this ticket earlier.
             DisplayProgressInfo();
 
             base.OnAppearing();

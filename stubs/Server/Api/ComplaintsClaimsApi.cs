@@ -47,7 +47,7 @@ public static class ComplaintsClaimsApi
             var t = new JObject
             {
                 ["Id"] = r.Store.NextId(), ["CompCategory"] = r.Q("ticket_cat"), ["ComplainantNo"] = r.Q("authorcode"),
-                ["ComplainantName"] = r.Q("author_name"), ["DateCreated"] = Now, ["CompStatus"] = "New", ["EscalationStat"] = "Not Escalated",
+                ["ComplainantName"] = r.Q("author_name"), ["ComplainantEmail"] = r.Q("authoremail"), ["ComplainantPhone"] = r.Q("authorphone"), ["DateCreated"] = Now, ["CompStatus"] = "New", ["EscalationStat"] = "Not Escalated",
                 ["CompText"] = r.Q("ticket_text"), ["CompPriority"] = r.Q("priority"), ["CompSubject"] = r.Q("subject"),
                 ["CompDept"] = m["DeptName"], ["CompOfficerCode"] = m["StaffCode"], ["CompOfficerName"] = m["StaffName"], ["CampusId"] = m["CampusId"]
             };
