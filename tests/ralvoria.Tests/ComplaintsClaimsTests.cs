@@ -246,5 +246,72 @@ namespace ralvoria.Tests
             phone.Tap("Upload");
             Assert.StartsWith("alert Alert:", phone.Dialog);
         }
+
+        [Fact]
+        public void Salary_details_that_fail_to_load_are_not_another_months()
+        {
+            LoginStaff();
+            phone.Open("pop_salary_details", "Deductions", "March", "2025");
+            Assert.Contains("PAYE | 655,000", phone.Screen());
+            phone.Tap("Close");
+            ServerApp.Down = true;
+            phone.Open("pop_salary_details", "Deductions", "April", "2025");
+            Assert.StartsWith("alert : Error!", phone.Dialog);
+            Assert.DoesNotContain("PAYE", phone.Screen());
+        }
+
+        [Fact]
+        public void Claim_and_lecture_pickers_offer_only_the_chosen_periods_classes()
+        {
+            Store.T("teaching_claims").Add(new JObject { ["id"] = 4, ["emp_code"] = "EMP0101", ["acad"] = Store.PrevAcad, ["sem"] = Store.Sem, ["SID"] = "502",
+                ["course_id"] = "BBA2203", ["course_name"] = "BUSINESS STATISTICS", ["prog_name"] = "BACHELOR OF BUSINESS ADMINISTRATION" });
+            LoginStaff();
+            phone.TapRow("Teaching Claims");
+            phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
+            Assert.Contains(Stats, phone.Screen());
+            phone.Tap("Close");
+            phone.Tap("New Claim");
+            Assert.Contains(Stats, phone.Screen());
+            phone.Tap("Close");
+            phone.Pick("txt_year", Store.PrevAcad);
+            phone.Tap("New Claim");
+            Assert.DoesNotContain(Stats, phone.Screen());
+            phone.Tap("Close");
+            ServerApp.Down = true;
+            phone.TapRow("BBA2203 - BUSINESS STATISTICS");
+            Assert.StartsWith("alert : Error!", phone.Dialog);
+            Assert.DoesNotContain(Stats, phone.Screen());
+        }
+
+        [Fact]
+        public void Timetable_reply_that_is_no_list_is_an_error_not_a_crash()
+        {
+            LoginStaff();
+            phone.TapRow("Teaching Claims");
+            Routes.On("DataFinder.aspx", "personaltimetable", r => "<html><body>Service Unavailable</body></html>");
+            try
+            {
+                phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
+                Assert.StartsWith("alert : Error!", phone.Dialog);
+            }
+            finally { ComplaintsClaimsApi.Map(); }
+            phone.Answer("OK");
+            phone.Tap("Close");
+            phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
+            Assert.Contains(Stats, phone.Screen());
+        }
+
+        [Fact]
+        public void No_internet_notice_closed_with_back_shows_again()
+        {
+            LoginStaff();
+            phone.Online = false;
+            phone.TapRow("Teaching Claims");
+            Assert.IsType<pop_nointernet>(phone.Page);
+            phone.Back();
+            phone.Back();
+            phone.TapRow("Teaching Claims");
+            Assert.IsType<pop_nointernet>(phone.Page);
+        }
     }
 }

@@ -86,15 +86,15 @@ namespace ralvoria.Views
                     if (x_data.Count > 0)
                     {
 
-                        // The cache is overwritten only when the server returns at least one
-                        // class, so an empty reply never wipes the previously saved timetable.
-                        Preferences.Set("personaltimetable", x_respone);
+                        // The cache of this period is overwritten only when the server returns
+                        // at least one class, so an empty reply never wipes its saved timetable.
+                        Preferences.Set("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, x_respone);
 
                     }
                     else
                     {
                         // Cleared here, but the cache read below still repopulates the picker from
-                        // older saved data.
+                        // older saved data of this period.
                         txtclass.ItemsSource = null;
 
                     }
@@ -124,8 +124,8 @@ namespace ralvoria.Views
 
 
             // Reads the cache even after a failed or offline fetch, so the picker falls back to
-            // the last saved timetable; the "[]" default gives an empty list on first run.
-            List<TimetableModel> x_data1 = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable", "[]")));
+            // the last saved timetable of this period; the "[]" default gives an empty list on first run.
+            List<TimetableModel> x_data1 = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, "[]")));
 
             data = new List<TimetableModel>();
 

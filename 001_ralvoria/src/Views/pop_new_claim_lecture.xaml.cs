@@ -53,11 +53,12 @@ namespace ralvoria.Views
 
                     var _result = await _client.GetStringAsync(Url);
 
-                    // The timetable is cached in preferences so the picker below can still be
-                    // filled from the last download when offline or when the request fails.
-                    Preferences.Set("personaltimetable", _result);
+                    // The timetable is cached in preferences, once it parses, per period so the
+                    // picker below can still be filled from the last download of this period when
+                    // offline or when the request fails.
                     List<TimetableModel> tcoures = new List<TimetableModel>(
-                        JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable", "[]")));
+                        JsonConvert.DeserializeObject<List<TimetableModel>>(_result));
+                    Preferences.Set("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, _result);
                 }
                 catch (Exception ex)
                 {
@@ -70,10 +71,10 @@ namespace ralvoria.Views
                 await Navigation.PushPopupAsync(new pop_nointernet());
             }
 
-            // Runs on every path, so an error or no connection still shows whatever timetable was
-            // cached before; "[]" yields an empty list when nothing was ever stored.
+            // Runs on every path, so an error or no connection still shows whatever timetable of
+            // this period was cached before; "[]" yields an empty list when nothing was ever stored.
             List<TimetableModel> courses = new List<TimetableModel>(
-                       JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable", "[]")));
+                       JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, "[]")));
 
             List<TimetableModel> stu_courses = new List<TimetableModel>();
 

@@ -12,7 +12,7 @@ namespace ralvoria.Views
         public pop_nointernet()
         {
             // Marks the popup as shown while it exists; the value is overwritten with "-" when the
-            // picture is tapped.
+            // popup closes, however it is closed.
             Xamarin.Essentials.Preferences.Set("internet", "xxx");
             InitializeComponent();
         }
@@ -22,6 +22,13 @@ namespace ralvoria.Views
             // Clear the mark before popping, so it's already reset once the popup has closed.
             Xamarin.Essentials.Preferences.Set("internet", "-");
             await Navigation.PopPopupAsync();
+        }
+
+        protected override void OnDisappearing()
+        {
+            // Closed with the back button or a tap on the background too: clear the mark.
+            Xamarin.Essentials.Preferences.Set("internet", "-");
+            base.OnDisappearing();
         }
     }
 }

@@ -54,14 +54,15 @@ namespace ralvoria.Views
                 }
                 var myContent = await _client.GetStringAsync(pURL);
                 // The response is passed to DisplaySalaryInfo through the "SalaryDetails"
-                // preference. If the request fails, this line is skipped, so the list shows
-                // whatever was saved by the last successful load, which may be for another month
-                // or category.
-                Preferences.Set("SalaryDetails", myContent);
+                // preference of this category, month and year. If the request fails, this line is
+                // skipped and the error shown, so the list shows what the last successful load of
+                // the same details saved.
+                Preferences.Set("SalaryDetails" + _Category + _month + _year, myContent);
                 return;
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.Alert("Error! " + ex.Message, null, null);
                 return;
             }
         }
@@ -75,12 +76,12 @@ namespace ralvoria.Views
                 // wrapping a data list, while the campus service returns a bare array.
                 if (Preferences.Get("campus", "-") == "Main Campus" && int.Parse(_year) == 2024 && _Category.ToUpper() == "DEDUCTIONS")
                 {
-                    PayrollDeductionData jsonArray = JsonConvert.DeserializeObject<PayrollDeductionData>(Preferences.Get("SalaryDetails", "[]"));
+                    PayrollDeductionData jsonArray = JsonConvert.DeserializeObject<PayrollDeductionData>(Preferences.Get("SalaryDetails" + _Category + _month + _year, "[]"));
                     lv_salary_summary.ItemsSource = jsonArray.data;
                 }
                 else if (Preferences.Get("campus", "-") == "Main Campus" && int.Parse(_year) == 2024 && _Category.ToUpper() == "ALLOWANCES")
                 {
-                    PayrollAllowanceData jsonArray = JsonConvert.DeserializeObject<PayrollAllowanceData>(Preferences.Get("SalaryDetails", "[]"));
+                    PayrollAllowanceData jsonArray = JsonConvert.DeserializeObject<PayrollAllowanceData>(Preferences.Get("SalaryDetails" + _Category + _month + _year, "[]"));
                     lv_salary_summary.ItemsSource = jsonArray.data;
                 }
                 else
@@ -88,7 +89,7 @@ namespace ralvoria.Views
                     // When nothing is stored yet, the "[]" default gives an empty list. The same
                     // default in the two branches above fails to deserialize and ends in the
                     // catch.
-                    List<SalaryDetailsModel> jsonArray = new List<SalaryDetailsModel>(JsonConvert.DeserializeObject<List<SalaryDetailsModel>>(Preferences.Get("SalaryDetails", "[]")));
+                    List<SalaryDetailsModel> jsonArray = new List<SalaryDetailsModel>(JsonConvert.DeserializeObject<List<SalaryDetailsModel>>(Preferences.Get("SalaryDetails" + _Category + _month + _year, "[]")));
                     lv_salary_summary.ItemsSource = jsonArray;
                 }
 
