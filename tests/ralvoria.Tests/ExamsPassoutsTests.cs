@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using ralvoria.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -92,9 +93,34 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Attendance_keeps_a_student_whose_number_is_part_of_an_earlier_ones()
+        {
+            var amina = Store.T("users").Single(u => (string)u["user_no"] == "2301103045");
+            var card = Store.T("exam_cards").Single(c => (int)c["regid"] == 11);
+            Store.T("users").Add(new JObject(amina.Properties()) { ["user_no"] = "230110304", ["names"] = "NAMONO SARAH" });
+            Store.T("exam_cards").Add(new JObject(card.Properties()) { ["regid"] = 14, ["stud_reg_no"] = "230110304" });
+            LoginStaff();
+            phone.Open("ExamCardVerificationHome");
+            phone.Pick("txt_faculty", "FACULTY OF MANAGEMENT STUDIES");
+            phone.Tap("UPDATE CARD DATA");
+            Sees("2 Candidates Found");
+            phone.TapRow("BBA2203 - BUSINESS STATISTICS");
+            phone.Scan("11");
+            phone.Tap("RECORD ATTENDANCE");
+            phone.Answer("OK");
+            phone.Tap("CLOSE");
+            phone.Scan("14");
+            phone.Tap("RECORD ATTENDANCE");
+            Sees("{\"regno\":\"2301103045\",\"scriptno\":\"-\"},{\"regno\":\"230110304\",\"scriptno\":\"-\"}");
+        }
+
+        [Fact]
         public void Unknown_card_and_a_period_without_cards_show_errors()
         {
             OpenScannerForBusinessStatistics();
+            phone.Scan("CARD 11");
+            Sees("Error! No Matching Card Found");
+            phone.Tap("CLOSE");
             phone.Scan("99");
             Sees("Error! No Matching Card Found");
             phone.Tap("CLOSE");

@@ -34,8 +34,8 @@ namespace ralvoria.Views
                     // "YES" blocks further popups for every later scan.
                     if (Preferences.Get("pop_details", "-") == "-")
                     {
-                        // int.Parse throws on non-numeric card text.
-                        Navigation.PushPopupAsync(new pop_exam_card_details(int.Parse(lblresult.Text)));
+                        // Card text that is not a number matches no card (-1), so the popup says so.
+                        Navigation.PushPopupAsync(new pop_exam_card_details(int.TryParse(lblresult.Text, out int cardno) ? cardno : -1));
                         Preferences.Set("pop_details", "YES");
                     }
                 });
@@ -69,7 +69,7 @@ namespace ralvoria.Views
                 {
                     string WebAddress = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
 
-                    string Request = WebAddress + $"DataFinder.aspx?dataFormat=RecordExamAttendance&acad={Preferences.Get("acadyear", "-")}&sem={Preferences.Get("semester", "0")}&invig_code={Preferences.Get("userno", "-")}&invig_name={Preferences.Get("username", "-")}&room_no={Preferences.Get("cur_room", "-")}&SID={Preferences.Get("SID", "0")}&deviceid={Preferences.Get("phone_id", "-")}&device_type={DeviceInfo.Name}&prog={Preferences.Get("prog", "-")}";
+                    string Request = WebAddress + $"DataFinder.aspx?dataFormat=RecordExamAttendance&acad={Preferences.Get("acadyear", "-")}&sem={Preferences.Get("semester", "0")}&invig_code={Preferences.Get("userno", "-")}&invig_name={Uri.EscapeDataString(Preferences.Get("username", "-"))}&room_no={Uri.EscapeDataString(Preferences.Get("cur_room", "-"))}&SID={Preferences.Get("SID", "0")}&deviceid={Preferences.Get("phone_id", "-")}&device_type={Uri.EscapeDataString(DeviceInfo.Name ?? "")}&prog={Uri.EscapeDataString(Preferences.Get("prog", "-"))}";
 
 
                     var httpClient = new HttpClient();

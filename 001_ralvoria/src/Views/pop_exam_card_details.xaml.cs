@@ -116,10 +116,9 @@ namespace ralvoria.Views
                    }
                    else
                    {
-                       // This is a substring test on the whole stored text, so a regno found
-                       // anywhere in it, even inside a longer one, skips the append. Each student
-                       // is therefore added at most once.
-                       if(!Preferences.Get("stud_list", "-").Contains(txt_regno.Text))
+                       // The quoted regno entry is looked for, so a regno inside a longer one does
+                       // not skip the append. Each student is therefore added at most once.
+                       if(!Preferences.Get("stud_list", "-").Contains("\"regno\":\"" + txt_regno.Text + "\""))
                        {
                             Preferences.Set("stud_list", Preferences.Get("stud_list", "") + ",{\"regno\":\"" + txt_regno.Text + "\",\"scriptno\":\"" + txt_script_no.Text + "\"}");
                        }
@@ -164,10 +163,10 @@ namespace ralvoria.Views
                     // two in step when adding a field.
                     string request = local_address + String.Format("DataFinder.aspx?dataFormat=RecordExamAttendance&regno={0}&acad={1}&sem={2}&invig_code={3}&invig_name={4}&room_no={5}&script_no={6}&SID={7}&deviceid={8}&device_type={9}&prog={10}",
                         txt_regno.Text, acadyear, semester, Preferences.Get("userno", "-"),
-                        Preferences.Get("username", "-"),
-                        txt_room_no.Text, txt_script_no.Text, ssid,
-                        Preferences.Get("phone_id", "-"), DeviceInfo.Name,
-                   Preferences.Get("prog", "-"));
+                        Uri.EscapeDataString(Preferences.Get("username", "-")),
+                        Uri.EscapeDataString(txt_room_no.Text ?? ""), Uri.EscapeDataString(txt_script_no.Text ?? ""), ssid,
+                        Preferences.Get("phone_id", "-"), Uri.EscapeDataString(DeviceInfo.Name ?? ""),
+                   Uri.EscapeDataString(Preferences.Get("prog", "-")));
 
                     var attendanceRecord = await httpClient.GetStringAsync(request);
                     UserDialogs.Instance.Alert(attendanceRecord);
