@@ -35,9 +35,8 @@ namespace ralvoria.Model
             get
             {
                 string accname = Xamarin.Essentials.Preferences.Get("campus", "Main Campus");
-                // Only "-" picks the student path. A number with just "/" is labelled
-                // "Registration No" but gets the staff path.
-                if (my_number.Contains("-"))
+                // A "-" or "/" picks the student path, as it labels a registration number.
+                if (my_number.Contains("-") || my_number.Contains("/"))
                 {
                     return Libraries.MobileConfig.GetPhotoAddress(accname) + my_number + "_photo.jpg";
                 }

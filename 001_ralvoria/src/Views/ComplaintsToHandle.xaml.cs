@@ -104,6 +104,7 @@ namespace ralvoria.Views
 			catch (Exception ex)
 			{
 				UserDialogs.Instance.Alert("Error! " + ex.Message, null, null);
+				this.lv_mytickets.IsRefreshing = false;
 			}
 		}
 

@@ -72,6 +72,7 @@ namespace ralvoria.Views
                     
                     DisplayPassoutList();
                 }
+                catch (HttpRequestException ex) { UserDialogs.Instance.Alert("Error! " + ex.Message); }
                 catch (Exception) { }
             }
             else

@@ -72,6 +72,10 @@ namespace ralvoria.Views
                         await DisplayAlert("Error! ", "No Passouts Found", "OK");
 
                 }
+                catch (HttpRequestException ex)
+                {
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
+                }
                 catch (Exception)
                 {
 
