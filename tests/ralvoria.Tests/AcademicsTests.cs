@@ -1,6 +1,7 @@
 using System.Linq;
 using ralvoria.Views;
 using Server;
+using Xamarin.Forms;
 using Xunit;
 
 namespace ralvoria.Tests
@@ -219,6 +220,49 @@ namespace ralvoria.Tests
             phone.Answer("OK");
             Assert.Empty(phone.Toasts);
             Assert.Null(Marks("2301103045")["cw_saved"]);
+        }
+
+        [Fact]
+        public void A_blank_or_non_numeric_mark_is_refused()
+        {
+            LoginStaff();
+            OpenResultsCentre();
+            phone.TapRow("NAKATO AMINA");
+            phone.Type("txtAss1", "");
+            phone.Tap("Save Changes");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            phone.Tap("Close");
+            phone.Tap("Exams");
+            phone.TapRow("NAKATO AMINA");
+            phone.Type("txtAss2", "four");
+            phone.Tap("Save Changes");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.Empty(phone.Toasts);
+            Assert.Null(Marks("2301103045")["cw_saved"]);
+            Assert.Null(Marks("2301103045")["ex_saved"]);
+        }
+
+        [Fact]
+        public void Marks_not_saved_when_the_server_is_unreachable_show_an_error()
+        {
+            LoginStaff();
+            OpenResultsCentre();
+            phone.TapRow("NAKATO AMINA");
+            ServerApp.Down = true;
+            phone.Tap("Save Changes");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            ServerApp.Down = false;
+            phone.Tap("Close");
+            phone.Tap("Exams");
+            phone.TapRow("NAKATO AMINA");
+            ServerApp.Down = true;
+            phone.Tap("Save Changes");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.Empty(phone.Toasts);
         }
 
         [Fact]

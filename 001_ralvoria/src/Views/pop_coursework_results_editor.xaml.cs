@@ -38,11 +38,18 @@ namespace ralvoria.Views
         {
             
             // The loading dialog is disposed when the using block ends, after the save awaits and
-            // also if it throws.
+            // also if it throws; a mark that doesn't parse or a failed request shows an error.
             using (UserDialogs.Instance.Loading("Saving Changes...")) 
             {
                 //Update coursework marks
-                await SaveCourseworkUpdates();
+                try
+                {
+                    await SaveCourseworkUpdates();
+                }
+                catch (Exception ex)
+                {
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
+                }
             }
         }
         private void CloseForm(object sender, EventArgs e)
@@ -88,8 +95,8 @@ namespace ralvoria.Views
             double Max_Q3 = double.Parse(Xamarin.Essentials.Preferences.Get("cw_max_3", 0).ToString());
             double Max_Q4 = double.Parse(Xamarin.Essentials.Preferences.Get("cw_max_4", 0).ToString());
             double Max_Q5 = double.Parse(Xamarin.Essentials.Preferences.Get("cw_max_5", 0).ToString());
-            // double.Parse throws on an empty or non-numeric entry, and nothing here catches it.
-            // That includes a mark box left blank.
+            // double.Parse throws on an empty or non-numeric entry (a mark box left blank too);
+            // SaveChanges shows it as an error.
             double cw1 = double.Parse(txtAss1.Text);
             double cw2 = double.Parse(txtAss2.Text);
             double cw3 = double.Parse(txtAss3.Text);

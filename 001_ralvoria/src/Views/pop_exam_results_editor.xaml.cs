@@ -53,10 +53,18 @@ namespace ralvoria.Views
 
         private async void onSaveChangesTapped(object sender, EventArgs e)
         {
-            // The loading dialog closes when SaveExamUpdates finishes or throws.
+            // The loading dialog closes when SaveExamUpdates finishes or throws; a mark that doesn't
+            // parse or a failed request shows an error.
             using (UserDialogs.Instance.Loading("Saving Changes...")) // Show Progress Dialog
             {
-                await SaveExamUpdates();
+                try
+                {
+                    await SaveExamUpdates();
+                }
+                catch (Exception ex)
+                {
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
+                }
             }
         }
         private void CloseForm(object sender, EventArgs e)
@@ -115,7 +123,7 @@ namespace ralvoria.Views
 
 
             // double.Parse throws on an empty or non-numeric entry, and that exception reaches the
-            // caller of SaveExamUpdates. Negative marks are not rejected.
+            // caller of SaveExamUpdates, which shows it. Negative marks are not rejected.
             double q1 = double.Parse(txtAss1.Text);
             double q2 = double.Parse(txtAss2.Text);
             double q3 = double.Parse(txtAss3.Text);
