@@ -74,6 +74,17 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Exam_timetable_keeps_five_years_after_the_user_returns_to_it()
+        {
+            Yusuf();
+            phone.Open("ExamTimetables");
+            phone.Open("Page1");
+            phone.Back();
+            Assert.IsType<ExamTimetables>(phone.Page);
+            Assert.Equal(5, phone.Page.FindByName<Picker>("txt_year").Items.Count);
+        }
+
+        [Fact]
         public void Tests_timetable_lists_the_invigilators_tests_for_the_chosen_year()
         {
             LoginStaff();

@@ -29,12 +29,14 @@ namespace ralvoria.Views
                 {
                     int start_year = DateTime.Today.Year;
                     // The academic year starts in July, so in March 2024 the first entry is
-                    // 2023/2024. The list then runs back to 2019/2020.
+                    // 2023/2024. The list then runs back to 2019/2020. It is filled on the first
+                    // appearance only.
                     if (DateTime.Today.Month < 7)
                         start_year--;
 
-                    for (int i = 0; i < 5; i++)
-                        txt_year.Items.Add(string.Format("{0}/{1}", start_year - i, (start_year - i + 1).ToString()));
+                    if (txt_year.Items.Count == 0)
+                        for (int i = 0; i < 5; i++)
+                            txt_year.Items.Add(string.Format("{0}/{1}", start_year - i, (start_year - i + 1).ToString()));
 
                     txt_system.Title = "Study System";
                     txt_semester.Title = "Sem|Quarter";
@@ -48,7 +50,10 @@ namespace ralvoria.Views
                                 + MobileConfig.DefaultSemester(txt_system.SelectedItem.ToString(), Preferences.Get("campus", "-"));
                     await RefreshTimetables(GetSemester());
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("Error!", "System Error! " + ex.Message, "OK");
+                }
             }
             base.OnAppearing();
         }
@@ -145,15 +150,15 @@ namespace ralvoria.Views
 
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Search(GetSemester());
+            Search(GetSemester(), e.NewTextValue ?? "");
         }
 
-        private void Search(string semester)
+        private void Search(string semester, string searchText)
         {
             try
             {
                 List<ExamTimetableModel> newList = new List<ExamTimetableModel>(JsonConvert.DeserializeObject<List<ExamTimetableModel>>(Preferences.Get("myexamtimetabledata", "[]")));
-                lv_timetable.ItemsSource = newList;
+                lv_timetable.ItemsSource = newList.FindAll(t => t.sems == semester && t.course_info.ToUpper().Contains(searchText.ToUpper()));
             }
             catch (Exception)
             {

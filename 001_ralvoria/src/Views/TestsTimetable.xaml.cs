@@ -122,17 +122,18 @@ namespace ralvoria.Views
 
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Search(GetSemester());
+            Search(GetSemester(), e.NewTextValue ?? "");
         }
         /// <summary>
-        /// Rebinds the list from the cached schedule JSON without a download.
+        /// Rebinds the list from the cached schedule JSON without a download, keeping the
+        /// semester's tests whose course matches the search text.
         /// </summary>
-        void Search(string semester)
+        void Search(string semester, string searchText)
         {
             try
             {
                 List<ExamTimetableModel> dataList = new List<ExamTimetableModel>(JsonConvert.DeserializeObject<List<ExamTimetableModel>>(Preferences.Get("myteststimetabledata", "[]")));
-                lv_timetable.ItemsSource = dataList;
+                lv_timetable.ItemsSource = dataList.FindAll(t => t.sems == semester && t.course_info.ToUpper().Contains(searchText.ToUpper()));
             }
             catch (Exception)
             {
