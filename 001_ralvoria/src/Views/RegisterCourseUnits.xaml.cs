@@ -161,18 +161,19 @@ namespace ralvoria.Views
             // Refreshes first so the check below uses the current cache rather than a list saved
             // earlier.
             await RefreshRegisteredCourses();
-            List<RegistrationCourseModel> myList = new List<RegistrationCourseModel>(JsonConvert.DeserializeObject<List<RegistrationCourseModel>>(Preferences.Get("mycourseslist", "[]")));
-            // For an empty list, character seven of "userno" is parsed as a digit; a value shorter
-            // than seven characters or a non-digit there throws, and this handler has no catch
-            // around it. Only values of 3 or less are blocked from faculty registration with no
-            // units.
-            if ((myList.Count == 0) && Int32.Parse(Preferences.Get("userno","-").Substring(6, 1)) <= 3)
-            {
-                UserDialogs.Instance.Alert("Error! Please Add Course Units first!", "NORNETOR Mobile", "OK");
-                return;
-            }
             try
             {
+                // A cached reply that is not a JSON list makes this parse throw; the catch below
+                // shows it.
+                List<RegistrationCourseModel> myList = new List<RegistrationCourseModel>(JsonConvert.DeserializeObject<List<RegistrationCourseModel>>(Preferences.Get("mycourseslist", "[]")));
+                // For an empty list, character seven of "userno" is parsed as a digit; a value
+                // shorter than seven characters or a non-digit there throws into the catch below.
+                // Only values of 3 or less are blocked from faculty registration with no units.
+                if ((myList.Count == 0) && Int32.Parse(Preferences.Get("userno","-").Substring(6, 1)) <= 3)
+                {
+                    UserDialogs.Instance.Alert("Error! Please Add Course Units first!", "NORNETOR Mobile", "OK");
+                    return;
+                }
                 await Navigation.PushAsync(new FacultyRegistration(acadyear, semester, _cyear));
             }
             catch (Exception ex)
