@@ -151,6 +151,10 @@ namespace ralvoria.Tests
             LoginStaff();
             OpenClass("DATA STRUCTURES");
             phone.TapRow("Results Centre");
+            phone.Type("txtOTPCode", "-");      // no code requested yet
+            phone.Tap("Confirm Code");
+            Assert.Contains("Access Denied. Invalid OTP Code", phone.Dialog);
+            phone.Answer("OK");
             phone.Tap("Request OTP Code");
             Assert.Contains("OTP Code Sent to [ 07524004.... ]", phone.Toasts);
             Assert.Equal("0752400404", (string)Store.T("outbox").Last()["to"]);

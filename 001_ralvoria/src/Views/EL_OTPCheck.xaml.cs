@@ -71,7 +71,8 @@ namespace ralvoria.Views
 
         private async void cmdCheckCode_Clicked(object sender, EventArgs e)
         {
-            if (Preferences.Get("OTP", "-") == txtOTPCode.Text)
+            // "-" is the stored default before any code was requested; it never grants access.
+            if (Preferences.Get("OTP", "-") != "-" && Preferences.Get("OTP", "-") == txtOTPCode.Text)
             {
                 string otp;
                 otp = NewOtp();
