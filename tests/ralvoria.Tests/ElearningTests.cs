@@ -298,6 +298,61 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Evaluation_list_refresh_stops_when_the_download_fails_or_the_phone_is_offline()
+        {
+            LoginStudent();
+            phone.TapRow("Lecturer Evaluation");
+            var list = phone.Page.FindByName<ListView>("lv_timetable");
+            ServerApp.Down = true;
+            phone.Refresh();
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.False(list.IsRefreshing);
+            phone.Online = false;
+            phone.Refresh();
+            Assert.IsType<pop_nointernet>(phone.Page);
+            Assert.False(list.IsRefreshing);
+        }
+
+        [Fact]
+        public void Evaluation_of_a_course_never_shows_or_sends_another_courses_scores()
+        {
+            LoginStudent();
+            phone.TapRow("Lecturer Evaluation");
+            phone.TapRow("BBA2203 - BUSINESS STATISTICS");
+            phone.TapRow("course outline");
+            phone.Answer("5 - \U0001F970 Excellent");
+            phone.Answer("OK");
+            phone.Back();
+            ServerApp.Down = true;
+            phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.DoesNotContain("course outline", phone.Screen());
+            ServerApp.Down = false;
+            phone.Back();
+            phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
+            Assert.DoesNotContain("Current Score: 5", phone.Screen());
+            phone.Type("txt_comments", "Good pace.");
+            phone.Tap("Submit Evaluation");
+            phone.Answer("OK");
+            Assert.DoesNotContain(Store.T("eval_scores"), s => (string)s["course_id"] == "BBA2203");
+        }
+
+        [Fact]
+        public void An_evaluation_that_could_not_be_sent_is_not_reported_as_submitted()
+        {
+            LoginStudent();
+            phone.TapRow("Lecturer Evaluation");
+            phone.TapRow("BBA2203 - BUSINESS STATISTICS");
+            phone.Type("txt_comments", "Clear explanations.");
+            ServerApp.Down = true;
+            phone.Tap("Submit Evaluation");
+            Assert.Contains("Error!", phone.Dialog);
+            Assert.DoesNotContain("Evaluation Results Submitted", string.Join("\n", phone.Alerts));
+        }
+
+        [Fact]
         public void Without_connection_the_pages_show_the_no_internet_popup()
         {
             LoginStudent();

@@ -74,6 +74,8 @@ namespace ralvoria.Views
             {
                 lv_timetable.ItemsSource = null;
             }
+            // Offline or after a failed download the spinner is cleared here too.
+            lv_timetable.IsRefreshing = false;
         }
 
         protected async Task RefreshTimetables(string semester)

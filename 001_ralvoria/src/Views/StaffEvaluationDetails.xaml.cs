@@ -106,13 +106,16 @@ namespace ralvoria.Views
 
         protected async Task RefreshQuestions()
         {
+            // Another course's cached scores are dropped, so they are neither shown nor submitted
+            // for this course when the download below fails or the phone is offline.
+            if (Preferences.Get("curr_csid", "-") != _csid) Preferences.Set("Eval_QuestionsListing", "[]");
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 try
                 {
                     // The cache is tagged with this csid before the download. If the request
-                    // fails, the tag still matches, so the next OnAppearing reuses whatever list
-                    // is already cached instead of retrying.
+                    // fails, the tag matches but the cache holds no other course's list, so the
+                    // next OnAppearing (empty cache) downloads again.
                     Preferences.Set("curr_csid", this._csid);
 
 
@@ -203,10 +206,11 @@ namespace ralvoria.Views
 
 
                 // One request is sent per question, one after another. A failure shows an alert
-                // and the loop goes on, so the success alert appears even if some posts failed.
+                // and ends the submission, so the success alert appears only if every post went
+                // through.
                 foreach (var item in items)
                 {
-                    await PostResults(item.QnID, item.RegNo, item.course_id, item.Semester, item.Acad_year, item.Score);
+                    if (!await PostResults(item.QnID, item.RegNo, item.course_id, item.Semester, item.Acad_year, item.Score)) return;
 
                 }
 
@@ -216,7 +220,7 @@ namespace ralvoria.Views
 
         }
 
-        private async Task PostResults(string QnID, string RegNo, string course_id, string Semester, string Acad_year, int Score)
+        private async Task<bool> PostResults(string QnID, string RegNo, string course_id, string Semester, string Acad_year, int Score)
         {
             string webaddress = "";
             try
@@ -231,12 +235,14 @@ namespace ralvoria.Views
                 webaddress += string.Format("&QnID={0}&RegNo={1}&course_id={2}&Semester={3}&Acad_year={4}&Score={5}", QnID, RegNo, course_id, Semester, Acad_year, Score);
 
                 string s = await _client.GetStringAsync(webaddress);
+                return true;
             }
             catch (Exception ex)
             {
                 // The full URL, including the comment and registration number, is shown to the
                 // user on failure.
                 UserDialogs.Instance.Alert("Error! [" + ex.Message + "] at [" + webaddress + "]", null, null);
+                return false;
             }
         }
     }
