@@ -273,6 +273,8 @@ namespace ralvoria.Tests
         {
             LoginStaff();
             phone.Open("StaffCourseContent");
+            Assert.Contains("Semester 1 of (Semester 1 | Semester 2 | Semester 3)", phone.Screen());
+            Assert.Equal(Server.Store.Sem == "1", phone.Screen().Contains("CSC2101"));
             phone.Pick("txt_semester", Sem);
             var screen = phone.Screen();
             Assert.Contains("CSC2101 | DATA STRUCTURES AND ALGORITHMS | By: OKELLO JAMES", screen);

@@ -38,13 +38,14 @@ txt_year.Items.Add(string.Format("{0}/{1}", year - i, ((year - i) + 1).ToString(
 }
 
 txt_year.SelectedIndex = 0;
-txt_semester.SelectedIndex = 0;
 var data = new List<string>();
 data.Add("Semester 1");
 data.Add("Semester 2");
 data.Add("Semester 3");
 
 txt_semester.ItemsSource = data;
+// Selected once the items are there; set earlier, the index would fall back to -1.
+txt_semester.SelectedIndex = 0;
 txt_semester.Title = "Semester";
 txt_year.Title = "Academic Year";
 
