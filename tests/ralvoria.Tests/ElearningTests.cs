@@ -269,6 +269,30 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void A_content_upload_that_fails_shows_an_error()
+        {
+            var doc = Path.Combine(Path.GetTempPath(), "Week 3 slides.pdf");
+            File.WriteAllText(doc, "slides of week 3");
+            LoginStaff();
+            OpenClass("DATA STRUCTURES");
+            phone.TapRow("Digital Content");
+            phone.Tap("cmdAddNew");
+            phone.Type("txtTitle", "Week 3 Slides");
+            phone.Tap("Upload Content");        // no type picked
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            phone.Pick("txt_type", "Document");
+            phone.ChooseFile(doc);
+            phone.Tap("Select File");
+            ServerApp.Down = true;
+            phone.Tap("Upload Content");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.DoesNotContain(phone.Toasts, t => t.Contains("Uploaded"));
+            Assert.Single(Store.T("content"));
+        }
+
+        [Fact]
         public void Staff_course_content_lists_the_lecturers_courses_and_opens_their_content()
         {
             LoginStaff();

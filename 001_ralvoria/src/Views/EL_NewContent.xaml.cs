@@ -157,9 +157,8 @@ namespace ralvoria.Views
         byte[] fileData = null;
         /// <summary>
         /// Sends the picked file as one multipart part named "file" to ContentUpload.aspx, with
-        /// title, link, type and course details in the query string. Any exception is swallowed,
-        /// and a non-success status shows nothing, so the user only sees a toast when the server
-        /// answers with success.
+        /// title, link, type and course details in the query string. The server's answer is shown
+        /// as a toast on success; an exception or a non-success status shows an error alert.
         /// </summary>
         async Task PostFile()
         {
@@ -216,11 +215,16 @@ namespace ralvoria.Views
                             });
 
                         }
+                        else
+                        {
+                            UserDialogs.Instance.Alert("Error!  " + result?.ToString());
+                        }
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                UserDialogs.Instance.Alert("Error!  " + ex.Message);
             }
         }
 
