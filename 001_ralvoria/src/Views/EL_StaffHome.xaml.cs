@@ -36,7 +36,7 @@ namespace ralvoria.Views
             {
                 Preferences.Set("username", null);
                 Preferences.Set("userno", null);
-                Preferences.Set("username", null);
+                Preferences.Set("E_allocations", null);
                 Preferences.Set("photo", null);
                 Preferences.Set("phone", null);
                 Preferences.Set("email", null);
