@@ -151,6 +151,10 @@ namespace ralvoria.Tests
             LoginStaff();
             OpenClass("DATA STRUCTURES");
             phone.TapRow("Results Centre");
+            phone.Type("txtOTPCode", "-");      // no code requested yet
+            phone.Tap("Confirm Code");
+            Assert.Contains("Access Denied. Invalid OTP Code", phone.Dialog);
+            phone.Answer("OK");
             phone.Tap("Request OTP Code");
             Assert.Contains("OTP Code Sent to [ 07524004.... ]", phone.Toasts);
             Assert.Equal("0752400404", (string)Store.T("outbox").Last()["to"]);
@@ -265,10 +269,36 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void A_content_upload_that_fails_shows_an_error()
+        {
+            var doc = Path.Combine(Path.GetTempPath(), "Week 3 slides.pdf");
+            File.WriteAllText(doc, "slides of week 3");
+            LoginStaff();
+            OpenClass("DATA STRUCTURES");
+            phone.TapRow("Digital Content");
+            phone.Tap("cmdAddNew");
+            phone.Type("txtTitle", "Week 3 Slides");
+            phone.Tap("Upload Content");        // no type picked
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            phone.Pick("txt_type", "Document");
+            phone.ChooseFile(doc);
+            phone.Tap("Select File");
+            ServerApp.Down = true;
+            phone.Tap("Upload Content");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.DoesNotContain(phone.Toasts, t => t.Contains("Uploaded"));
+            Assert.Single(Store.T("content"));
+        }
+
+        [Fact]
         public void Staff_course_content_lists_the_lecturers_courses_and_opens_their_content()
         {
             LoginStaff();
             phone.Open("StaffCourseContent");
+            Assert.Contains("Semester 1 of (Semester 1 | Semester 2 | Semester 3)", phone.Screen());
+            Assert.Equal(Server.Store.Sem == "1", phone.Screen().Contains("CSC2101"));
             phone.Pick("txt_semester", Sem);
             var screen = phone.Screen();
             Assert.Contains("CSC2101 | DATA STRUCTURES AND ALGORITHMS | By: OKELLO JAMES", screen);
@@ -291,6 +321,61 @@ namespace ralvoria.Tests
             phone.Tap("Upload Content");
             phone.Back();
             Assert.Contains("Statistics Notes | Content Type: | Document", phone.Screen());
+        }
+
+        [Fact]
+        public void Evaluation_list_refresh_stops_when_the_download_fails_or_the_phone_is_offline()
+        {
+            LoginStudent();
+            phone.TapRow("Lecturer Evaluation");
+            var list = phone.Page.FindByName<ListView>("lv_timetable");
+            ServerApp.Down = true;
+            phone.Refresh();
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.False(list.IsRefreshing);
+            phone.Online = false;
+            phone.Refresh();
+            Assert.IsType<pop_nointernet>(phone.Page);
+            Assert.False(list.IsRefreshing);
+        }
+
+        [Fact]
+        public void Evaluation_of_a_course_never_shows_or_sends_another_courses_scores()
+        {
+            LoginStudent();
+            phone.TapRow("Lecturer Evaluation");
+            phone.TapRow("BBA2203 - BUSINESS STATISTICS");
+            phone.TapRow("course outline");
+            phone.Answer("5 - \U0001F970 Excellent");
+            phone.Answer("OK");
+            phone.Back();
+            ServerApp.Down = true;
+            phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.DoesNotContain("course outline", phone.Screen());
+            ServerApp.Down = false;
+            phone.Back();
+            phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
+            Assert.DoesNotContain("Current Score: 5", phone.Screen());
+            phone.Type("txt_comments", "Good pace.");
+            phone.Tap("Submit Evaluation");
+            phone.Answer("OK");
+            Assert.DoesNotContain(Store.T("eval_scores"), s => (string)s["course_id"] == "BBA2203");
+        }
+
+        [Fact]
+        public void An_evaluation_that_could_not_be_sent_is_not_reported_as_submitted()
+        {
+            LoginStudent();
+            phone.TapRow("Lecturer Evaluation");
+            phone.TapRow("BBA2203 - BUSINESS STATISTICS");
+            phone.Type("txt_comments", "Clear explanations.");
+            ServerApp.Down = true;
+            phone.Tap("Submit Evaluation");
+            Assert.Contains("Error!", phone.Dialog);
+            Assert.DoesNotContain("Evaluation Results Submitted", string.Join("\n", phone.Alerts));
         }
 
         [Fact]
