@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -6,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using ralvoria.Views;
 using Server;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
 
 namespace ralvoria.Tests
@@ -290,6 +292,55 @@ namespace ralvoria.Tests
             Act("Test 1 answers", "Delete Document");
             Assert.Contains("Deletion is denied. View Only Allowed", phone.Toasts);
             Assert.NotNull(Row("submissions", s => (int)s["id"] == 1007));
+        }
+
+        [Fact]
+        public void An_edit_that_failed_to_save_is_saved_as_the_same_task_or_test_on_retry()
+        {
+            foreach (var (page, row, edit, table, id) in new[] { ("EL_CourseWork", Bst, "Edit Task", "coursework", 1002), ("EL_TestList", Test1, "Edit Test", "tests", 1004) })
+            {
+                Enter(page);
+                var count = Store.T(table).Count;
+                Act(row, edit);
+                phone.Type("txtTitle", "Rewritten question.");
+                ServerApp.Down = true;
+                phone.Tap("Submit Question");
+                phone.Answer("Yes");
+                Assert.Contains("Error!", phone.Dialog);
+                phone.Answer("OK");
+                ServerApp.Down = false;
+                Submit("Submit Question", "Saved Successfully.");
+                Assert.Equal("Rewritten question.", (string)Row(table, t => (int)t["id"] == id)["task_text"]);
+                Assert.Equal(count, Store.T(table).Count);
+            }
+        }
+
+        [Fact]
+        public void Deadlines_are_saved_and_kept_on_edit_whatever_the_phone_culture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                Enter("EL_CourseWork");
+                phone.Tap("cmdAddNew");
+                phone.Type("txtTitle", "Implement a queue.");
+                var due = new DateTime(DateTime.Today.Year + 1, 2, 5);
+                phone.PickDate("txtDeadline", due);
+                Submit("Submit Question", "Coursework Task Saved Successfully.");
+                var task = Row("coursework", w => (string)w["task_text"] == "Implement a queue.");
+                Assert.Equal(due.ToString("s"), (string)task["deadline"]);
+                phone.Tap("Close");
+                Act("Implement a queue.", "Edit Task");
+                Submit("Submit Question", "Coursework Task Saved Successfully.");
+                Assert.Equal(due.ToString("s"), (string)task["deadline"]);
+
+                Enter("EL_TestList");
+                Act(Test1, "Edit Test");
+                Submit("Submit Question", "Test Saved Successfully.");
+                Assert.Equal("2026-10-20T17:00:00", (string)Row("tests", t => (int)t["id"] == 1004)["end_time"]);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

@@ -18,8 +18,9 @@ namespace ralvoria.Views
             EL_Headers EL = new EL_Headers();
             lbl_headerText.Text = EL.class_header ?? "";
             txtTitle.Text = Xamarin.Essentials.Preferences.Get("cw_text", "");
-            // With no saved "cw_date", today's date is stored text that DateTime.Parse reads back.
-            txtDeadline.Date = DateTime.Parse(Xamarin.Essentials.Preferences.Get("cw_date", DateTime.Today.ToString()));
+            // "cw_date" is month first (MM-dd-yyyy, as EL_CourseWork stores it), read the same on any
+            // phone culture; with none saved, today's date in that form.
+            txtDeadline.Date = DateTime.Parse(Xamarin.Essentials.Preferences.Get("cw_date", DateTime.Today.ToString("MM-dd-yyyy")), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         async void cmdAddNew_Clicked(object sender, EventArgs e)
@@ -42,10 +43,13 @@ namespace ralvoria.Views
                             else
                             {
                                 await Submit("EditCourseWork");
-                                // Cleared only after the edit path returns, so a later submit on
-                                // this page goes out as new.
-                                Xamarin.Essentials.Preferences.Set("cwid", "0");
-                                Xamarin.Essentials.Preferences.Set("cw_text", "");
+                                // Cleared only once the edit is saved (the button then reads
+                                // "Close"), so a retry after a failed save is still this edit.
+                                if (cmdAddNew.Text == "Close")
+                                {
+                                    Xamarin.Essentials.Preferences.Set("cwid", "0");
+                                    Xamarin.Essentials.Preferences.Set("cw_text", "");
+                                }
                             }
                         }
                     }
@@ -76,8 +80,9 @@ namespace ralvoria.Views
                 {
                     string LinkURL = MobileConfig.GetWebAddress(Xamarin.Essentials.Preferences.Get("campus", "-"));
                     // Placeholders are out of order: {3} is the operation and {4} the task id,
-                    // read from "cwid" at send time; "0" marks a new task.
-                    LinkURL = LinkURL + string.Format("staff_api.aspx?data={3}&cid={0}&question={1}&deadline={2}&id={4}", Xamarin.Essentials.Preferences.Get("cid", "0"), Uri.EscapeDataString(txtTitle.Text ?? ""), txtDeadline.Date, op, Xamarin.Essentials.Preferences.Get("cwid", "0"));
+                    // read from "cwid" at send time; "0" marks a new task. The deadline goes as
+                    // "MM-dd-yyyy", as for tests.
+                    LinkURL = LinkURL + string.Format("staff_api.aspx?data={3}&cid={0}&question={1}&deadline={2}&id={4}", Xamarin.Essentials.Preferences.Get("cid", "0"), Uri.EscapeDataString(txtTitle.Text ?? ""), txtDeadline.Date.ToString("MM-dd-yyyy"), op, Xamarin.Essentials.Preferences.Get("cwid", "0"));
                     string response = await _client.GetStringAsync(LinkURL);
                     Xamarin.Essentials.Preferences.Set("course_work_json", response);
                     await DisplayAlert("NORNETOR Mobile", response, "OK");

@@ -21,7 +21,9 @@ namespace ralvoria.Views
                 lbl_headerText.Text = eL_Headers.class_header ?? "";
 
                 txtTitle.Text = Preferences.Get("cw_text", "Download the test attached and attempt and per the instructions");
-                txtDeadline.Date = DateTime.Parse(Preferences.Get("cw_date", DateTime.Today.ToString()));
+                // "cw_date" is month first (MM-dd-yyyy, as EL_TestList stores it), read the same on
+                // any phone culture.
+                txtDeadline.Date = DateTime.Parse(Preferences.Get("cw_date", DateTime.Today.ToString("MM-dd-yyyy")), System.Globalization.CultureInfo.InvariantCulture);
 
                 string st, et;
                 et = Preferences.Get("e_time", "05:00 PM");
@@ -109,12 +111,16 @@ namespace ralvoria.Views
                                 //edit
                                 await Submit("EditTest");
 
-                                // Resetting the stored edit values happens only on the edit path,
-                                // so the next visit to this page starts as a new test.
-                                Preferences.Set("cwid", "0");
-                                Preferences.Set("cw_text", "");
-                                Preferences.Set("s_time", "");
-                                Preferences.Set("e_time", "");
+                                // Resetting the stored edit values happens only on the edit path
+                                // and only once the edit is saved (the button then reads "Close"),
+                                // so a retry after a failed save is still this edit.
+                                if (this.cmdAddNew.Text == "Close")
+                                {
+                                    Preferences.Set("cwid", "0");
+                                    Preferences.Set("cw_text", "");
+                                    Preferences.Set("s_time", "");
+                                    Preferences.Set("e_time", "");
+                                }
                             }
 
                         }

@@ -69,7 +69,7 @@ public static class CourseworkApi
         });
     }
 
-    // deadline: the device culture's DateTime text (e.g. "03/14/2024 00:00:00" or "3/14/2024 12:00:00 AM").
+    // deadline MM-dd-yyyy, as for tests.
     static object SaveCourseWork(Req r)
     {
         var deadline = DateTime.Parse(r.Q("deadline"), Inv);
