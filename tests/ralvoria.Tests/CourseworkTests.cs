@@ -344,6 +344,47 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Attachments_and_submissions_of_one_task_or_test_are_not_shown_for_another()
+        {
+            AddOpenTest();
+            Store.Add("attachments", new JObject { ["cid"] = 1001, ["docname"] = "1100_sorting_hints.pdf", ["doc_comments"] = "Sorting hints" });
+            Enter("EL_CourseWork");
+            foreach (var (first, second, open, shown) in new[] { (Sorting, Bst, "Manage Attachments", "Sorting hints"), (Sorting, Bst, "View Submissions", "SSEMPALA YUSUF"),
+                (Test1, Test2, "Manage Attachments", "Test 1 question paper"), (Test1, Test2, "View Submissions", "NAKATO AMINA") })
+            {
+                if (first == Test1 && phone.Page is EL_CourseWork) { phone.Back(); phone.TapRow("Class Tests"); }
+                Act(first, open);
+                Assert.Contains(shown, phone.Screen());
+                phone.Back();
+                Act(second, open);
+                Assert.Contains("No Results Found", phone.Dialog);
+                phone.Answer("OK");
+                Assert.Contains("(no rows)", phone.Screen());
+                phone.Back();
+            }
+        }
+
+        [Fact]
+        public void Pulling_a_list_of_attachments_or_submissions_reloads_it_and_stops_refreshing()
+        {
+            Enter("EL_CourseWork");
+            foreach (var (row, open, table, added) in new[] { (Sorting, "Manage Attachments", "attachments", "Sorting hints"), (Sorting, "View Submissions", "submissions", "Late report"),
+                (Test1, "Manage Attachments", "attachments", "Test 1 marking guide"), (Test1, "View Submissions", "submissions", "Late answers") })
+            {
+                if (row == Test1 && phone.Page is EL_CourseWork) { phone.Back(); phone.TapRow("Class Tests"); }
+                phone.TapRow(row);
+                phone.Answer(open);
+                if (phone.Dialog != null) phone.Answer("OK");
+                Store.Add(table, new JObject { ["cid"] = row == Sorting ? 1001 : 1004, ["docname"] = "x.pdf", ["doc_comments"] = added,
+                    ["stud_reg_no"] = Amina, ["stud_name"] = "NAKATO AMINA", ["doc_name"] = "x.pdf", ["date_submitted"] = "2026-10-20T18:00:00" });
+                phone.Refresh();
+                Assert.Contains(added, phone.Screen());
+                Assert.False((phone.Page.FindByName<ListView>("lv_CourseWorkSubmissions") ?? phone.Page.FindByName<ListView>("lv_CourseWorkAttachments")).IsRefreshing);
+                phone.Back();
+            }
+        }
+
+        [Fact]
         public void Without_a_connection_the_no_internet_popup_shows_over_the_cached_list()
         {
             Enter("EL_CourseWork");

@@ -54,8 +54,8 @@ namespace ralvoria.Views
                         string urlString = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("staff_api.aspx?data=CWAttachments&id={0}", Preferences.Get("cwid", "0"));
 
                         var result = await _client.GetStringAsync(urlString);
-                        // The server sends "[]" for no attachments; the cached JSON is then left
-                        // as it was, so the previous list stays on screen.
+                        // The server sends "[]" for no attachments; that is cached too, so another
+                        // coursework's list does not stay on screen.
                         if (result != "[]")
                         {
                             Preferences.Set("cw_attachment_json", result);
@@ -64,6 +64,7 @@ namespace ralvoria.Views
                         }
                         else
                         {
+                            Preferences.Set("cw_attachment_json", result);
                             UserDialogs.Instance.Alert("No Results Found");
                         }
 
@@ -120,6 +121,7 @@ namespace ralvoria.Views
         {
 
             await RefreshResults();
+            lv_CourseWorkAttachments.IsRefreshing = false;
         }
 
 		private async void onChangeStatus(object sender, EventArgs e)

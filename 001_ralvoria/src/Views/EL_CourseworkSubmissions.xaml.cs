@@ -51,21 +51,19 @@ namespace ralvoria.Views
                        
                         string response = await _client.GetStringAsync(address);
 
-                        // An empty array is not written to the cache, so the last non-empty list
-                        // for any coursework id survives under the same key.
+                        // An empty array is written to the cache too: the cache key holds no
+                        // coursework id, so another coursework's list would show here otherwise.
                         if (response != @"[]")
                         {
-                            // The cache key holds no coursework id, so another coursework's list
-                            // can show here until a download replaces it.
                             Preferences.Set("coursework_submission", response);
                             DisplayResults();         
                         }
                         else
                         {
+                            Preferences.Set("coursework_submission", response);
                             UserDialogs.Instance.Alert("No Results Found");
                         }
-                        // Runs after both branches, so on a "[]" response the list still shows the
-                        // previously cached submissions rather than clearing.
+                        // Runs after both branches, so on a "[]" response the list is cleared.
                         DisplayResults();
                     }
                     catch (Exception ex)
@@ -116,6 +114,7 @@ namespace ralvoria.Views
         private async void lv_view_students_Refreshing(object sender, EventArgs e)
         {
             await RefreshResults();
+            lv_CourseWorkSubmissions.IsRefreshing = false;
         }
 
 
@@ -131,20 +130,18 @@ namespace ralvoria.Views
 
         private void txtSearch_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            Search();
+            Search(e.NewTextValue ?? "");
         }
 
-        private void Search()
+        private void Search(string searchText)
         {
             try
             {                
                 string response = Preferences.Get("coursework_submission", "[]");
                 var responseList1 = new List<EL_CourseworkSubmissionModel>(JsonConvert.DeserializeObject<List<EL_CourseworkSubmissionModel>>(response));
-                var searchText = "";
                 var responseList = responseList1;
-                        // searchText is always empty here, so the filter keeps every row whose
-                        // name and registration number are non-null; a null field throws and the
-                        // list is left unchanged.
+                        // Keeps the rows whose name or registration number holds the typed text; a
+                        // null field throws and the list is left unchanged.
                         responseList = responseList.Where(c => (c.stud_name).Contains((searchText).ToUpper())
                || (c.stud_reg_no).Contains((searchText).ToUpper()))
               .ToList();

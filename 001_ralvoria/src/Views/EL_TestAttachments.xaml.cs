@@ -44,8 +44,8 @@ namespace ralvoria.Views
                         var strServerURL = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("staff_api.aspx?data=TestAttachments&id={0}", Preferences.Get("cwid", "0"));
                         var content = await _client.GetStringAsync(strServerURL);
 
-                        // An empty array leaves the cached JSON untouched, so the list keeps
-                        // showing the previous test's attachments.
+                        // An empty array is cached too, so the list no longer shows the previous
+                        // test's attachments.
                         if (content != "[]")
                         {
                             Preferences.Set("test_attachment_json", content);
@@ -53,6 +53,7 @@ namespace ralvoria.Views
                         }
                         else
                         {
+                            Preferences.Set("test_attachment_json", content);
                             UserDialogs.Instance.Alert("No Results Found");
                         }
 
@@ -103,6 +104,7 @@ namespace ralvoria.Views
         private async void lv_view_students_Refreshing(object sender, EventArgs e)
         {
             await RefreshResults();
+            lv_CourseWorkSubmissions.IsRefreshing = false;
         }
 
         private async void onChangeStatus(object sender, EventArgs e)

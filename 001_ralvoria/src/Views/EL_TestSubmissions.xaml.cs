@@ -31,8 +31,8 @@ namespace ralvoria.Views
         }
 
         /// <summary>
-        /// The cached list is redisplayed on every path, so a failed or empty fetch still shows the
-        /// last stored submissions.
+        /// The cached list is redisplayed on every path, so a failed fetch still shows the last
+        /// stored submissions.
         /// </summary>
         protected async Task RefreshResults()
         {
@@ -47,7 +47,7 @@ namespace ralvoria.Views
                         // when none is stored.
                         string url = MobileConfig.GetWebAddress(campus) + $"staff_api.aspx?data=TestSubmissions&id={Preferences.Get("cwid", "0")}";
                         string content = await _client.GetStringAsync(url);
-                        // A "[]" reply leaves the cache untouched, so earlier results stay on
+                        // A "[]" reply is cached too, so another test's results do not stay on
                         // screen after the alert.
                         if (content != "[]")
                         {
@@ -57,7 +57,10 @@ namespace ralvoria.Views
                             DisplayResults();
                         }
                         else
+                        {
+                            Preferences.Set("test_submission_json", content);
                             UserDialogs.Instance.Alert("No Results Found");
+                        }
 
                         DisplayResults();
                     }
@@ -107,6 +110,7 @@ namespace ralvoria.Views
         private async void lv_view_students_Refreshing(object sender, EventArgs e)
         {
             await RefreshResults();
+            lv_CourseWorkSubmissions.IsRefreshing = false;
         }
 
         private async void onChangeStatus(object sender, EventArgs e)
@@ -121,10 +125,10 @@ namespace ralvoria.Views
 
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
-            this.Search();
+            this.Search(e.NewTextValue ?? "");
         }
 
-        private void Search()
+        private void Search(string searchText)
         {
             try
             {
@@ -133,7 +137,6 @@ namespace ralvoria.Views
                     JsonConvert.DeserializeObject<List<EL_TestSubmissionModel>>
                     (Preferences.Get("test_submission_json", "[]")));
 
-                string searchText = "";
                 var filteredList = expenses
                 .Where(c => (c.stud_name).Contains(searchText.ToUpper()) || (c.stud_reg_no).Contains(searchText.ToUpper()))
                     .ToList();
