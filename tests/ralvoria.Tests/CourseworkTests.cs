@@ -385,6 +385,51 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void A_failed_upload_is_reported_and_can_be_retried()
+        {
+            var open = AddOpenTest();
+            Enter("EL_CourseWork");
+            Act(Bst, "Manage Attachments", "OK");
+            phone.Tap("cmdAddNew");
+            ServerApp.Down = true;
+            Upload("Starter code", "starter code.txt", "class Node { }");
+            Assert.Contains("General Error", phone.Dialog);
+            phone.Answer("OK");
+            ServerApp.Down = false;
+            phone.Tap("Upload");
+            Assert.Contains("Attachment Uploaded Successfully.", phone.Toasts);
+
+            foreach (var (page, row, submit) in new[] { ("EL_CourseWork", Bst, "Submit Coursework"), ("EL_TestList", Test2, "Submit Test") })
+            {
+                Enter(page, Amina);
+                Act(row, submit);
+                ServerApp.Down = true;
+                Upload("My answer", "answer.txt", "42");
+                Assert.Equal(2, phone.Alerts.Count(a => a.Contains("General Error")));
+                phone.Answer("OK");
+                phone.Answer("OK");
+                ServerApp.Down = false;
+                phone.Tap("Upload");
+                Assert.Contains("Submitted Successfully.", phone.Toasts);
+                Assert.Contains("My answer", phone.Screen());
+            }
+        }
+
+        [Fact]
+        public void Dismissing_the_sheet_of_a_submitted_document_leaves_it_as_it_was()
+        {
+            foreach (var (page, user, row, submit, doc) in new[] { ("EL_CourseWork", Yusuf, Sorting, "Submit Coursework", "Sorting report"), ("EL_TestList", Amina, Test1, "Submit Test", "Test 1 answers") })
+            {
+                Enter(page, user);
+                Act(row, submit);
+                phone.TapRow(doc);
+                phone.Answer(null);
+                Assert.Null(phone.Dialog);
+                Assert.Contains(doc, phone.Screen());
+            }
+        }
+
+        [Fact]
         public void Without_a_connection_the_no_internet_popup_shows_over_the_cached_list()
         {
             Enter("EL_CourseWork");

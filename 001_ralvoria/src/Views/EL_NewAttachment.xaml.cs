@@ -96,8 +96,8 @@ namespace ralvoria.Views
                           $"?type={"TestAttachment"}&comments={Uri.EscapeDataString(txtTitle.Text ?? "")}&id={Preferences.Get("cwid", "-")}&username={Preferences.Get("userno", "-")}";
 
                         var response = await client.PostAsync(url, content);
-                        // On a non-success status nothing is shown and the caption stays "Upload",
-                        // so the student can retry.
+                        // On a non-success status the error is shown and the caption stays
+                        // "Upload", so the student can retry.
                         if (response.IsSuccessStatusCode)
                         {
                             // Switching the caption back makes the next tap pop the page instead
@@ -111,12 +111,14 @@ namespace ralvoria.Views
                                 UserDialogs.Instance.Toast(result);
                             });
                         }
+                        else
+                            UserDialogs.Instance.Alert("General Error: " + response.ReasonPhrase);
                     }
                 }
             }
             catch (Exception ex)
             {
-
+                UserDialogs.Instance.Alert("General Error: " + ex.Message);
             }
         }
 
@@ -136,9 +138,8 @@ namespace ralvoria.Views
                         cmdAddNew.Text = "Upload";
                         using (var memoryStream = new MemoryStream())
                         {
-                            var stream = await myfile.OpenReadAsync();
-                            await stream.CopyToAsync(memoryStream);
-                            stream.Dispose();
+                            using (var stream = await myfile.OpenReadAsync())
+                                await stream.CopyToAsync(memoryStream);
                             // The whole file is held in memory, so very large files cost their
                             // full size in RAM.
                             fileData = memoryStream.ToArray();

@@ -125,13 +125,15 @@ namespace ralvoria.Views
                                 UserDialogs.Instance.Toast(data);
                             });
                         }
+                        else
+                            UserDialogs.Instance.Alert("General Error: " + response.ReasonPhrase);
 
                     }
                 }
             }
             catch (Exception ex)
             {
-
+                UserDialogs.Instance.Alert("General Error: " + ex.Message);
             }
 
         }
@@ -156,9 +158,8 @@ namespace ralvoria.Views
                         // size.
                         using (MemoryStream memoryStream = new MemoryStream())
                         {
-                            Stream stream = await result.OpenReadAsync();
-                            await stream.CopyToAsync(memoryStream);
-                            stream.Dispose();
+                            using (Stream stream = await result.OpenReadAsync())
+                                await stream.CopyToAsync(memoryStream);
                             fileData = memoryStream.ToArray();
                         }
 
@@ -241,7 +242,7 @@ namespace ralvoria.Views
                 }
                 catch (Exception ex)
                 {
-
+                    UserDialogs.Instance.Alert("General Error: " + ex.Message);
                 }
             }
             else
@@ -298,9 +299,9 @@ namespace ralvoria.Views
 
             var newValue = await DisplayActionSheet("Coursework Document", "Cancel", null, "View Document", "Delete Document");
 
-            // DisplayActionSheet returns "Cancel" when dismissed; it can also return null, in
-            // which case ToString throws inside this async void handler.
-            if (newValue.ToString() == "Delete Document")
+            // DisplayActionSheet returns "Cancel" when dismissed; it can also return null, which
+            // matches no branch.
+            if (newValue == "Delete Document")
             {
 
                 if (await DisplayAlert("Delete File?", "", "Yes", "No"))

@@ -121,15 +121,17 @@ namespace ralvoria.Views
                                 UserDialogs.Instance.Toast(responseContent);
                             });
                         }
+                        else
+                            UserDialogs.Instance.Alert("General Error: " + response.ReasonPhrase);
                     }
                 }
 
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                UserDialogs.Instance.Alert("General Error: " + ex.Message);
             }
 
 
@@ -152,10 +154,8 @@ namespace ralvoria.Views
                         using (var memoryStream = new MemoryStream())
                         {
 
-                            var stream = await result.OpenReadAsync();
-
-                            await stream.CopyToAsync(memoryStream);
-                            stream.Dispose();
+                            using (var stream = await result.OpenReadAsync())
+                                await stream.CopyToAsync(memoryStream);
                             fileData = memoryStream.ToArray();
                         }
 
@@ -233,9 +233,9 @@ namespace ralvoria.Views
 
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    UserDialogs.Instance.Alert("General Error: " + ex.Message);
                 }
 
             }
@@ -283,7 +283,7 @@ namespace ralvoria.Views
         {
             EL_TestSubmissionModel Item = (EL_TestSubmissionModel)e.Item;
             var action = await DisplayActionSheet("Test Document", "Cancel", null, "View Document", "Delete Document");
-            if (action.ToString() == "Delete Document")
+            if (action == "Delete Document")
             {
                 if (Preferences.Get("lockStatus", "-") != "Locked")
                 {
