@@ -344,6 +344,28 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Editing_only_a_tests_text_keeps_its_times()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                var id = AddOpenTest();
+                var test = Row("tests", t => (int)t["id"] == id);
+                var day = DateTime.Today.AddDays(7);
+                test["start_time"] = day.AddHours(10.5).ToString("s");
+                test["end_time"] = day.AddHours(19.5).ToString("s");
+                Enter("EL_TestList");
+                Act(Test2, "Edit Test");
+                phone.Type("txtTitle", "Test 2: trees only.");
+                Submit("Submit Question", "Test Saved Successfully.");
+                Assert.Equal(day.AddHours(10.5).ToString("s"), (string)test["start_time"]);
+                Assert.Equal(day.AddHours(19.5).ToString("s"), (string)test["end_time"]);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void Attachments_and_submissions_of_one_task_or_test_are_not_shown_for_another()
         {
             AddOpenTest();

@@ -30,8 +30,8 @@ namespace ralvoria.Views
                 st = Preferences.Get("s_time", "09:00 AM");
 
                 // Stored times are matched by their 24-hour text, e.g. "17:30:00" becomes "05:30
-                // PM"; anything unmatched, including the empty string left by OnDisappearing,
-                // falls back to the first default.
+                // PM", one branch per picker item; anything unmatched, including the empty string
+                // left by OnDisappearing, falls back to the first default.
                 if (et.Contains("17:00:00"))
                 {
                     et = "05:00 PM";
@@ -47,6 +47,10 @@ namespace ralvoria.Views
                 else if (et.Contains("18:30:00"))
                 {
                     et = "06:30 PM";
+                }
+                else if (et.Contains("19:30:00"))
+                {
+                    et = "07:30 PM";
                 }
                 else
                 {
@@ -64,6 +68,14 @@ namespace ralvoria.Views
                 else if (st.Contains("10:00:00"))
                 {
                     st = "10:00 AM";
+                }
+                else if (st.Contains("10:30:00"))
+                {
+                    st = "10:30 AM";
+                }
+                else if (st.Contains("11:00:00"))
+                {
+                    st = "11:00 AM";
                 }
                 else
                 {

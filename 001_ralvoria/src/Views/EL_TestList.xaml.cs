@@ -110,12 +110,13 @@ namespace ralvoria.Views {
                 }
                 if (action == "Edit Test") {
                     // EL_NewTest gets the test to edit through these preference keys. The date is
-                    // stored as MM-dd-yyyy, as EL_CourseWork stores it.
+                    // stored as MM-dd-yyyy, as EL_CourseWork stores it, and the times as sortable
+                    // text ("2024-03-14T17:30:00"), whose 24-hour time EL_NewTest matches.
                     Preferences.Set("cw_text", item.task_text);
                     Preferences.Set("cw_date", item.deadline.ToString("MM-dd-yyyy"));
                     Preferences.Set("cwid", item.id.ToString());
-                    Preferences.Set("s_time", item.start_time.ToString());
-                    Preferences.Set("e_time", item.end_time.ToString());
+                    Preferences.Set("s_time", item.start_time.ToString("s"));
+                    Preferences.Set("e_time", item.end_time.ToString("s"));
                     await Navigation.PushAsync(new EL_NewTest());
                     return;
                 }
