@@ -409,7 +409,7 @@ namespace ralvoria.Tests
         [Fact]
         public void A_failed_upload_is_reported_and_can_be_retried()
         {
-            var open = AddOpenTest();
+            AddOpenTest();
             Enter("EL_CourseWork");
             Act(Bst, "Manage Attachments", "OK");
             phone.Tap("cmdAddNew");
