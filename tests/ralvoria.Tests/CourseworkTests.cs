@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -6,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using ralvoria.Views;
 using Server;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
 
 namespace ralvoria.Tests
@@ -290,6 +292,163 @@ namespace ralvoria.Tests
             Act("Test 1 answers", "Delete Document");
             Assert.Contains("Deletion is denied. View Only Allowed", phone.Toasts);
             Assert.NotNull(Row("submissions", s => (int)s["id"] == 1007));
+        }
+
+        [Fact]
+        public void An_edit_that_failed_to_save_is_saved_as_the_same_task_or_test_on_retry()
+        {
+            foreach (var (page, row, edit, table, id) in new[] { ("EL_CourseWork", Bst, "Edit Task", "coursework", 1002), ("EL_TestList", Test1, "Edit Test", "tests", 1004) })
+            {
+                Enter(page);
+                var count = Store.T(table).Count;
+                Act(row, edit);
+                phone.Type("txtTitle", "Rewritten question.");
+                ServerApp.Down = true;
+                phone.Tap("Submit Question");
+                phone.Answer("Yes");
+                Assert.Contains("Error!", phone.Dialog);
+                phone.Answer("OK");
+                ServerApp.Down = false;
+                Submit("Submit Question", "Saved Successfully.");
+                Assert.Equal("Rewritten question.", (string)Row(table, t => (int)t["id"] == id)["task_text"]);
+                Assert.Equal(count, Store.T(table).Count);
+            }
+        }
+
+        [Fact]
+        public void Deadlines_are_saved_and_kept_on_edit_whatever_the_phone_culture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                Enter("EL_CourseWork");
+                phone.Tap("cmdAddNew");
+                phone.Type("txtTitle", "Implement a queue.");
+                var due = new DateTime(DateTime.Today.Year + 1, 2, 5);
+                phone.PickDate("txtDeadline", due);
+                Submit("Submit Question", "Coursework Task Saved Successfully.");
+                var task = Row("coursework", w => (string)w["task_text"] == "Implement a queue.");
+                Assert.Equal(due.ToString("s"), (string)task["deadline"]);
+                phone.Tap("Close");
+                Act("Implement a queue.", "Edit Task");
+                Submit("Submit Question", "Coursework Task Saved Successfully.");
+                Assert.Equal(due.ToString("s"), (string)task["deadline"]);
+
+                Enter("EL_TestList");
+                Act(Test1, "Edit Test");
+                Submit("Submit Question", "Test Saved Successfully.");
+                Assert.Equal("2026-10-20T17:00:00", (string)Row("tests", t => (int)t["id"] == 1004)["end_time"]);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void Editing_only_a_tests_text_keeps_its_times()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                var id = AddOpenTest();
+                var test = Row("tests", t => (int)t["id"] == id);
+                var day = DateTime.Today.AddDays(7);
+                test["start_time"] = day.AddHours(10.5).ToString("s");
+                test["end_time"] = day.AddHours(19.5).ToString("s");
+                Enter("EL_TestList");
+                Act(Test2, "Edit Test");
+                phone.Type("txtTitle", "Test 2: trees only.");
+                Submit("Submit Question", "Test Saved Successfully.");
+                Assert.Equal(day.AddHours(10.5).ToString("s"), (string)test["start_time"]);
+                Assert.Equal(day.AddHours(19.5).ToString("s"), (string)test["end_time"]);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void Attachments_and_submissions_of_one_task_or_test_are_not_shown_for_another()
+        {
+            AddOpenTest();
+            Store.Add("attachments", new JObject { ["cid"] = 1001, ["docname"] = "1100_sorting_hints.pdf", ["doc_comments"] = "Sorting hints" });
+            Enter("EL_CourseWork");
+            foreach (var (first, second, open, shown) in new[] { (Sorting, Bst, "Manage Attachments", "Sorting hints"), (Sorting, Bst, "View Submissions", "SSEMPALA YUSUF"),
+                (Test1, Test2, "Manage Attachments", "Test 1 question paper"), (Test1, Test2, "View Submissions", "NAKATO AMINA") })
+            {
+                if (first == Test1 && phone.Page is EL_CourseWork) { phone.Back(); phone.TapRow("Class Tests"); }
+                Act(first, open);
+                Assert.Contains(shown, phone.Screen());
+                phone.Back();
+                Act(second, open);
+                Assert.Contains("No Results Found", phone.Dialog);
+                phone.Answer("OK");
+                Assert.Contains("(no rows)", phone.Screen());
+                phone.Back();
+            }
+        }
+
+        [Fact]
+        public void Pulling_a_list_of_attachments_or_submissions_reloads_it_and_stops_refreshing()
+        {
+            Enter("EL_CourseWork");
+            foreach (var (row, open, table, added) in new[] { (Sorting, "Manage Attachments", "attachments", "Sorting hints"), (Sorting, "View Submissions", "submissions", "Late report"),
+                (Test1, "Manage Attachments", "attachments", "Test 1 marking guide"), (Test1, "View Submissions", "submissions", "Late answers") })
+            {
+                if (row == Test1 && phone.Page is EL_CourseWork) { phone.Back(); phone.TapRow("Class Tests"); }
+                phone.TapRow(row);
+                phone.Answer(open);
+                if (phone.Dialog != null) phone.Answer("OK");
+                Store.Add(table, new JObject { ["cid"] = row == Sorting ? 1001 : 1004, ["docname"] = "x.pdf", ["doc_comments"] = added,
+                    ["stud_reg_no"] = Amina, ["stud_name"] = "NAKATO AMINA", ["doc_name"] = "x.pdf", ["date_submitted"] = "2026-10-20T18:00:00" });
+                phone.Refresh();
+                Assert.Contains(added, phone.Screen());
+                Assert.False((phone.Page.FindByName<ListView>("lv_CourseWorkSubmissions") ?? phone.Page.FindByName<ListView>("lv_CourseWorkAttachments")).IsRefreshing);
+                phone.Back();
+            }
+        }
+
+        [Fact]
+        public void A_failed_upload_is_reported_and_can_be_retried()
+        {
+            AddOpenTest();
+            Enter("EL_CourseWork");
+            Act(Bst, "Manage Attachments", "OK");
+            phone.Tap("cmdAddNew");
+            ServerApp.Down = true;
+            Upload("Starter code", "starter code.txt", "class Node { }");
+            Assert.Contains("General Error", phone.Dialog);
+            phone.Answer("OK");
+            ServerApp.Down = false;
+            phone.Tap("Upload");
+            Assert.Contains("Attachment Uploaded Successfully.", phone.Toasts);
+
+            foreach (var (page, row, submit) in new[] { ("EL_CourseWork", Bst, "Submit Coursework"), ("EL_TestList", Test2, "Submit Test") })
+            {
+                Enter(page, Amina);
+                Act(row, submit);
+                ServerApp.Down = true;
+                Upload("My answer", "answer.txt", "42");
+                Assert.Equal(2, phone.Alerts.Count(a => a.Contains("General Error")));
+                phone.Answer("OK");
+                phone.Answer("OK");
+                ServerApp.Down = false;
+                phone.Tap("Upload");
+                Assert.Contains("Submitted Successfully.", phone.Toasts);
+                Assert.Contains("My answer", phone.Screen());
+            }
+        }
+
+        [Fact]
+        public void Dismissing_the_sheet_of_a_submitted_document_leaves_it_as_it_was()
+        {
+            foreach (var (page, user, row, submit, doc) in new[] { ("EL_CourseWork", Yusuf, Sorting, "Submit Coursework", "Sorting report"), ("EL_TestList", Amina, Test1, "Submit Test", "Test 1 answers") })
+            {
+                Enter(page, user);
+                Act(row, submit);
+                phone.TapRow(doc);
+                phone.Answer(null);
+                Assert.Null(phone.Dialog);
+                Assert.Contains(doc, phone.Screen());
+            }
         }
 
         [Fact]

@@ -21,15 +21,17 @@ namespace ralvoria.Views
                 lbl_headerText.Text = eL_Headers.class_header ?? "";
 
                 txtTitle.Text = Preferences.Get("cw_text", "Download the test attached and attempt and per the instructions");
-                txtDeadline.Date = DateTime.Parse(Preferences.Get("cw_date", DateTime.Today.ToString()));
+                // "cw_date" is month first (MM-dd-yyyy, as EL_TestList stores it), read the same on
+                // any phone culture.
+                txtDeadline.Date = DateTime.Parse(Preferences.Get("cw_date", DateTime.Today.ToString("MM-dd-yyyy")), System.Globalization.CultureInfo.InvariantCulture);
 
                 string st, et;
                 et = Preferences.Get("e_time", "05:00 PM");
                 st = Preferences.Get("s_time", "09:00 AM");
 
                 // Stored times are matched by their 24-hour text, e.g. "17:30:00" becomes "05:30
-                // PM"; anything unmatched, including the empty string left by OnDisappearing,
-                // falls back to the first default.
+                // PM", one branch per picker item; anything unmatched, including the empty string
+                // left by OnDisappearing, falls back to the first default.
                 if (et.Contains("17:00:00"))
                 {
                     et = "05:00 PM";
@@ -45,6 +47,10 @@ namespace ralvoria.Views
                 else if (et.Contains("18:30:00"))
                 {
                     et = "06:30 PM";
+                }
+                else if (et.Contains("19:30:00"))
+                {
+                    et = "07:30 PM";
                 }
                 else
                 {
@@ -62,6 +68,14 @@ namespace ralvoria.Views
                 else if (st.Contains("10:00:00"))
                 {
                     st = "10:00 AM";
+                }
+                else if (st.Contains("10:30:00"))
+                {
+                    st = "10:30 AM";
+                }
+                else if (st.Contains("11:00:00"))
+                {
+                    st = "11:00 AM";
                 }
                 else
                 {
@@ -109,12 +123,16 @@ namespace ralvoria.Views
                                 //edit
                                 await Submit("EditTest");
 
-                                // Resetting the stored edit values happens only on the edit path,
-                                // so the next visit to this page starts as a new test.
-                                Preferences.Set("cwid", "0");
-                                Preferences.Set("cw_text", "");
-                                Preferences.Set("s_time", "");
-                                Preferences.Set("e_time", "");
+                                // Resetting the stored edit values happens only on the edit path
+                                // and only once the edit is saved (the button then reads "Close"),
+                                // so a retry after a failed save is still this edit.
+                                if (this.cmdAddNew.Text == "Close")
+                                {
+                                    Preferences.Set("cwid", "0");
+                                    Preferences.Set("cw_text", "");
+                                    Preferences.Set("s_time", "");
+                                    Preferences.Set("e_time", "");
+                                }
                             }
 
                         }
