@@ -50,7 +50,7 @@ namespace ralvoria.Views
                 // next screen no longer sees this user's details.
                 Preferences.Set("username", null);
                 Preferences.Set("userno", null);
-                Preferences.Set("username", null);
+                Preferences.Set("E_allocations", null);
                 Preferences.Set("photo", null);
 
                 Preferences.Set("phone", null);
