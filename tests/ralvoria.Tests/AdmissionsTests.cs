@@ -116,6 +116,25 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Admission_list_refresh_ends_without_a_programme_and_a_failed_fetch_shows_no_old_list()
+        {
+            phone.Tap("Admissions");
+            phone.TapRow("Admission Lists");
+            phone.Answer("Main Campus");
+            phone.Refresh();
+            Assert.False(phone.Page.FindByName<ListView>("lv_graduands").IsRefreshing);
+
+            phone.Pick("txtProgramme", "BACHELOR OF SCIENCE IN COMPUTER SCIENCE");
+            phone.Pick("txt_year", Server.Store.Acad[..4]);
+            phone.Pick("txt_month", "AUGUST");
+            Assert.Contains("OPIO DENIS", phone.Screen());
+            Server.ServerApp.Down = true;
+            phone.Pick("txt_month", "JANUARY");
+            Ok("Check Your Connection");
+            Assert.DoesNotContain("OPIO DENIS", phone.Screen());
+        }
+
+        [Fact]
         public void Registration_tells_the_new_applicant_number_and_needs_a_nationality()
         {
             phone.Tap("Admissions");

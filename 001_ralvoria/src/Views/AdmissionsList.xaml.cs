@@ -128,6 +128,11 @@ namespace ralvoria.Views
 
                     this.DisplayGraduation(prog.prog_name);
                 }
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+                {
+                    Preferences.Set("admissionlist_json", "[]");
+                    UserDialogs.Instance.Alert("No Data Found. Check Your Connection");
+                }
                 catch (Exception ex)
                 {
                 }
@@ -222,7 +227,7 @@ namespace ralvoria.Views
                 {
                     await RefreshGraduands();
                     ProgrammeModel prog = (ProgrammeModel)txtProgramme.SelectedItem;
-                    DisplayGraduation(prog.prog_name);
+                    DisplayGraduation(prog?.prog_name);
                     // Skipped when an exception is thrown, which leaves the pull-to-refresh
                     // spinner running.
                     this.lv_graduands.EndRefresh();
