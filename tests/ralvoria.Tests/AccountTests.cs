@@ -81,6 +81,17 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Password_change_with_the_server_down_says_so()
+        {
+            OpenMyAccount("2301103045", "amina123");
+            Server.ServerApp.Down = true;
+            ChangePassword("amina123", "other123");
+            Assert.Contains("Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.Equal("amina123", Pref("password"));
+        }
+
+        [Fact]
         public void Wrong_current_password_is_refused_with_the_server_text()
         {
             OpenMyAccount("2301103045", "amina123");
@@ -122,6 +133,17 @@ namespace ralvoria.Tests
             Assert.IsType<ResetPassword>(phone.Page);
             Assert.Equal("amina123", (string)User("2301103045")["password"]);
             Assert.Empty(Store.T("outbox"));
+        }
+
+        [Fact]
+        public void Opening_the_reset_page_keeps_the_stored_campus()
+        {
+            LoginAs("2302205012", "yusuf123", "Kampala Campus");
+            phone.Tap("Logout");
+            phone.Answer("Yes");
+            ResetFromLogin("2302205012", "someone@else.example");
+            phone.Answer("OK");
+            Assert.Equal("Kampala Campus", Pref("campus"));
         }
 
         [Fact]

@@ -35,6 +35,7 @@ namespace ralvoria.Views
                 catch (Exception ex)
                 {
                     System.Diagnostics.Debug.WriteLine("NORNETOR MOBILE - " + ex.Message);
+                    await DisplayAlert("Error! ", ex.Message, "OK");
                 }
             }
             else if (Preferences.Get("internet", "-") == "-")

@@ -21,9 +21,8 @@ namespace ralvoria.Views
         public ResetPassword(string usernm,string campus)
         {
             InitializeComponent();
-            // Clears every stored preference when the page opens, so the "internet" check below
-            // always sees its default "-" and shows the popup.
-            Preferences.Clear();
+            // Resets the "internet" mark when the page opens, so the check below shows the popup.
+            Preferences.Set("internet", "-");
 
             _usernm = usernm;
             _campus = campus;
