@@ -233,6 +233,36 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Bio_data_of_a_form_without_nationality_loads_and_asks_for_the_missing_choices()
+        {
+            Form()["stud_nationality"] = null;
+            FormTab("Bio Data");
+            Assert.Null(phone.Dialog);
+            Assert.Contains("FORM NO :: 902", phone.Screen());
+            phone.Tap("Save Bio Data");
+            Ok("Data Error!");
+            Assert.Null((string)Form()["stud_religion"]);
+        }
+
+        [Fact]
+        public void Dismissed_sheets_add_no_result_and_no_course_choice()
+        {
+            FormTab("Results");
+            phone.Tap("Add Results");
+            phone.Back();
+            Assert.Null(phone.Dialog);
+            Assert.IsType<ApplicantResults>(phone.Page);
+
+            phone.Tap("Courses");
+            phone.Tap("New Course Choice");
+            phone.TapRow("BACHELOR OF SCIENCE IN COMPUTER SCIENCE");
+            phone.Answer("Yes");
+            phone.Back();
+            Assert.Null(phone.Dialog);
+            Assert.Single(Store.T("applic_choices"), c => (string)c["firmNo"] == "902");
+        }
+
+        [Fact]
         public void Results_are_added_by_index_number_and_by_hand_and_listed()
         {
             FormTab("Results");
@@ -282,6 +312,23 @@ namespace ralvoria.Tests
             Assert.Contains("Document Deleted", phone.Toasts);
             Assert.DoesNotContain("Pass Slip", phone.Screen());
             Assert.Empty(Store.T("applic_docs"));
+        }
+
+        [Fact]
+        public void Upload_without_a_file_or_with_the_server_down_says_so()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "o level slip.pdf");
+            File.WriteAllText(file, "%PDF-1.4 slip");
+            FormTab("Docs");
+            phone.Tap("Add New");
+            phone.Tap("UPLOAD");
+            Ok("Error!");
+            phone.ChooseFile(file);
+            phone.Tap("Select File");
+            Server.ServerApp.Down = true;
+            phone.Tap("UPLOAD");
+            Ok("Error!");
+            Assert.DoesNotContain("Upload Complete", phone.Toasts);
         }
 
         [Fact]

@@ -89,10 +89,14 @@ namespace ralvoria.Views
                         }
                     }
                 }
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+                {
+                    await DisplayAlert("General Error!  ", "Sorry. A problem occured. Please close and try again", "Ok");
+                }
                 catch (Exception)
                 {
-                    // Any failure reaches this branch, including network errors and malformed
-                    // JSON, and all of them are reported as an empty result.
+                    // A reply that is not a list of documents, such as "null" or malformed JSON,
+                    // is reported as an empty result.
                     await DisplayAlert("NORNETOR Mobile", "No Documents Found", "Ok");
                     lv_documents.FlowItemsSource = null;
                 }
@@ -137,6 +141,10 @@ namespace ralvoria.Views
                             await DisplayAlert("NORNETOR Mobile ", "A Problem Occured", "OK");
                         }
                     }
+                }
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+                {
+                    await DisplayAlert("General Error!  ", "Sorry. A problem occured. Please close and try again", "Ok");
                 }
                 catch (Exception)
                 {

@@ -143,10 +143,10 @@ namespace ralvoria.Views
                         // With no stored form number, "0" is sent as formNo.
                         uri = MobileConfig.AdmissionsLink + "api.aspx?op=NewApplicantDoc&formNo=" + Preferences.Get("formNo", "0") + "&docType=" + txtDocType.SelectedItem.ToString();
 
-                        // A reply without a success status shows nothing, and any exception is
-                        // swallowed by the empty catch, so the user gets no message in either
-                        // case.
+                        // A reply without a success status, like any exception, ends in the catch
+                        // below, which shows the error.
                         var response = await client.PostAsync(uri, content);
+                        response.EnsureSuccessStatusCode();
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -162,8 +162,9 @@ namespace ralvoria.Views
                 }
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                UserDialogs.Instance.Alert("Error!  " + e.Message);
             }
 
         }

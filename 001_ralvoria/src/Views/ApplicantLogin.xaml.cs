@@ -53,7 +53,7 @@ namespace ralvoria.Views
                 // alerts inside it are open.
                 using (UserDialogs.Instance.Loading("Authenticating...", null, null, true))
                 {
-                    if (txtusername.Text != "" && txtpassword.Text != "")
+                    if (!string.IsNullOrEmpty(txtusername.Text) && txtpassword.Text != "")
                     {
 
                         try

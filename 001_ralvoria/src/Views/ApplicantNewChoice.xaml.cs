@@ -187,7 +187,7 @@ namespace ralvoria.Views
             {
                 var studySession = await DisplayActionSheet("STUDY SESSION", "Close", null, new string[] { "DAY", "EVENING", "WEEKEND" });
                 // "Close" is the cancel button label, so choosing it submits nothing.
-                if (studySession != "Close")
+                if (studySession != "Close" && studySession != null)
                 {
                     using (var dlog = UserDialogs.Instance.Loading("Submitting..."))
                     {
@@ -214,7 +214,7 @@ namespace ralvoria.Views
         private async void cmdSearch_Clicked(object sender, EventArgs e)
         {
             var searchText = await DisplayPromptAsync("Programme Search", "Enter Search Text","OK","Cancel",null,-1,null,"");
-            await Search(searchText);
+            if (searchText != null) await Search(searchText);
         }
     }
 }

@@ -38,14 +38,14 @@ namespace ralvoria.Views
         private async void cmdAddResults_Clicked(object sender, EventArgs e)
         {
             var action = await DisplayActionSheet("Application Results", "Close", null, "Add Automatically", "Add Manually");
-            if(action.Contains("Automatically"))
+            if(action?.Contains("Automatically") == true)
             {
                 using (UserDialogs.Instance.Loading("Processing...", null, null, true, null))
                 {
                     await AutoAddResults();
                 }
             }
-            else if (action.Contains("Manually"))
+            else if (action?.Contains("Manually") == true)
             {
                 var level = await DisplayPromptAsync("Results Level", "Enter Level ie \"O\" or \"A\"");
                 await ResultsLoop(level);
@@ -218,8 +218,8 @@ namespace ralvoria.Views
                         {
                             var jsonResult = await result.Content.ReadAsStringAsync();
 
-                            // A response that is not a JSON array of results throws here and lands
-                            // in the catch below.
+                            // A response that is not a JSON array of results throws here: malformed
+                            // JSON is shown as an error below, any other reply as no results.
                             var resultModel = new List<ApplicantResultsModel>(JsonConvert.DeserializeObject<List<ApplicantResultsModel>>(jsonResult));
 
                             lv_results.FlowItemsSource = resultModel;
@@ -236,6 +236,10 @@ namespace ralvoria.Views
 
                 }
 
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is JsonReaderException)
+                {
+                    await DisplayAlert("General Error!  ", ex.InnerException?.Message ?? ex.Message, "Ok");
+                }
                 catch (Exception)
                 {
                     await DisplayAlert("NORNETOR Mobile","No Results Found","Ok");

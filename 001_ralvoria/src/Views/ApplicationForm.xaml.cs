@@ -121,8 +121,8 @@ namespace ralvoria.Views
                                 // "formNo" is stored here and sent back on save; until a load
                                 // succeeds, the save sends "0".
                                 Xamarin.Essentials.Preferences.Set("formNo", retItem.firmNo.ToString());
-                                Xamarin.Essentials.Preferences.Set("applic_name", retItem.stud_name.ToString());
-                                Xamarin.Essentials.Preferences.Set("nationality", retItem.stud_nationality.ToString());
+                                Xamarin.Essentials.Preferences.Set("applic_name", retItem.stud_name);
+                                Xamarin.Essentials.Preferences.Set("nationality", retItem.stud_nationality);
                                 // The header shows the form number, e.g. "BIO DATA" followed by a
                                 // new line and "FORM NO :: 1234".
                                 lbl_biodata.Text = "BIO DATA \nFORM NO :: " + retItem.firmNo.ToString();
@@ -165,9 +165,9 @@ namespace ralvoria.Views
                 using (UserDialogs.Instance.Loading("Saving...", null, null, true))
                 {
 
-                    // Only the name and sex are checked here; the other pickers are read by
-                    // SelectedItem below.
-                    if (txt_applicantName.Text != "" && txt_sex.SelectedItem != null)
+                    // The name and every picker read by SelectedItem below must be filled in.
+                    if (!string.IsNullOrEmpty(txt_applicantName.Text) && txt_sex.SelectedItem != null && txt_religion.SelectedItem != null
+                        && txt_entry_method.SelectedItem != null && txt_marital_status.SelectedItem != null && txt_campus.SelectedItem != null)
                     {
 
 
@@ -251,12 +251,12 @@ namespace ralvoria.Views
 
             // The match is by substring, so renaming the sheet buttons must keep "Results" and
             // "Documents" in their text.
-            if (choiceAction.Contains("Results"))
+            if (choiceAction?.Contains("Results") == true)
             {
                 await Navigation.PushAsync(new ApplicantResults());
 
             }
-            else if (choiceAction.Contains("Documents"))
+            else if (choiceAction?.Contains("Documents") == true)
             {
 
                 await Navigation.PushAsync(new ApplicDocuments());
