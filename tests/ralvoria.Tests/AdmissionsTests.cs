@@ -79,6 +79,10 @@ namespace ralvoria.Tests
             phone.Answer("Kampala Campus");
             Assert.Contains("KAMPALA CAMPUS ADMISSION LISTS", phone.Screen());
             phone.Back();
+            phone.TapRow("Admission Lists");
+            phone.Back();
+            Assert.Contains("KAMPALA CAMPUS ADMISSION LISTS", phone.Screen());
+            phone.Back();
 
             phone.TapRow("Entry Requirements");
             Assert.Equal("https://erpmc.campus.example/admissions/admission_req.pdf", phone.Opened.Single().ToString());

@@ -161,10 +161,10 @@ namespace ralvoria.Views
             }
             else if (value.menu_label.Contains("Lists"))
             {
-                // The action sheet returns "Cancel" when dismissed; in that case the previous
+                // The action sheet returns "Cancel" or null when dismissed; in that case the previous
                 // "AdmissionCampus" value is kept, and AdmissionsList still opens with it.
                 string result = await DisplayActionSheet("Select Campus", "Cancel", "", "Main Campus", "Kampala Campus", "Females Campus","Arua Campus");
-                if(result != "Cancel")
+                if(result != "Cancel" && result != null)
                 {
                     Preferences.Set("AdmissionCampus", result);
                 }
