@@ -293,10 +293,14 @@ namespace ralvoria.Tests
             {
                 phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
                 Assert.StartsWith("alert : Error!", phone.Dialog);
+                phone.Answer("OK");
+                phone.Tap("Close");
+                phone.Open("NewLecture", Store.Acad, Store.Sem, "Semester", "3");
+                Assert.StartsWith("alert : Error!", phone.Dialog);
             }
             finally { ComplaintsClaimsApi.Map(); }
             phone.Answer("OK");
-            phone.Tap("Close");
+            phone.Back();
             phone.TapRow("CSC2101 - DATA STRUCTURES AND ALGORITHMS");
             Assert.Contains(Stats, phone.Screen());
         }

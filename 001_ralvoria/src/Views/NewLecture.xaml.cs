@@ -43,10 +43,11 @@ namespace ralvoria.Views
                     string uriPersonalTimetable = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) +
                                             string.Format("DataFinder.aspx?dataFormat=personaltimetable&code={0}&acad={1}&sem={2}&system={3}",
                                             Preferences.Get("userno", "-"), acad_year, Sem, study_sys);
-                    // The response is saved only after the request succeeds, so a failed fetch
-                    // leaves the previous saved timetable in place.
-                    Preferences.Set("personaltimetable", await _client.GetStringAsync(uriPersonalTimetable));
-                    new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable", "[]")));
+                    // The response is saved, per period, only after the request succeeds and it
+                    // parses, so a failed fetch leaves the previous saved timetable in place.
+                    var _result = await _client.GetStringAsync(uriPersonalTimetable);
+                    new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(_result));
+                    Preferences.Set("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, _result);
                 }
                 catch (Exception ex)
                 {
@@ -61,8 +62,8 @@ namespace ralvoria.Views
 
 
             // This runs whether or not the fetch worked, so offline or after an error the picker
-            // shows the last saved timetable. If nothing was ever saved, "[]" gives an empty list.
-            var lst = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable", "[]")));
+            // shows the last saved timetable of this period. If nothing was ever saved, "[]" gives an empty list.
+            var lst = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, "[]")));
             List<TimetableModel> c = new List<TimetableModel>();
             foreach (var item in lst)
             {
