@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using ralvoria.Views;
+using Server;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -84,6 +85,25 @@ namespace ralvoria.Tests
                 "https://erpmc.campus.example/photos/students/2301103045_photo.jpg",
                 "https://erpmc.campus.example/photos/staff/EMP0101_photo.jpg" }, Photos("lv_chat"));
             Assert.Equal(HttpStatusCode.OK, Browse(new Uri(Photos("lv_chat")[2])).StatusCode);
+        }
+
+        [Fact]
+        public void A_draft_comment_is_posted_only_by_send_and_kept_when_sending_fails()
+        {
+            LoginStudent();
+            OpenClassPage("EL_Discussions");
+            phone.TapRow("Which sorting algorithm");
+            phone.Answer("View Discussion Posts");
+            phone.Type("txtPost", "Quick sort is not stable.");
+            phone.Refresh();
+            Assert.DoesNotContain(Store.T("discussion_comments"), c => (string)c["post_comments"] == "Quick sort is not stable.");
+            ServerApp.Down = true;
+            phone.Tap("send_post");
+            Assert.StartsWith("alert : Error!", phone.Dialog);
+            phone.Answer("OK");
+            ServerApp.Down = false;
+            phone.Tap("send_post");
+            Assert.Single(Store.T("discussion_comments"), c => (string)c["post_comments"] == "Quick sort is not stable.");
         }
 
         [Fact]

@@ -42,18 +42,18 @@ namespace ralvoria.Views
             using (UserDialogs.Instance.Loading("Loading...")) { await RefreshChats(); }
             base.OnAppearing();
         }
-        protected async System.Threading.Tasks.Task RefreshChats()
+        protected async System.Threading.Tasks.Task<bool> RefreshChats(string comments = "")
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 try
                 {
-                    // The editor text is sent as the comments parameter of this same GET, so every
-                    // refresh also carries whatever is typed, and the reply is the comment list.
+                    // A comment to post is sent as the comments parameter of this same GET (empty on a
+                    // plain refresh, so a typed draft is not posted), and the reply is the comment list.
                     var myurl = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) +
                         string.Format("staff_api.aspx?data=DiscussionComments&id={0}&comments={1}&postedby={2}&username={3}&role={4}"
                         , Preferences.Get("dsid", "0")
-                        , Uri.EscapeDataString(txtPost.Text ?? "")
+                        , Uri.EscapeDataString(comments ?? "")
                         , Preferences.Get("username", "-")
                         , Preferences.Get("userno", "0")
                         , Preferences.Get("role", "Student"));
@@ -62,10 +62,12 @@ namespace ralvoria.Views
                     Preferences.Set("class_discussions", await _client.GetStringAsync(myurl));
 
                     GetChats();
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     // On any failure the list is emptied rather than left showing older comments.
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
                     lv_chat.ItemsSource = null;
                 }
 
@@ -79,13 +81,14 @@ namespace ralvoria.Views
                     await Navigation.PushPopupAsync(new pop_nointernet());
                 }
             }
+            return false;
         }
         protected async System.Threading.Tasks.Task AddChat()
         {
-            using (UserDialogs.Instance.Loading("Loading...")) { await RefreshChats(); }
-            // Cleared only after the request so the posted text went out once and is not sent
-            // again by the next refresh or pull.
-            txtPost.Text = "";
+            bool posted;
+            using (UserDialogs.Instance.Loading("Loading...")) { posted = await RefreshChats(txtPost.Text); }
+            // Cleared only once the request went through, so a failed post keeps the text to send again.
+            if (posted) txtPost.Text = "";
 
             object lastItem = lv_chat.ItemsSource?.Cast<object>().LastOrDefault();
             //ScrollToPosition: Start=0, Center=1,End=2, MakeVisible=3.
