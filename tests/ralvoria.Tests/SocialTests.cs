@@ -62,6 +62,25 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void A_topic_edit_submitted_offline_updates_the_topic_when_submitted_again_online()
+        {
+            LoginStaff();
+            OpenClassPage("EL_Discussions");
+            var topics = Store.T("discussions").Count;
+            phone.TapRow("Which sorting algorithm");
+            phone.Answer("Edit Topic");
+            phone.Type("txtTopic", "Which sorting algorithm suits nearly sorted input?");
+            phone.Online = false;
+            Submit("Submit Topic");
+            Assert.IsType<pop_nointernet>(phone.Page);
+            phone.Back();
+            phone.Online = true;
+            Submit("Submit Topic");
+            Assert.Contains("Topic Updated", phone.Toasts);
+            Assert.Equal(topics, Store.T("discussions").Count);
+        }
+
+        [Fact]
         public void Student_and_lecturer_comment_on_a_topic_with_their_photos()
         {
             LoginStudent();

@@ -41,10 +41,13 @@ namespace ralvoria.Views
                             await Submit();
                         }
 
-                        // These run even when Submit found no internet, since Submit reports that
-                        // itself and returns without throwing, so the draft is cleared either way.
-                        Preferences.Set("dsid", "0");
-                        Preferences.Set("ds_text", "");
+                        // Cleared only once Submit has sent the topic (the button turned "Close"); with
+                        // no internet the id is kept, so submitting again still edits the same topic.
+                        if (cmdAddNew.Text == "Close")
+                        {
+                            Preferences.Set("dsid", "0");
+                            Preferences.Set("ds_text", "");
+                        }
                     }
                     catch (Exception)
                     {                        
