@@ -230,6 +230,18 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void View_attendance_does_not_join_the_lecture()
+        {
+            LoginStaff();
+            OpenClassPage("EL_LiveLectures");
+            var attended = Store.T("lecture_attendance").Count;
+            phone.TapRow("Binary search trees");
+            phone.Answer("View Attendance");
+            Assert.Empty(phone.Opened);
+            Assert.Equal(attended, Store.T("lecture_attendance").Count);
+        }
+
+        [Fact]
         public void Lecturer_opens_a_class_from_the_zoom_class_list_of_the_period()
         {
             LoginStaff();

@@ -152,7 +152,7 @@ namespace ralvoria.Views
                     Preferences.Set("txtRecordedLink", Item.stored_link);
                     await Navigation.PushModalAsync(new EL_LiveLectureEditor());
                 }
-                else if (action.ToString().Contains("Start") || action.ToString().Contains("Join") || action.ToString().Contains("View"))
+                else if (action.ToString().Contains("Start") || action.ToString().Contains("Join") || action.ToString().Contains("Recording"))
                 {
                     await Launcher.OpenAsync(new Uri(MobileConfig.GetWebAddress(Preferences.Get("campus","-")) +
                         String.Format("staff_api.aspx?data=JoinClass&vid={0}&username={1}",
