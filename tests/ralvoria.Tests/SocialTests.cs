@@ -154,6 +154,25 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void A_failed_announcement_edit_shows_the_error_and_is_retried_as_an_edit()
+        {
+            LoginStaff();
+            OpenClassPage("EL_ClassAnnoucements");
+            var announcements = Store.T("announcements").Count;
+            phone.TapRow("Lab session moved");
+            phone.Answer("Edit Announcement");
+            phone.Type("txtTitle", "Lab session moved to Lab 3");
+            ServerApp.Down = true;
+            Submit("Submit Announcement");
+            Assert.StartsWith("alert NORNETOR Mobile: Error!", phone.Dialog);
+            phone.Answer("OK");
+            ServerApp.Down = false;
+            Submit("Submit Announcement");
+            Assert.Contains("Announcement Updated", phone.Toasts);
+            Assert.Equal(announcements, Store.T("announcements").Count);
+        }
+
+        [Fact]
         public void Class_members_chat_in_the_class_room_with_an_emoji()
         {
             LoginStudent();

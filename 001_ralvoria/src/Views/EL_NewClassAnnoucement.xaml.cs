@@ -66,16 +66,20 @@ namespace ralvoria.Views
                                 await Submit("EditAnnouncement");
                                 // This reset must come after Submit, because Submit reads anid
                                 // into the request. Clearing it makes the next open of this page
-                                // start a new announcement.
-                                Preferences.Set("anid", "0");
-                                Preferences.Set("ann_text", "");
+                                // start a new announcement. It is done only once the service has
+                                // replied (the button is "Close"), so a failed edit is retried as an edit.
+                                if (cmdAddNew.Text == "Close")
+                                {
+                                    Preferences.Set("anid", "0");
+                                    Preferences.Set("ann_text", "");
+                                }
                             }
                             
                         }
                     }
                     catch (Exception)
                     {
-                        await Submit("NewAnnouncement");
+                        await Submit(Preferences.Get("anid", "0").ToString() == "0" ? "NewAnnouncement" : "EditAnnouncement");
                     }
                     
                 }
@@ -118,8 +122,9 @@ namespace ralvoria.Views
                     cmdAddNew.Text = "Close";
                     cmdAddNew.BackgroundColor = Color.Red;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DisplayAlert("NORNETOR Mobile", "Error!" + ex.Message, "OK");
                 }
             }
             else
