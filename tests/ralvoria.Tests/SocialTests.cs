@@ -339,6 +339,26 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Group_sms_prompts_before_sending_and_never_texts_another_status_list()
+        {
+            LoginStaff();
+            OpenClassPage("EL_StudentEnrolmentCentre");
+            phone.Tap("Group SMS");
+            Assert.DoesNotContain("(loading:", phone.Screen());
+            phone.Answer(null);
+            phone.Answer("OK");
+            ServerApp.Down = true;
+            phone.Pick("txt_status", "Pending");
+            Assert.StartsWith("alert : Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.DoesNotContain("NAKATO AMINA", phone.Screen());
+            ServerApp.Down = false;
+            phone.Tap("Group SMS");
+            phone.Answer("No class tomorrow");
+            Assert.DoesNotContain(Store.T("outbox"), o => (string)o["kind"] == "sms");
+        }
+
+        [Fact]
         public void Student_scores_a_lecturer_and_the_evaluation_status_changes()
         {
             LoginStudent();

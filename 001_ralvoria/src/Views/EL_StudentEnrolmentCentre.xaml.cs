@@ -71,10 +71,12 @@ namespace ralvoria.Views
                     // this cache rather than calling the server again.
                     Preferences.Set("stud_enrolment_json", jsonx);
                 }
-                catch (Exception)
-                {}
-                // This runs even when the request fails, so the previously cached list for
-                // whatever status was last fetched is shown instead.
+                catch (Exception ex)
+                {
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
+                }
+                // This runs even when the request fails, so the cached list is shown instead: the
+                // last one of this status, or none when the status was just changed.
                 RefreshData(null);
             }
             else
@@ -191,47 +193,49 @@ namespace ralvoria.Views
         }
         private async void txt_status_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // The cached list is of the previous status (or class): it is neither shown nor texted
+            // as this status's students unless this status's fetch succeeds.
+            Preferences.Set("stud_enrolment_json", "[]");
+            lv_studentlist.FlowItemsSource = null;
             await RefreshAllocations();
         }
 
         private async void cmdSendSMS_Clicked(object sender, EventArgs e)
         {
-            using (UserDialogs.Instance.Loading("Sending SMS...", null, null, true, null))
+            // The group message goes to every student in the cached list for the selected
+            // status, not only those matching a search.
+            string messageData = await DisplayPromptAsync("Enter Message to\n " + txt_status.SelectedItem.ToString() + " Students", "Message", "OK", "Cancel");
+            //pick phone numbers
+            List<EL_StudentModel> items = JsonConvert.DeserializeObject<List<EL_StudentModel>>(Preferences.Get("stud_enrolment_json", "[]"));
+            List<string> myNumbers = new List<string>();
+            string[] numbers = null;
+            foreach (var number in items)
             {
-
-                // The group message goes to every student in the cached list for the selected
-                // status, not only those matching a search.
-                string messageData = await DisplayPromptAsync("Enter Message to\n " + txt_status.SelectedItem.ToString() + " Students", "Message", "OK", "Cancel");
-                //pick phone numbers
-                List<EL_StudentModel> items = JsonConvert.DeserializeObject<List<EL_StudentModel>>(Preferences.Get("stud_enrolment_json", "[]"));
-                List<string> myNumbers = new List<string>();
-                string[] numbers = null;
-                foreach (var number in items)
+                // Numbers of 8 characters or fewer, such as a "-" placeholder, are skipped.
+                if (number.stud_phone.Length > 8)
                 {
-                    // Numbers of 8 characters or fewer, such as a "-" placeholder, are skipped.
-                    if (number.stud_phone.Length > 8)
-                    {
-                        myNumbers.Add(number.stud_phone);
-                    }
-
+                    myNumbers.Add(number.stud_phone);
                 }
-                numbers = myNumbers.ToArray();
 
-                if (messageData != null)
+            }
+            numbers = myNumbers.ToArray();
+
+            if (messageData != null)
+            {
+                // All numbers are sent in a single call as one comma-separated string, e.g.
+                // "0711000001,0711000002".
+                string numbersNow = String.Join(",", numbers);
+                // The sending dialog shows only while the message goes out, not over the prompt.
+                using (UserDialogs.Instance.Loading("Sending SMS...", null, null, true, null))
                 {
-                    // All numbers are sent in a single call as one comma-separated string, e.g.
-                    // "0711000001,0711000002".
-                    string numbersNow = String.Join(",", numbers);
                     var resp = await SMSSenderDLL.SendSMS(Preferences.Get("username", "Lecturer"), messageData + " - By " + Preferences.Get("username", "Lecturer"), numbersNow);
                     Acr.UserDialogs.UserDialogs.Instance.Toast(resp);
-
-                }
-                else
-                {
-                    Acr.UserDialogs.UserDialogs.Instance.Alert("Sorry! No message specified");
                 }
 
-
+            }
+            else
+            {
+                Acr.UserDialogs.UserDialogs.Instance.Alert("Sorry! No message specified");
             }
         }
 
