@@ -6,6 +6,7 @@ using ZXing.Net.Mobile.Forms;
 using Rg.Plugins.Popup.Extensions;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Essentials;
 using Acr.UserDialogs;
 using System.Threading.Tasks;
@@ -83,6 +84,8 @@ namespace ralvoria.Views
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
             RefreshData();
+            // Keeps the topics that contain the search text, upper-cased on both sides.
+            lv_contentlist.ItemsSource = (lv_contentlist.ItemsSource as List<EL_DiscussionModel>)?.Where(c => (c.topic ?? "").ToUpper().Contains((e.NewTextValue ?? "").ToUpper())).ToList();
         }
         protected override async void OnAppearing()
         {
