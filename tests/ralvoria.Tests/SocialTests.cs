@@ -396,6 +396,30 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void A_failed_fetch_shows_the_error_and_not_the_list_of_the_class_opened_before()
+        {
+            LoginStaff();
+            phone.TapRow("Digital Classes");
+            foreach (var (menu, row) in new[] { ("Class Discussions", "Which sorting"), ("Live Lectures", "Binary search trees") })
+            {
+                phone.TapRow("DATA STRUCTURES AND ALGORITHMS");
+                phone.TapRow(menu);
+                Assert.Contains(row, phone.Screen());
+                phone.Back();
+                phone.Back();
+                phone.TapRow("BUSINESS STATISTICS");
+                ServerApp.Down = true;
+                phone.TapRow(menu);
+                Assert.Contains("Error!", phone.Dialog);
+                phone.Answer("OK");
+                Assert.DoesNotContain(row, phone.Screen());
+                ServerApp.Down = false;
+                phone.Back();
+                phone.Back();
+            }
+        }
+
+        [Fact]
         public void A_cancelled_sms_prompt_sends_nothing()
         {
             LoginStaff();

@@ -54,7 +54,12 @@ namespace ralvoria.Views
 
 
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    // The cached topics may be another class's, so they are not shown as this class's.
+                    await DisplayAlert("NORNETOR Mobile", "Error!" + ex.Message, "OK");
+                    Preferences.Set("discussion_json", "[]");
+                }
                 RefreshData();
             }
             else

@@ -53,9 +53,11 @@ namespace ralvoria.Views
                     Preferences.Set("livelecture_json", liveLectures_json);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    // The cached lectures may be another class's, so they are not shown as this class's.
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
+                    Preferences.Set("livelecture_json", "[]");
                 }
                 RefreshData();
             }
