@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using ralvoria.Views;
+using Server;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -61,6 +62,25 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void A_topic_edit_submitted_offline_updates_the_topic_when_submitted_again_online()
+        {
+            LoginStaff();
+            OpenClassPage("EL_Discussions");
+            var topics = Store.T("discussions").Count;
+            phone.TapRow("Which sorting algorithm");
+            phone.Answer("Edit Topic");
+            phone.Type("txtTopic", "Which sorting algorithm suits nearly sorted input?");
+            phone.Online = false;
+            Submit("Submit Topic");
+            Assert.IsType<pop_nointernet>(phone.Page);
+            phone.Back();
+            phone.Online = true;
+            Submit("Submit Topic");
+            Assert.Contains("Topic Updated", phone.Toasts);
+            Assert.Equal(topics, Store.T("discussions").Count);
+        }
+
+        [Fact]
         public void Student_and_lecturer_comment_on_a_topic_with_their_photos()
         {
             LoginStudent();
@@ -84,6 +104,25 @@ namespace ralvoria.Tests
                 "https://erpmc.campus.example/photos/students/2301103045_photo.jpg",
                 "https://erpmc.campus.example/photos/staff/EMP0101_photo.jpg" }, Photos("lv_chat"));
             Assert.Equal(HttpStatusCode.OK, Browse(new Uri(Photos("lv_chat")[2])).StatusCode);
+        }
+
+        [Fact]
+        public void A_draft_comment_is_posted_only_by_send_and_kept_when_sending_fails()
+        {
+            LoginStudent();
+            OpenClassPage("EL_Discussions");
+            phone.TapRow("Which sorting algorithm");
+            phone.Answer("View Discussion Posts");
+            phone.Type("txtPost", "Quick sort is not stable.");
+            phone.Refresh();
+            Assert.DoesNotContain(Store.T("discussion_comments"), c => (string)c["post_comments"] == "Quick sort is not stable.");
+            ServerApp.Down = true;
+            phone.Tap("send_post");
+            Assert.StartsWith("alert : Error!", phone.Dialog);
+            phone.Answer("OK");
+            ServerApp.Down = false;
+            phone.Tap("send_post");
+            Assert.Single(Store.T("discussion_comments"), c => (string)c["post_comments"] == "Quick sort is not stable.");
         }
 
         [Fact]
@@ -112,6 +151,25 @@ namespace ralvoria.Tests
             Assert.Contains("Chapters 1 & 2.", screen);
             Assert.Contains("OKELLO JAMES", screen);
             Assert.DoesNotContain("Lab session moved", screen);
+        }
+
+        [Fact]
+        public void A_failed_announcement_edit_shows_the_error_and_is_retried_as_an_edit()
+        {
+            LoginStaff();
+            OpenClassPage("EL_ClassAnnoucements");
+            var announcements = Store.T("announcements").Count;
+            phone.TapRow("Lab session moved");
+            phone.Answer("Edit Announcement");
+            phone.Type("txtTitle", "Lab session moved to Lab 3");
+            ServerApp.Down = true;
+            Submit("Submit Announcement");
+            Assert.StartsWith("alert NORNETOR Mobile: Error!", phone.Dialog);
+            phone.Answer("OK");
+            ServerApp.Down = false;
+            Submit("Submit Announcement");
+            Assert.Contains("Announcement Updated", phone.Toasts);
+            Assert.Equal(announcements, Store.T("announcements").Count);
         }
 
         [Fact]
@@ -188,6 +246,18 @@ namespace ralvoria.Tests
                 Assert.Equal("https://meet.example/dsa-graphs", Browse(joined).Headers.Location?.ToString());
             phone.Refresh();
             Assert.Contains("Attendance: 2", phone.Screen());
+        }
+
+        [Fact]
+        public void View_attendance_does_not_join_the_lecture()
+        {
+            LoginStaff();
+            OpenClassPage("EL_LiveLectures");
+            var attended = Store.T("lecture_attendance").Count;
+            phone.TapRow("Binary search trees");
+            phone.Answer("View Attendance");
+            Assert.Empty(phone.Opened);
+            Assert.Equal(attended, Store.T("lecture_attendance").Count);
         }
 
         [Fact]
@@ -269,6 +339,26 @@ namespace ralvoria.Tests
         }
 
         [Fact]
+        public void Group_sms_prompts_before_sending_and_never_texts_another_status_list()
+        {
+            LoginStaff();
+            OpenClassPage("EL_StudentEnrolmentCentre");
+            phone.Tap("Group SMS");
+            Assert.DoesNotContain("(loading:", phone.Screen());
+            phone.Answer(null);
+            phone.Answer("OK");
+            ServerApp.Down = true;
+            phone.Pick("txt_status", "Pending");
+            Assert.StartsWith("alert : Error!", phone.Dialog);
+            phone.Answer("OK");
+            Assert.DoesNotContain("NAKATO AMINA", phone.Screen());
+            ServerApp.Down = false;
+            phone.Tap("Group SMS");
+            phone.Answer("No class tomorrow");
+            Assert.DoesNotContain(Store.T("outbox"), o => (string)o["kind"] == "sms");
+        }
+
+        [Fact]
         public void Student_scores_a_lecturer_and_the_evaluation_status_changes()
         {
             LoginStudent();
@@ -303,6 +393,30 @@ namespace ralvoria.Tests
             phone.Online = false;
             phone.TapRow("Class Discussions");
             Assert.IsType<pop_nointernet>(phone.Page);
+        }
+
+        [Fact]
+        public void A_failed_fetch_shows_the_error_and_not_the_list_of_the_class_opened_before()
+        {
+            LoginStaff();
+            phone.TapRow("Digital Classes");
+            foreach (var (menu, row) in new[] { ("Class Discussions", "Which sorting"), ("Live Lectures", "Binary search trees") })
+            {
+                phone.TapRow("DATA STRUCTURES AND ALGORITHMS");
+                phone.TapRow(menu);
+                Assert.Contains(row, phone.Screen());
+                phone.Back();
+                phone.Back();
+                phone.TapRow("BUSINESS STATISTICS");
+                ServerApp.Down = true;
+                phone.TapRow(menu);
+                Assert.Contains("Error!", phone.Dialog);
+                phone.Answer("OK");
+                Assert.DoesNotContain(row, phone.Screen());
+                ServerApp.Down = false;
+                phone.Back();
+                phone.Back();
+            }
         }
 
         [Fact]

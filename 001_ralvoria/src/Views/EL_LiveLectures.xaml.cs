@@ -53,9 +53,11 @@ namespace ralvoria.Views
                     Preferences.Set("livelecture_json", liveLectures_json);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    // The cached lectures may be another class's, so they are not shown as this class's.
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
+                    Preferences.Set("livelecture_json", "[]");
                 }
                 RefreshData();
             }
@@ -152,7 +154,7 @@ namespace ralvoria.Views
                     Preferences.Set("txtRecordedLink", Item.stored_link);
                     await Navigation.PushModalAsync(new EL_LiveLectureEditor());
                 }
-                else if (action.ToString().Contains("Start") || action.ToString().Contains("Join") || action.ToString().Contains("View"))
+                else if (action.ToString().Contains("Start") || action.ToString().Contains("Join") || action.ToString().Contains("Recording"))
                 {
                     await Launcher.OpenAsync(new Uri(MobileConfig.GetWebAddress(Preferences.Get("campus","-")) +
                         String.Format("staff_api.aspx?data=JoinClass&vid={0}&username={1}",
