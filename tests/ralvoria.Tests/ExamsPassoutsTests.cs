@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using ralvoria.Views;
 using Xamarin.Forms;
@@ -204,6 +207,26 @@ namespace ralvoria.Tests
             phone.Open("StudentPassouts");
             Assert.Contains("RETURNED | Exit Period: | 3 day(s)", phone.Screen());
             Assert.Contains("Approved, return by Monday", phone.Screen());
+        }
+
+        [Fact]
+        public void Passout_lists_that_time_out_say_so()
+        {
+            // The open page's client reaches a server that never answers, and gives up at its timeout.
+            void RefreshTimingOut()
+            {
+                var silent = new SocketsHttpHandler { ConnectCallback = async (_, cancel) => { await Task.Delay(-1, cancel); return null; } };
+                phone.Page.GetType().GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(phone.Page, new HttpClient(silent) { Timeout = TimeSpan.FromMilliseconds(100) });
+                phone.Refresh();
+                Sees("Error! The request was canceled due to the configured HttpClient.Timeout");
+            }
+            LoginStudent();
+            phone.Open("StudentPassouts");
+            RefreshTimingOut();
+            Relogin("EMP0310", "zahra123");
+            phone.Open("PassoutAdmin");
+            RefreshTimingOut();
         }
 
         [Fact]

@@ -72,7 +72,7 @@ namespace ralvoria.Views
                     
                     DisplayPassoutList();
                 }
-                catch (HttpRequestException ex) { UserDialogs.Instance.Alert("Error! " + ex.Message); }
+                catch (Exception ex) when (ex is HttpRequestException || ex is System.Threading.Tasks.TaskCanceledException) { UserDialogs.Instance.Alert("Error! " + ex.Message); }
                 catch (Exception) { }
             }
             else

@@ -72,7 +72,7 @@ namespace ralvoria.Views
                         await DisplayAlert("Error! ", "No Passouts Found", "OK");
 
                 }
-                catch (HttpRequestException ex)
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
                 {
                     UserDialogs.Instance.Alert("Error! " + ex.Message);
                 }
