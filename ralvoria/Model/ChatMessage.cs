@@ -20,16 +20,16 @@ namespace ralvoria.Model
             {
                 // Read on every get, so changing the stored campus changes photo links without
                 // rebuilding messages. "Main Campus" applies when none is stored.
-                string accname = Xamarin.Essentials.Preferences.Get("campus", "Main Campus");
+                string campus = Xamarin.Essentials.Preferences.Get("campus", "Main Campus");
                 // The test is exact and case-sensitive. Any other status, including null, uses the
                 // staff photo path.
                 if (user_status == "Student")
                 {
-                    return Libraries.MobileConfig.GetPhotoAddress(accname) + user_id + "_photo.jpg"; 
+                    return Libraries.MobileConfig.GetPhotoAddress(campus) + user_id + "_photo.jpg"; 
                 }
                 else
                 {
-                    return Libraries.MobileConfig.GetStaffPhotoAddress(accname) + user_id + "_photo.jpg"; 
+                    return Libraries.MobileConfig.GetStaffPhotoAddress(campus) + user_id + "_photo.jpg"; 
                 }
             }
         }

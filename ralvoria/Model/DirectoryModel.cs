@@ -34,15 +34,15 @@ namespace ralvoria.Model
         {
             get
             {
-                string accname = Xamarin.Essentials.Preferences.Get("campus", "Main Campus");
+                string campus = Xamarin.Essentials.Preferences.Get("campus", "Main Campus");
                 // A "-" or "/" picks the student path, as it labels a registration number.
                 if (my_number.Contains("-") || my_number.Contains("/"))
                 {
-                    return Libraries.MobileConfig.GetPhotoAddress(accname) + my_number + "_photo.jpg";
+                    return Libraries.MobileConfig.GetPhotoAddress(campus) + my_number + "_photo.jpg";
                 }
                 else
                 {
-                    return Libraries.MobileConfig.GetStaffPhotoAddress(accname) + my_number + "_photo.jpg";
+                    return Libraries.MobileConfig.GetStaffPhotoAddress(campus) + my_number + "_photo.jpg";
                 }
             }
         }

@@ -17,16 +17,16 @@ namespace ralvoria.Model
             get
             {
                 // Read on every get, with "Main Campus" as the default when no campus is stored.
-                string accname = Xamarin.Essentials.Preferences.Get("campus", "Main Campus");
+                string campus = Xamarin.Essentials.Preferences.Get("campus", "Main Campus");
                 // The test is exact and case-sensitive. Null or any other status takes the staff
                 // photo path.
                 if (user_status == "Student")
                 {
-                    return Libraries.MobileConfig.GetPhotoAddress(accname) + user_id + "_photo.jpg";
+                    return Libraries.MobileConfig.GetPhotoAddress(campus) + user_id + "_photo.jpg";
                 }
                 else
                 {
-                    return Libraries.MobileConfig.GetStaffPhotoAddress(accname) + user_id + "_photo.jpg";
+                    return Libraries.MobileConfig.GetStaffPhotoAddress(campus) + user_id + "_photo.jpg";
                 }
             }
         }

@@ -22,8 +22,8 @@ namespace ralvoria.Model
         {
             get
             {
-                string accname = Xamarin.Essentials.Preferences.Get("campus", "-");
-                return Libraries.MobileConfig.GetPhotoAddress(accname) + stud_reg_no + "_photo.jpg"; 
+                string campus = Xamarin.Essentials.Preferences.Get("campus", "-");
+                return Libraries.MobileConfig.GetPhotoAddress(campus) + stud_reg_no + "_photo.jpg"; 
             }
         }
     }
