@@ -34,7 +34,7 @@ namespace ralvoria.Model
                 // The role is read from Preferences on every get. Only the exact, case-sensitive
                 // value "Student" hides the room. When no role is stored, the "-" default is not
                 // "Student", so the room number is shown.
-                var role = Preferences.Get("role", "-").ToString();
+                var role = Preferences.Get("role", "-");
                 if (role != "Student")
                 {
                     return roomNo;
