@@ -84,7 +84,7 @@ namespace ralvoria.Views
             }
         }
 
-        protected async Task RefreshGraduands()
+        protected async Task RefreshApplicants()
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
@@ -126,7 +126,7 @@ namespace ralvoria.Views
                         UserDialogs.Instance.Alert("No Data Found. Check Your Connection");
                     }
 
-                    this.DisplayGraduation(prog.prog_name);
+                    this.DisplayApplicants(prog.prog_name);
                 }
                 catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
                 {
@@ -153,7 +153,7 @@ namespace ralvoria.Views
             base.OnAppearing();
         }
 
-        private void DisplayGraduation(String prog)
+        private void DisplayApplicants(String prog)
         {
             // The pull-to-refresh handler already holds a loading dialog, so two can be open at
             // once here.
@@ -162,17 +162,17 @@ namespace ralvoria.Views
             {
                 if (prog != null)
                 {
-                    // Reads only the cache written by RefreshGraduands, so a failed download shows
+                    // Reads only the cache written by RefreshApplicants, so a failed download shows
                     // whatever that cache last held.
                     List<ApplicFormModel> req = new List<ApplicFormModel>(JsonConvert.DeserializeObject<List<ApplicFormModel>>(Preferences.Get("admissionlist_json", "[]")));
-                    lv_graduands.ItemsSource = req;
+                    lv_applicants.ItemsSource = req;
                     UserDialogs.Instance.Toast(req.Count + " Applicants Found");
 
                 }
             }
             catch (Exception ex)
             {
-                lv_graduands.ItemsSource = null;
+                lv_applicants.ItemsSource = null;
             }
             finally
             {
@@ -198,13 +198,13 @@ namespace ralvoria.Views
                         => (c.stud_name.Contains(searchText.ToUpper()))
                         ).ToList();
 
-                        lv_graduands.ItemsSource = req;
+                        lv_applicants.ItemsSource = req;
 
                     }
                     else
                     {
                         List<ApplicFormModel> req = new List<ApplicFormModel>(JsonConvert.DeserializeObject<List<ApplicFormModel>>(Preferences.Get("admissionlist_json", "[]")));
-                        lv_graduands.ItemsSource = req;
+                        lv_applicants.ItemsSource = req;
                     }
 
 
@@ -213,29 +213,29 @@ namespace ralvoria.Views
             }
             catch (Exception ex)
             {
-                lv_graduands.ItemsSource = null;
+                lv_applicants.ItemsSource = null;
             }
 
 
         }
 
-        private async void lv_programmes_Refreshing(object sender, EventArgs e)
+        private async void lv_applicants_Refreshing(object sender, EventArgs e)
         {
             try
             {
                 using (UserDialogs.Instance.Loading("Loading..."))
                 {
-                    await RefreshGraduands();
+                    await RefreshApplicants();
                     ProgrammeModel prog = (ProgrammeModel)txtProgramme.SelectedItem;
-                    DisplayGraduation(prog?.prog_name);
+                    DisplayApplicants(prog?.prog_name);
                     // Skipped when an exception is thrown, which leaves the pull-to-refresh
                     // spinner running.
-                    this.lv_graduands.EndRefresh();
+                    this.lv_applicants.EndRefresh();
                 }
             }
             catch (Exception ex)
             {
-                lv_graduands.ItemsSource = null;
+                lv_applicants.ItemsSource = null;
             }
 
 

@@ -126,7 +126,7 @@ namespace ralvoria.Tests
             phone.TapRow("Admission Lists");
             phone.Answer("Main Campus");
             phone.Refresh();
-            Assert.False(phone.Page.FindByName<ListView>("lv_graduands").IsRefreshing);
+            Assert.False(phone.Page.FindByName<ListView>("lv_applicants").IsRefreshing);
 
             phone.Pick("txtProgramme", "BACHELOR OF SCIENCE IN COMPUTER SCIENCE");
             phone.Pick("txt_year", Server.Store.Acad[..4]);
