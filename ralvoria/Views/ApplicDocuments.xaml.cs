@@ -41,7 +41,7 @@ namespace ralvoria.Views
                 // Documents are fetched first and qualifications second, one after the other. A
                 // slow or failing first request delays the second.
                 await DisplayDocumentData();
-                await DisplayDQualificationData();
+                await DisplayQualificationData();
             }
             // The base call runs only after both fetches have finished or failed.
             base.OnAppearing();
@@ -78,9 +78,8 @@ namespace ralvoria.Views
                             // A body of "null" deserialises to null, and copying it into a new
                             // list throws. The catch then reports no documents and clears the
                             // list.
-                            var AdmittedApplicants = JsonConvert.DeserializeObject<List<ApplicantDocumentModel>>(contents);
-                            var ApplicantsData = new List<ApplicantDocumentModel>(AdmittedApplicants);
-                            lv_documents.FlowItemsSource = ApplicantsData;
+                            var documents = JsonConvert.DeserializeObject<List<ApplicantDocumentModel>>(contents);
+                            lv_documents.FlowItemsSource = new List<ApplicantDocumentModel>(documents);
                         }
                         else
                         {
@@ -111,7 +110,7 @@ namespace ralvoria.Views
         /// Works the same way as the document fetch, but uses the qualifications operation and the
         /// qualifications list.
         /// </summary>
-        private async Task DisplayDQualificationData()
+        private async Task DisplayQualificationData()
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
@@ -132,9 +131,8 @@ namespace ralvoria.Views
                             var contents = await resp.Content.ReadAsStringAsync();
                             // As with documents, a "null" body ends in the catch, which clears the
                             // list.
-                            var AdmittedApplicants = JsonConvert.DeserializeObject<List<ApplicQualifModel>>(contents);
-                            var ApplicantsData = new List<ApplicQualifModel>(AdmittedApplicants);
-                            lv_qualifications.FlowItemsSource = ApplicantsData;
+                            var qualifications = JsonConvert.DeserializeObject<List<ApplicQualifModel>>(contents);
+                            lv_qualifications.FlowItemsSource = new List<ApplicQualifModel>(qualifications);
                         }
                         else
                         {
@@ -304,7 +302,7 @@ namespace ralvoria.Views
         /// </summary>
         private async void lv_qualifications_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var Doc = (ApplicQualifModel)e.Item;
+            var qualif = (ApplicQualifModel)e.Item;
 
             bool answer = await DisplayAlert("Delete Confirmation", "Do you really want to delete this qualification?", "Yes", "No");
             if (answer)
@@ -313,8 +311,8 @@ namespace ralvoria.Views
                 {
                     // Delete and reload run in order under one overlay, so the reload cannot start
                     // before the delete request ends.
-                    await DeleteQualif(Doc.ID.ToString());
-                    await DisplayDQualificationData();
+                    await DeleteQualif(qualif.ID.ToString());
+                    await DisplayQualificationData();
                 }
             }
         }
