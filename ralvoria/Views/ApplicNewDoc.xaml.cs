@@ -150,9 +150,7 @@ namespace ralvoria.Views
 
                         if (response.IsSuccessStatusCode)
                         {
-                            var result = await response.Content.ReadAsStringAsync();
-
-                            string resp = result;
+                            string resp = await response.Content.ReadAsStringAsync();
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 UserDialogs.Instance.Toast(resp);
