@@ -117,7 +117,7 @@ namespace ralvoria.Views
                             var payments = JsonConvert.DeserializeObject<List<SchoolPayPaymentModel>>(responseString);
                             // A JSON "null" body leaves payments null. The list constructor then
                             // throws, and the catch below reports "No Payments Found".
-                            lv_documents.FlowItemsSource = new List<SchoolPayPaymentModel>(payments);
+                            lv_payments.FlowItemsSource = new List<SchoolPayPaymentModel>(payments);
                         }
                         else
                         {
