@@ -26,25 +26,24 @@ namespace ralvoria.Views
             this.txt_applic_no.Text = Preferences.Get("applic_no", "-");
             this.txt_applic_phone.Text = Preferences.Get("applic_phone", "-");
             this.txt_applic_email.Text = Preferences.Get("applic_email", "-");
-            string formlock = "Pending";
+            string status = "Pending";
             // Only the exact string "1" counts as submitted; a missing key falls back to "0" and
             // shows "Pending".
             if (Preferences.Get("formlock", "0") == "1")
             {
-                formlock = "Submitted";
+                status = "Submitted";
             }
             else
             {
-                formlock = "Pending";
+                status = "Pending";
             }
-            this.txt_applic_status.Text = formlock;
-            List<MenuItemModel> new_model = new List<MenuItemModel>()
+            this.txt_applic_status.Text = status;
+            subFeatures.FlowItemsSource = new List<MenuItemModel>()
             {
                  new MenuItemModel("ic_elearning.png", "My Application Form", "View | Fill Application Form"),
                  new MenuItemModel("ic_salary.png", "My Payments", "View | make payments on phone"),
                  new MenuItemModel("ic_passout.png", "Admission Letters", "Download Admission Letter")
             };
-            subFeatures.FlowItemsSource = new_model;
             subFeatures.FlowUseAbsoluteLayoutInternally = true;
             // Overrides the two columns set in the XAML, so each menu entry takes a full row.
             subFeatures.FlowColumnCount = 1;
