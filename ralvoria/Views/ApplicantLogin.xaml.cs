@@ -24,7 +24,7 @@ namespace ralvoria.Views
 
 
 
-        private async void CmdNewAccouunt_Tapped(object sender, EventArgs e)
+        private async void CmdNewAccount_Tapped(object sender, EventArgs e)
         {
             await Navigation.PushAsync(new ApplicantRegister());
         }
@@ -85,10 +85,10 @@ namespace ralvoria.Views
                                     }
                                     else
                                     {
-                                        var content1 = JsonConvert.DeserializeObject<List<ApplicantModel>>(reply);
+                                        var applicants = JsonConvert.DeserializeObject<List<ApplicantModel>>(reply);
                                         // A null result from deserializing throws in the List
                                         // constructor, and the catch below shows the error.
-                                        foreach (var m in new List<ApplicantModel>(content1))
+                                        foreach (var m in new List<ApplicantModel>(applicants))
                                         {
                                             // Each record overwrites the same keys, so with
                                             // several records the last one wins. With an empty
