@@ -34,9 +34,9 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    string baseAddress = MobileConfig.GetWebAddress("Main Campus")
+                    string url = MobileConfig.GetWebAddress("Main Campus")
                         + string.Format("DataFinder.aspx?dataFormat=gradprogrammelist");
-                    var content = await _client.GetStringAsync(baseAddress);
+                    var content = await _client.GetStringAsync(url);
                     List<ProgrammeModel> items = new List<ProgrammeModel>(JsonConvert.DeserializeObject<List<ProgrammeModel>>(content));
                     if (items.Count > 0)
                     {
@@ -134,15 +134,13 @@ namespace ralvoria.Views
                 // example, "bio" matches "BIOLOGY".
                 if (searchText.Length > 2)
                 {
-                    var filteredData =
+                    lv_programmes.ItemsSource =
                     items.Where(c => c.prog_name.ToUpper().Contains(searchText.ToUpper()) && c.prog_level==level).ToList();
-                    lv_programmes.ItemsSource = filteredData;
                 }
                 else
                 {
-                    var filteredData =
+                    lv_programmes.ItemsSource =
                     items.Where(c => c.prog_level == level).ToList();
-                    lv_programmes.ItemsSource = filteredData;
                 }
 
             }
@@ -192,7 +190,7 @@ namespace ralvoria.Views
                     using (var dlog = UserDialogs.Instance.Loading("Submitting..."))
                     {
                         // The session is sent upper-cased, as DAY, EVENING or WEEKEND.
-                        await SubmitChoice(Item.prog_id, studySession.ToString().ToUpper());
+                        await SubmitChoice(Item.prog_id, studySession.ToUpper());
                     }
                 }
             }
