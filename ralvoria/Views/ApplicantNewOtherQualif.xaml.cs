@@ -92,7 +92,7 @@ namespace ralvoria.Views
         /// async void is required for an event handler; exceptions inside AddQualification are
         /// caught there, so none escape to the UI thread.
         /// </summary>
-        async void cmdUpload_Clicked(object sender, EventArgs e)
+        async void cmdSubmitDoc_Clicked(object sender, EventArgs e)
         {
             // The loading dialog is disposed, and so hidden, only after the post and its alert
             // have completed.
