@@ -55,7 +55,7 @@ namespace ralvoria.Views
 						}
 						catch (Exception ex)
 						{
-							// Shows the innermost exception's message when there is one, since
+							// Shows the inner exception's message when there is one, since
 							// request failures often carry the useful detail there; falls back to
 							// the outer exception's message.
 							await base.DisplayAlert("General Error!  ", (ex.InnerException ?? ex).Message ?? "", "Ok");
