@@ -82,7 +82,7 @@ namespace ralvoria.Views
                     level = "A Level";
                 }
 
-                await MaualAddResults(level.ToUpper(), subject.ToUpper(), grade.ToUpper());
+                await ManualAddResults(level.ToUpper(), subject.ToUpper(), grade.ToUpper());
             }
             else
             {
@@ -381,7 +381,7 @@ namespace ralvoria.Views
         /// Posts one subject, level and grade for the current form number. The caller passes all
         /// three in uppercase.
         /// </summary>
-        async Task MaualAddResults(string level, string subject, string grade)
+        async Task ManualAddResults(string level, string subject, string grade)
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
