@@ -33,8 +33,7 @@ Applicants who do not possess the minimum qualifications as indicated against ea
         {
             // The lock is applied before loading, so the buttons stay disabled even if the course
             // list then fails to load. A missing key reads as "0", which means unlocked.
-            string formlock = Preferences.Get("formlock", "0");
-            if (formlock == "1")
+            if (Preferences.Get("formlock", "0") == "1")
             {
                 cmdNewChoice.IsEnabled = false;
                 cmdSubmitData.IsEnabled = false;
@@ -93,7 +92,7 @@ Applicants who do not possess the minimum qualifications as indicated against ea
                             // If the body is the JSON literal null, the List constructor throws.
                             // The catch below then shows "No Results Found" and clears the list.
                             // An empty JSON array gives an empty list.
-                            lv_documents.FlowItemsSource = new List<ApplicChoiceModel>(items);
+                            lv_choices.FlowItemsSource = new List<ApplicChoiceModel>(items);
 
 
 
@@ -108,7 +107,7 @@ Applicants who do not possess the minimum qualifications as indicated against ea
                 catch (Exception)
                 {
                     await DisplayAlert("NORNETOR Mobile", "No Results Found", "Ok");
-                    lv_documents.FlowItemsSource = null;
+                    lv_choices.FlowItemsSource = null;
                 }
             }
             else
@@ -118,7 +117,7 @@ Applicants who do not possess the minimum qualifications as indicated against ea
 
         }
 
-        private async void lv_documents_FlowItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_choices_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
             var Item = (ApplicChoiceModel)e.Item;
 
