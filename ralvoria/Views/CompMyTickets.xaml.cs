@@ -96,15 +96,15 @@ namespace ralvoria.Views
         {
             ComplaintTickets ticket = (ComplaintTickets)e.Item;
 
-            string stratt = await DisplayActionSheet("Select Action", "Cancel", null, "View Progress", "View Attachments", "Add New Attachment");
-            if (stratt == "View Progress")
+            string action = await DisplayActionSheet("Select Action", "Cancel", null, "View Progress", "View Attachments", "Add New Attachment");
+            if (action == "View Progress")
             {
                 await Navigation.PushPopupAsync(new pop_ticket_progress(ticket.Id, ticket.CompSubject));
             }
-            else if (stratt == "View Attachments")
+            else if (action == "View Attachments")
             {
                 await Navigation.PushPopupAsync(new pop_ticket_attachments(ticket.Id, ticket.CompSubject));
-            } else if (stratt == "Add New Attachment")
+            } else if (action == "Add New Attachment")
             {
                 await Navigation.PushAsync(new CompNewAttachment(ticket.Id, ticket.CompSubject));
             }
