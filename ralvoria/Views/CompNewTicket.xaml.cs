@@ -82,8 +82,8 @@ namespace ralvoria.Views
                 // Falls back to the cached list from the last successful load, so departments
                 // still appear offline; with nothing cached, "[]" makes [0] throw and the picker
                 // stays unfilled.
-                TicketManagerData ticketList1 = JsonConvert.DeserializeObject<List<TicketManagerData>>(Preferences.Get("my_depts", "[]"))[0];
-                List<TicketManagers> managers = new List<TicketManagers>(ticketList1.data);
+                TicketManagerData data_managers = JsonConvert.DeserializeObject<List<TicketManagerData>>(Preferences.Get("my_depts", "[]"))[0];
+                List<TicketManagers> managers = new List<TicketManagers>(data_managers.data);
                 txt_department.ItemsSource = managers;
             }
             catch (Exception)
@@ -117,9 +117,9 @@ namespace ralvoria.Views
                     var response = await _client.GetStringAsync(endpoint);
                     string jsonResult = "[" + response + "]";
 
-                    List<Comments> comments1 = JsonConvert.DeserializeObject<List<Comments>>(jsonResult);
-                    UserDialogs.Instance.Alert("Ticket Info " + comments1[0].mresponse, null, null);
-                    if (comments1[0].mresponse.Contains("Success"))
+                    List<Comments> comments = JsonConvert.DeserializeObject<List<Comments>>(jsonResult);
+                    UserDialogs.Instance.Alert("Ticket Info " + comments[0].mresponse, null, null);
+                    if (comments[0].mresponse.Contains("Success"))
                     {
                         // Only a response text containing "Success" closes the page; any other
                         // reply leaves the form filled for another try.
