@@ -82,7 +82,7 @@ namespace ralvoria.Views
                     using (MultipartFormDataContent content = new MultipartFormDataContent())
                     {
                         // The whole file is already in memory in fileData, so the request body is
-                        // built from a copy of that array rather than from the picked file.
+                        // built from that array rather than from the picked file.
                         StreamContent fileStream = new StreamContent(new MemoryStream(fileData));
                         fileStream.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
                         {
