@@ -49,8 +49,7 @@ namespace ralvoria.Views
 
 		protected async System.Threading.Tasks.Task RefreshMyTickets()
 		{
-			var current = Connectivity.NetworkAccess;
-			if (current == NetworkAccess.Internet)
+			if (Connectivity.NetworkAccess == NetworkAccess.Internet)
 			{
 				try
 				{
@@ -69,7 +68,7 @@ namespace ralvoria.Views
 				catch (Exception ex)
 				{
 					UserDialogs.Instance.Alert("Error! " + ex.Message, null, null);
-					lv_mytickets.ItemsSource = null;
+					lv_tickets_to_handle.ItemsSource = null;
 				}
 
 				
@@ -89,54 +88,54 @@ namespace ralvoria.Views
 			{
 				
 				// Reads only the cache, so offline, or after a failed download, the last saved
-				// tickets are shown; with nothing saved, "[]" gives an empty list and mypods[0]
+				// tickets are shown; with nothing saved, "[]" gives an empty list and ticket_data[0]
 				// throws, which the catch turns into an alert.
-				var mypods = JsonConvert.DeserializeObject<List<ralvoria.Model.ComplaintTicketData>>(Preferences.Get("handle_tickets", "[]"));
-				var mydata = new List<ralvoria.Model.ComplaintTickets>(mypods[0].data);
+				var ticket_data = JsonConvert.DeserializeObject<List<ralvoria.Model.ComplaintTicketData>>(Preferences.Get("handle_tickets", "[]"));
+				var tickets = new List<ralvoria.Model.ComplaintTickets>(ticket_data[0].data);
 				// Filters by exact, case-sensitive match of CompStatus with the picker text, so
 				// the server values must be spelled the same as the XAML items.
-				mydata = mydata.Where(a => a.CompStatus == this.txt_new_status.SelectedItem.ToString()).ToList();
+				tickets = tickets.Where(a => a.CompStatus == this.txt_new_status.SelectedItem.ToString()).ToList();
 
-				this.lv_mytickets.ItemsSource = mydata;
-				this.lv_mytickets.IsRefreshing = false;
+				this.lv_tickets_to_handle.ItemsSource = tickets;
+				this.lv_tickets_to_handle.IsRefreshing = false;
 			}
 
 			catch (Exception ex)
 			{
 				UserDialogs.Instance.Alert("Error! " + ex.Message, null, null);
-				this.lv_mytickets.IsRefreshing = false;
+				this.lv_tickets_to_handle.IsRefreshing = false;
 			}
 		}
 
-		async void lv_mytickets_ItemTapped(object sender, ItemTappedEventArgs e)
+		async void lv_tickets_to_handle_ItemTapped(object sender, ItemTappedEventArgs e)
 		{
 			var data = (ralvoria.Model.ComplaintTickets)e.Item;
 
-			var results = await DisplayActionSheet("Select Action", "Cancel", null, "View Attachments", "View Progress", "Update Progress");
+			var action = await DisplayActionSheet("Select Action", "Cancel", null, "View Attachments", "View Progress", "Update Progress");
 
-			if (results == "View Attachments")
+			if (action == "View Attachments")
 			{
 				await this.Navigation.PushPopupAsync(new pop_ticket_attachments(data.Id, data.CompSubject), true);
 			}
 
-			else if (results == "Update Progress")
+			else if (action == "Update Progress")
 			{
 				var mypopup = new pop_comp_update_status(data.Id, data.ComplainantNo, data.ComplainantName, data.CompSubject);
 				// Reloads the list when the update popup closes, so a changed status moves the
 				// ticket out of the current filter.
-				mypopup.Disappearing += lv_mytickets_Refreshing;
+				mypopup.Disappearing += lv_tickets_to_handle_Refreshing;
 
 				await this.Navigation.PushPopupAsync(mypopup, true);
 			}
 
-			else if (results == "View Progress")
+			else if (action == "View Progress")
 			{
 				await this.Navigation.PushPopupAsync(new pop_ticket_progress(data.Id, data.CompSubject + " \nBY " + data.ComplainantName + " (" + data.ComplainantNo + ")"), true);
 			}
 
 		}
 
-		async void lv_mytickets_Refreshing(System.Object sender, System.EventArgs e)
+		async void lv_tickets_to_handle_Refreshing(System.Object sender, System.EventArgs e)
 		{
 			using (UserDialogs.Instance.Loading("Refreshing Tickets..."))
 			{
@@ -155,12 +154,12 @@ namespace ralvoria.Views
 		{
 			// Caught: a throw out of this handler (empty cache) would leave the picker stuck.
 			try {
-			var mypods = JsonConvert.DeserializeObject<List<ralvoria.Model.ComplaintTicketData>>(Preferences.Get("handle_tickets", "[]"));
-			var mydata = new List<ralvoria.Model.ComplaintTickets>(mypods[0].data);
-			mydata = mydata.Where(a => a.CompStatus == this.txt_new_status.SelectedItem.ToString()).ToList();
+			var ticket_data = JsonConvert.DeserializeObject<List<ralvoria.Model.ComplaintTicketData>>(Preferences.Get("handle_tickets", "[]"));
+			var tickets = new List<ralvoria.Model.ComplaintTickets>(ticket_data[0].data);
+			tickets = tickets.Where(a => a.CompStatus == this.txt_new_status.SelectedItem.ToString()).ToList();
 
-			this.lv_mytickets.ItemsSource = mydata;
-			this.lv_mytickets.IsRefreshing = false;
+			this.lv_tickets_to_handle.ItemsSource = tickets;
+			this.lv_tickets_to_handle.IsRefreshing = false;
 			} catch (Exception) { }
 		}
 	}
