@@ -96,8 +96,7 @@ namespace ralvoria.Views
                 // the cached list from the constructor stays in place.
                 if (Preferences.Get("internet", "-") == "-")
                 {
-                    var popup_page = new pop_nointernet();
-                    await Navigation.PushPopupAsync(popup_page);
+                    await Navigation.PushPopupAsync(new pop_nointernet());
                 }
             }
         }
@@ -111,11 +110,9 @@ namespace ralvoria.Views
         {
             try
             {
-                var get_data = Preferences.Get("lib_list_data", "[]");
-                var post_arr = JsonConvert.DeserializeObject<List<DigitalLibModel>>(get_data);
-                var list_transac = new List<DigitalLibModel>(post_arr);
+                var libraries = new List<DigitalLibModel>(JsonConvert.DeserializeObject<List<DigitalLibModel>>(Preferences.Get("lib_list_data", "[]")));
 
-                dashBoardList.FlowItemsSource = list_transac;
+                dashBoardList.FlowItemsSource = libraries;
                 dashBoardList.FlowUseAbsoluteLayoutInternally = true;
                 dashBoardList.FlowColumnCount = 1;
                 dashBoardList.FlowRowBackgroundColor = Color.Transparent;
@@ -129,12 +126,12 @@ namespace ralvoria.Views
             MenuItemModel item_select = (MenuItemModel)e.Item;
             if (item_select.menu_label.Contains("Search"))
             {
-                string action = await DisplayPromptAsync("LIBRARY SEARCH", "Enter Search Text", "Search", "Close");
+                string search_text = await DisplayPromptAsync("LIBRARY SEARCH", "Enter Search Text", "Search", "Close");
                 // DisplayPromptAsync returns null when Close is pressed, so a null result clears
                 // the search text. An empty string that was confirmed still starts a search.
-                if(action!=null)
+                if(search_text!=null)
                 {
-                    Preferences.Set("search_text", action.ToString());
+                    Preferences.Set("search_text", search_text);
 
                     using (UserDialogs.Instance.Loading("Loading...", null, null, true, null))
                     {
@@ -151,14 +148,14 @@ namespace ralvoria.Views
             }
             else if (item_select.menu_label.Contains("Request"))
             {
-                string action = await DisplayPromptAsync("E-BOOK REQUEST", "Enter E-book Title eg Databases", "Request", "Close");
-                if (action != null)
+                string book_title = await DisplayPromptAsync("E-BOOK REQUEST", "Enter E-book Title eg Databases", "Request", "Close");
+                if (book_title != null)
                 {
                     using (UserDialogs.Instance.Loading("Sending Request...", null, null, true, null))
                     {
                         try
                         {
-                            string text_msg = string.Format("Assalaam alaikum. Please find and upload for us an E-book titled: {0} into the Digital Library", action);
+                            string text_msg = string.Format("Assalaam alaikum. Please find and upload for us an E-book titled: {0} into the Digital Library", book_title);
                             string email_to = "library.requests@mail.example";
                             string subject = "Request for E-Book";
 
@@ -192,8 +189,7 @@ namespace ralvoria.Views
                 string dummy_data = "[{\"Libraries\":\"3\",\"Members\":\"10,000\",\"Resources\":\"100,000+\"}]";
                 Preferences.Set("lib_dash_data", dummy_data);
 
-                var post_arr1 = JsonConvert.DeserializeObject<List<Dashboard_Model>>(Preferences.Get("lib_dash_data", "[]"));
-                var list_info = new List<Dashboard_Model>(post_arr1);
+                var list_info = new List<Dashboard_Model>(JsonConvert.DeserializeObject<List<Dashboard_Model>>(Preferences.Get("lib_dash_data", "[]")));
 
                 foreach (Dashboard_Model item in list_info)
                 {
