@@ -53,7 +53,7 @@ namespace ralvoria.Views
         protected override async void OnAppearing()
         {
 
-            using ((IDisposable)UserDialogs.Instance.Loading("Loading..."))
+            using (UserDialogs.Instance.Loading("Loading..."))
             {
                 await RefreshAnnoucementList();
             }
@@ -69,10 +69,9 @@ namespace ralvoria.Views
         #region Annoucement Display
         public void DisplayAnnouncements()
         {
-            string announcements = Preferences.Get("class_announcements_json", "[]");
-            var Jlist = JsonConvert.DeserializeObject<List<Model.AnnouncementModel>>(announcements);
-            List<Model.AnnouncementModel> list = new List<Model.AnnouncementModel>(Jlist);
-            lv_announcements.ItemsSource = list;
+            string json = Preferences.Get("class_announcements_json", "[]");
+            List<Model.AnnouncementModel> announcements = new List<Model.AnnouncementModel>(JsonConvert.DeserializeObject<List<Model.AnnouncementModel>>(json));
+            lv_announcements.ItemsSource = announcements;
         }
 
 
@@ -96,14 +95,14 @@ namespace ralvoria.Views
                     Model.AnnouncementModel Item = (Model.AnnouncementModel)e.Item;
 
                     string action = await DisplayActionSheet("Announcement Management", "Cancel", null, "Delete Announcement", "Edit Announcement");
-                    if (action.ToString() == "Delete Announcement")
+                    if (action == "Delete Announcement")
                     {
                         await DeleteAnnouncement(Item.id);
                         await RefreshAnnoucementList();
 
                         return;
                     }
-                    if (action.ToString() == "Edit Announcement")
+                    if (action == "Edit Announcement")
                     {
                         Preferences.Set("ann_title", Item.title);
                         Preferences.Set("ann_text", Item.text);
