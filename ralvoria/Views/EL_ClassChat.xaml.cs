@@ -26,11 +26,11 @@ namespace ralvoria.Views
 
         private void GetChats()
         {
-            List<ChatMessage> users;
+            List<ChatMessage> messages;
             string json = Preferences.Get("classchats", "[]");
-            users = new List<ChatMessage>(JsonConvert.DeserializeObject<List<ChatMessage>>(json));
+            messages = new List<ChatMessage>(JsonConvert.DeserializeObject<List<ChatMessage>>(json));
 
-            lv_chat.ItemsSource = users;
+            lv_chat.ItemsSource = messages;
             var item = lv_chat.ItemsSource.Cast<object>().LastOrDefault();
 
             lv_chat.ScrollTo(item, ScrollToPosition.End, true);
@@ -51,9 +51,9 @@ namespace ralvoria.Views
                 try
                 {
 
-                    var a = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
+                    var server = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
                     String url = string.Format("chat_api.aspx?classchat=Y&cid={0}", Preferences.Get("cid", "0"));
-                    url = a + url;
+                    url = server + url;
                     Preferences.Set("classchats", await _client.GetStringAsync(url));
                     GetChats();
                 }
@@ -78,13 +78,13 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    var a = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
+                    var server = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
                     String url = string.Format("chat_api.aspx?newchat=Y&username={0}&regno={1}&cid={2}&status={4}&chattext={3}", Preferences.Get("userno", "-"), Preferences.Get("cid", "0"), Preferences.Get("cid", "0"), Uri.EscapeDataString(txtPost.Text ?? ""), Preferences.Get("role", "-"));
-                    url = a + url;
+                    url = server + url;
                     var ans = await _client.GetStringAsync(url);
                     Preferences.Set("classchats", ans);
 
-                    if (ans.ToString() == "Success")
+                    if (ans == "Success")
                     {
                         txtPost.Text = "";
                         await RefreshChats();
