@@ -39,7 +39,7 @@ namespace ralvoria.Views
             
         }
 
-        private async void lv_opac_Refreshing(object sender, EventArgs e)
+        private async void lv_contentlist_Refreshing(object sender, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("Loading..."))
             {
@@ -103,9 +103,9 @@ namespace ralvoria.Views
         {
             try
             {
-                var json_post = Preferences.Get("course_content_json", "[]");
-                var blogFeedlist = new List<CourseContentModel>(JsonConvert.DeserializeObject<List<CourseContentModel>>(json_post));
-                lv_contentlist.ItemsSource = blogFeedlist;
+                var json = Preferences.Get("course_content_json", "[]");
+                var contents = new List<CourseContentModel>(JsonConvert.DeserializeObject<List<CourseContentModel>>(json));
+                lv_contentlist.ItemsSource = contents;
 
             }
             catch (Exception)
@@ -128,7 +128,7 @@ namespace ralvoria.Views
 
 
         }
-        private async void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_contentlist_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             string option = "";
             if (Preferences.Get("role", "-") != "Student")
@@ -149,8 +149,8 @@ new string[] { "View Content", option });
 
                     if (Item.type.Contains("Youtube"))
                     {
-                        Uri uri2 = new Uri(Item.file_name);
-                        await OpenBrowserAsync(uri2);
+                        Uri youtubeUri = new Uri(Item.file_name);
+                        await OpenBrowserAsync(youtubeUri);
                     }
                     else
                     {
