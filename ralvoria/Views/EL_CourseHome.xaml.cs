@@ -30,7 +30,7 @@ namespace ralvoria.Views
             InitializeComponent();
             EL_Headers elh = new EL_Headers();
             // A null class header is shown as an empty label instead of the XAML placeholder text.
-            txt_profile_username.Text = elh.class_header ?? "" ;
+            lbl_headerText.Text = elh.class_header ?? "" ;
         }
 
         protected override bool OnBackButtonPressed()
@@ -43,7 +43,7 @@ namespace ralvoria.Views
 
         }
 
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void cmdLogout_Clicked(object sender, EventArgs e)
         {
             bool answer = await DisplayAlert("Warning", "You will loose all saved info on the phone. Proceed with Logout?", "Yes", "No");
             if (answer == true)
@@ -110,9 +110,8 @@ namespace ralvoria.Views
                 await DisplayAlert("NORNETOR Mobile ", "A Problem Occured. Check and Try Again ", "OK");
             }
 
-            } catch (Exception ex)
+            } catch (Exception)
             {
-                var e = ex;
                 // The no-internet popup appears only when the "internet" preference is unset.
                 // Other failures close silently and leave the quick-info tiles empty.
                 if (Preferences.Get("internet", "-") == "-")
@@ -129,7 +128,7 @@ namespace ralvoria.Views
             mainFeatures.FlowColumnExpand = DLToolkit.Forms.Controls.FlowColumnExpand.Proportional;
         }
 
-        private async void FlowListView_OnFlowItemTapped(object sender, ItemTappedEventArgs e)
+        private async void mainFeatures_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
 
             EL_HomeData mmenu = (EL_HomeData)e.Item;
@@ -153,7 +152,7 @@ namespace ralvoria.Views
         }
 
         // GO ROOT
-        private void ToolbarItem_Clicked(object sender, EventArgs e)
+        private void cmdAppHome_Clicked(object sender, EventArgs e)
         {
             Navigation.PopToRootAsync();
         }
@@ -176,37 +175,37 @@ namespace ralvoria.Views
                 stud_label = "Classmates";
                 stud_chat = "Lecturer Chats";
 
-                List<MenuItemModel> mycourses = new List<MenuItemModel>();
+                List<MenuItemModel> services = new List<MenuItemModel>();
 
-                mycourses.Add(new MenuItemModel("ic_announcements.png", "Class Announcements", "Announcements to the class"));
-                mycourses.Add(new MenuItemModel("ic_studs.png", stud_label, "Student Lists by Status"));
-                mycourses.Add(new MenuItemModel("ic_download.png", "Digital Content", "Documents, Video, Audio"));
-                mycourses.Add(new MenuItemModel("ic_elearning.png", "Live Lectures", "Zoom, Jitsi, Teams Lectures"));
-                mycourses.Add(new MenuItemModel("ic_coursework.png", "Course Work", "Questions and Submissions"));
-                mycourses.Add(new MenuItemModel("ic_results.png", "Class Tests", "Test Questions and Submissions"));
-                mycourses.Add(new MenuItemModel("ic_stud.png", stud_chat, "Chat with Students"));
-                mycourses.Add(new MenuItemModel("ic_announcements.png", "Class Chatroom", "Chatroom for entire class"));
-                mycourses.Add(new MenuItemModel("ic_lib.png", "Class Discussions", "Discussion Topics"));
+                services.Add(new MenuItemModel("ic_announcements.png", "Class Announcements", "Announcements to the class"));
+                services.Add(new MenuItemModel("ic_studs.png", stud_label, "Student Lists by Status"));
+                services.Add(new MenuItemModel("ic_download.png", "Digital Content", "Documents, Video, Audio"));
+                services.Add(new MenuItemModel("ic_elearning.png", "Live Lectures", "Zoom, Jitsi, Teams Lectures"));
+                services.Add(new MenuItemModel("ic_coursework.png", "Course Work", "Questions and Submissions"));
+                services.Add(new MenuItemModel("ic_results.png", "Class Tests", "Test Questions and Submissions"));
+                services.Add(new MenuItemModel("ic_stud.png", stud_chat, "Chat with Students"));
+                services.Add(new MenuItemModel("ic_announcements.png", "Class Chatroom", "Chatroom for entire class"));
+                services.Add(new MenuItemModel("ic_lib.png", "Class Discussions", "Discussion Topics"));
 
-                subFeatures.FlowItemsSource = mycourses;
+                subFeatures.FlowItemsSource = services;
 
             } else
             {
                 // TEACHER
-                List<MenuItemModel> mycourses = new List<MenuItemModel>();
+                List<MenuItemModel> services = new List<MenuItemModel>();
 
-                mycourses.Add(new MenuItemModel("ic_announcements.png", "Class Announcements", "Announcements to the class"));
-                mycourses.Add(new MenuItemModel("ic_studs.png", stud_label, "Student Lists by Status"));
-                mycourses.Add(new MenuItemModel("ic_download.png", "Digital Content", "Documents, Video, Audio"));
-                mycourses.Add(new MenuItemModel("ic_elearning.png", "Live Lectures", "Zoom, Jitsi, Teams Lectures"));
-                mycourses.Add(new MenuItemModel("ic_coursework.png", "Course Work", "Questions and Submissions"));
-                mycourses.Add(new MenuItemModel("ic_results.png", "Class Tests", "Test Questions and Submissions"));
-                mycourses.Add(new MenuItemModel("ic_content_detail.png", "Results Centre", "Student Results Centre"));
-                mycourses.Add(new MenuItemModel("ic_stud.png", stud_chat, "Chat with Students"));
-                mycourses.Add(new MenuItemModel("ic_announcements.png", "Class Chatroom", "Chatroom for entire class"));
-                mycourses.Add(new MenuItemModel("ic_lib.png", "Class Discussions", "Discussion Topics"));
+                services.Add(new MenuItemModel("ic_announcements.png", "Class Announcements", "Announcements to the class"));
+                services.Add(new MenuItemModel("ic_studs.png", stud_label, "Student Lists by Status"));
+                services.Add(new MenuItemModel("ic_download.png", "Digital Content", "Documents, Video, Audio"));
+                services.Add(new MenuItemModel("ic_elearning.png", "Live Lectures", "Zoom, Jitsi, Teams Lectures"));
+                services.Add(new MenuItemModel("ic_coursework.png", "Course Work", "Questions and Submissions"));
+                services.Add(new MenuItemModel("ic_results.png", "Class Tests", "Test Questions and Submissions"));
+                services.Add(new MenuItemModel("ic_content_detail.png", "Results Centre", "Student Results Centre"));
+                services.Add(new MenuItemModel("ic_stud.png", stud_chat, "Chat with Students"));
+                services.Add(new MenuItemModel("ic_announcements.png", "Class Chatroom", "Chatroom for entire class"));
+                services.Add(new MenuItemModel("ic_lib.png", "Class Discussions", "Discussion Topics"));
 
-                subFeatures.FlowItemsSource = mycourses;
+                subFeatures.FlowItemsSource = services;
             }
 
             subFeatures.FlowUseAbsoluteLayoutInternally = true;
