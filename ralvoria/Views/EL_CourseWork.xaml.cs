@@ -31,7 +31,7 @@ namespace ralvoria.Views
             }
         }
 
-        private async void lv_opac_Refreshing(object sender, EventArgs e)
+        private async void lv_coursework_Refreshing(object sender, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("Loading...", null, null, true, null))
             {
@@ -39,7 +39,7 @@ namespace ralvoria.Views
             }
             // Clear the pull-to-refresh spinner only after the fetch has finished and the loading
             // dialog is disposed.
-            lv_contentlist.IsRefreshing = false;
+            lv_coursework.IsRefreshing = false;
         }
 
         protected async Task RefreshCourseworkList()
@@ -48,12 +48,12 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    string lib_API_URL = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
-                    lib_API_URL += string.Format("staff_api.aspx?data=CourseWork&cid={0}", Preferences.Get("cid", "0"));
+                    string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
+                    url += string.Format("staff_api.aspx?data=CourseWork&cid={0}", Preferences.Get("cid", "0"));
 
                     // Cache the raw JSON so the list can be rebuilt offline. If the request fails,
                     // the catch leaves the previously cached copy in place.
-                    Preferences.Set("course_work_json", await _client.GetStringAsync(lib_API_URL));
+                    Preferences.Set("course_work_json", await _client.GetStringAsync(url));
                 }
                 catch (Exception)
                 {
@@ -77,12 +77,12 @@ namespace ralvoria.Views
                 // the List constructor below throw, which lands in the catch and shows the alert.
                 var content = JsonConvert.DeserializeObject<System.Collections.Generic.List<EL_CourseWorkModel>>(Preferences.Get("course_work_json", "[]"));
                 var list = new System.Collections.Generic.List<EL_CourseWorkModel>(content);
-                lv_contentlist.ItemsSource = list;
+                lv_coursework.ItemsSource = list;
             }
             catch (Exception)
             {
                 DisplayAlert("Display Error!", "Sorry. No Data Found", "OK");
-                lv_contentlist.ItemsSource = null;
+                lv_coursework.ItemsSource = null;
             }
         }
 
@@ -102,7 +102,7 @@ namespace ralvoria.Views
             RefreshData();
         }
 
-        private async void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_coursework_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             try
             {
@@ -175,10 +175,10 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    string lib_API_URL = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
-                    lib_API_URL += string.Format("staff_api.aspx?data=DeleteCourseWork&cwid={0}", cwid);
+                    string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
+                    url += string.Format("staff_api.aspx?data=DeleteCourseWork&cwid={0}", cwid);
 
-                    string returnvalue = await _client.GetStringAsync(lib_API_URL);
+                    string returnvalue = await _client.GetStringAsync(url);
                     // The delete reply replaces the cached list JSON. The caller refetches and
                     // re-renders right after this returns.
                     Preferences.Set("course_work_json", returnvalue);
