@@ -59,7 +59,7 @@ namespace ralvoria.Views
                         if (result != "[]")
                         {
                             Preferences.Set("cw_attachment_json", result);
-                            DisplayResults();
+                            DisplayAttachments();
 
                         }
                         else
@@ -68,7 +68,7 @@ namespace ralvoria.Views
                             UserDialogs.Instance.Alert("No Results Found");
                         }
 
-                        DisplayResults();
+                        DisplayAttachments();
                     }
                     catch (Exception ex)
                     {
@@ -88,7 +88,7 @@ namespace ralvoria.Views
 
             // Runs even after an alert, so the list always falls back to the cached JSON, or to an
             // empty list when nothing was cached.
-            DisplayResults();
+            DisplayAttachments();
 
         }
 
@@ -104,20 +104,18 @@ namespace ralvoria.Views
         }
 
 
-        private void DisplayResults()
+        private void DisplayAttachments()
         {
             try
             {
-                List<EL_TestAttachmentModel> li = new List<EL_TestAttachmentModel>();
                 // "[]" default keeps deserialization valid before anything is cached; a parse
                 // failure is swallowed below and leaves the old ItemsSource.
-                li = JsonConvert.DeserializeObject<List<EL_TestAttachmentModel>>(Preferences.Get("cw_attachment_json", "[]"));
-                lv_CourseWorkAttachments.ItemsSource = li;
+                lv_CourseWorkAttachments.ItemsSource = JsonConvert.DeserializeObject<List<EL_TestAttachmentModel>>(Preferences.Get("cw_attachment_json", "[]"));
             }
             catch (Exception) { }
         }
 
-        private async void lv_view_students_Refreshing(object sender, EventArgs e)
+        private async void lv_CourseWorkAttachments_Refreshing(object sender, EventArgs e)
         {
 
             await RefreshResults();
@@ -146,23 +144,21 @@ namespace ralvoria.Views
             {
                 
 
-                List<EL_TestAttachmentModel> li = new List<EL_TestAttachmentModel>();
                 // Ignores the search text and reloads the full cached list.
-                li = JsonConvert.DeserializeObject<List<EL_TestAttachmentModel>>(Preferences.Get("cw_attachment_json", "[]"));
-                lv_CourseWorkAttachments.ItemsSource = li;
+                lv_CourseWorkAttachments.ItemsSource = JsonConvert.DeserializeObject<List<EL_TestAttachmentModel>>(Preferences.Get("cw_attachment_json", "[]"));
             }
             catch (Exception ) { }
         }
 
-        private async void lv_CourseWorkSubmissions_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_CourseWorkAttachments_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (await DisplayAlert("Coursework Attachment", "View Document?","Yes", "No"))
             {
-                EL_TestAttachmentModel obj = (EL_TestAttachmentModel)e.Item;
+                EL_TestAttachmentModel attachment = (EL_TestAttachmentModel)e.Item;
 
                 // The document name is appended as is to the campus coursework link, so it must
                 // already be a valid URI path segment.
-                var uri = new Uri(MobileConfig.GetCourseWorkLink(Preferences.Get("campus", "-"))+ obj.docname);
+                var uri = new Uri(MobileConfig.GetCourseWorkLink(Preferences.Get("campus", "-"))+ attachment.docname);
                 await OpenBrowserAsync(uri);
             }
         }
