@@ -56,7 +56,7 @@ namespace ralvoria.Views
                         if (response != @"[]")
                         {
                             Preferences.Set("coursework_submission", response);
-                            DisplayResults();         
+                            DisplaySubmissions();         
                         }
                         else
                         {
@@ -64,7 +64,7 @@ namespace ralvoria.Views
                             UserDialogs.Instance.Alert("No Results Found");
                         }
                         // Runs after both branches, so on a "[]" response the list is cleared.
-                        DisplayResults();
+                        DisplaySubmissions();
                     }
                     catch (Exception ex)
                     {
@@ -83,7 +83,7 @@ namespace ralvoria.Views
             }
             // Runs on every path, including offline and after errors, so the page always falls
             // back to the cached list.
-            DisplayResults();
+            DisplaySubmissions();
         }
 
         protected override async void OnAppearing()
@@ -97,7 +97,7 @@ namespace ralvoria.Views
             base.OnAppearing();
         }
 
-        private void DisplayResults()
+        private void DisplaySubmissions()
         {
             try
             {                
@@ -111,7 +111,7 @@ namespace ralvoria.Views
             }
         }
 
-        private async void lv_view_students_Refreshing(object sender, EventArgs e)
+        private async void lv_CourseWorkSubmissions_Refreshing(object sender, EventArgs e)
         {
             await RefreshResults();
             lv_CourseWorkSubmissions.IsRefreshing = false;
@@ -138,8 +138,7 @@ namespace ralvoria.Views
             try
             {                
                 string response = Preferences.Get("coursework_submission", "[]");
-                var responseList1 = new List<EL_CourseworkSubmissionModel>(JsonConvert.DeserializeObject<List<EL_CourseworkSubmissionModel>>(response));
-                var responseList = responseList1;
+                var responseList = new List<EL_CourseworkSubmissionModel>(JsonConvert.DeserializeObject<List<EL_CourseworkSubmissionModel>>(response));
                         // Keeps the rows whose name or registration number holds the typed text; a
                         // null field throws and the list is left unchanged.
                         responseList = responseList.Where(c => (c.stud_name).Contains((searchText).ToUpper())
