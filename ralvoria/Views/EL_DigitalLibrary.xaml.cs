@@ -37,9 +37,7 @@ namespace ralvoria.Views
 
         protected async Task RefreshEResources()
         {
-            var current = Connectivity.NetworkAccess;
-
-            if (current == NetworkAccess.Internet)
+            if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 try
                 {
@@ -96,11 +94,11 @@ namespace ralvoria.Views
                 // The cached JSON is the only data source, so online and offline paths render
                 // identically; a missing key falls back to "[]", giving an empty list and the
                 // blank panel.
-                List<DigitalLibraryResourceModel> _digitallist = ((new List<DigitalLibraryResourceModel>(JsonConvert.DeserializeObject<List<DigitalLibraryResourceModel>>(Preferences.Get("digitallib_json", "[]")))));
+                List<DigitalLibraryResourceModel> resources = new List<DigitalLibraryResourceModel>(JsonConvert.DeserializeObject<List<DigitalLibraryResourceModel>>(Preferences.Get("digitallib_json", "[]")));
 
-                lv_digitallib.ItemsSource = _digitallist;
+                lv_digitallib.ItemsSource = resources;
 
-                if (_digitallist.Count == 0)
+                if (resources.Count == 0)
                 {
                     panel_blank.IsVisible = true;
                 }
@@ -118,7 +116,7 @@ namespace ralvoria.Views
             
         }
 
-        private async void lv_announcements_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_digitallib_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             
 
@@ -152,7 +150,7 @@ namespace ralvoria.Views
             }
         }
 
-        private async void lv_announcements_Refreshing(object sender, EventArgs e)
+        private async void lv_digitallib_Refreshing(object sender, EventArgs e)
         {
             // Clearing the stored term makes the next request fetch unfiltered results for the
             // current library.
@@ -170,7 +168,7 @@ namespace ralvoria.Views
 
             if (result != null)
             {
-                Preferences.Set("search_text", result.ToString());
+                Preferences.Set("search_text", result);
                 using (UserDialogs.Instance.Loading("Loading..."))
                 {
                     await RefreshEResources();
