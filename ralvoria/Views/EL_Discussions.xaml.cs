@@ -31,7 +31,7 @@ namespace ralvoria.Views
                 cmdAddNew.IsVisible = false;
             }
         }
-        private async void lv_opac_Refreshing(object sender, EventArgs e)
+        private async void lv_discussions_Refreshing(object sender, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("Loading..."))
             {
@@ -39,7 +39,7 @@ namespace ralvoria.Views
 
                 await RefreshDiscussionTopics();
             }
-            lv_contentlist.IsRefreshing = false;
+            lv_discussions.IsRefreshing = false;
         }
         protected async Task RefreshDiscussionTopics()
         {
@@ -76,12 +76,12 @@ namespace ralvoria.Views
             try
             {
                 List<EL_DiscussionModel> rslt = new List<EL_DiscussionModel>(JsonConvert.DeserializeObject<List<EL_DiscussionModel>>(Preferences.Get("discussion_json", "[]")));
-                lv_contentlist.ItemsSource = rslt;
+                lv_discussions.ItemsSource = rslt;
             }
             catch (Exception) {
 
                 DisplayAlert("Display Error!", "Sorry. No Data Found", "OK");
-                lv_contentlist.ItemsSource = null;
+                lv_discussions.ItemsSource = null;
             }
         
         }
@@ -90,7 +90,7 @@ namespace ralvoria.Views
         {
             RefreshData();
             // Keeps the topics that contain the search text, upper-cased on both sides.
-            lv_contentlist.ItemsSource = (lv_contentlist.ItemsSource as List<EL_DiscussionModel>)?.Where(c => (c.topic ?? "").ToUpper().Contains((e.NewTextValue ?? "").ToUpper())).ToList();
+            lv_discussions.ItemsSource = (lv_discussions.ItemsSource as List<EL_DiscussionModel>)?.Where(c => (c.topic ?? "").ToUpper().Contains((e.NewTextValue ?? "").ToUpper())).ToList();
         }
         protected override async void OnAppearing()
         {
@@ -101,7 +101,7 @@ namespace ralvoria.Views
             }
             RefreshData();
         }
-        private async void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_discussions_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             try
             {
@@ -149,13 +149,13 @@ namespace ralvoria.Views
             catch (Exception) { }
          
         }
-        private async Task DeleteDiscussion(int cwid)
+        private async Task DeleteDiscussion(int id)
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 try
                 {
-                    string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + "staff_api.aspx?data=DeleteDiscussion&id=" + cwid;
+                    string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + "staff_api.aspx?data=DeleteDiscussion&id=" + id;
                     string rslt = await _client.GetStringAsync(url);
                     UserDialogs.Instance.Toast(rslt);
 
