@@ -79,8 +79,8 @@ namespace ralvoria.Views
                 {
                     // The topic text is escaped because it travels in the query string; an id of
                     // "0" is sent when no existing topic is being edited.
-                    string ur = Libraries.MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + String.Format("staff_api.aspx?data=DiscussionEditor&cid={0}&text={1}&id={2}", Preferences.Get("cid", "0"), Uri.EscapeDataString(txtTopic.Text ?? ""), Preferences.Get("dsid", "0"));
-                    string response = await _client.GetStringAsync(ur);
+                    string url = Libraries.MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + String.Format("staff_api.aspx?data=DiscussionEditor&cid={0}&text={1}&id={2}", Preferences.Get("cid", "0"), Uri.EscapeDataString(txtTopic.Text ?? ""), Preferences.Get("dsid", "0"));
+                    string response = await _client.GetStringAsync(url);
                     UserDialogs.Instance.Toast(response);
                     cmdAddNew.Text = "Close";
                     cmdAddNew.BackgroundColor = Color.Red;
