@@ -79,13 +79,13 @@ namespace ralvoria.Views
                 // Upper-casing both sides makes the match ignore case.
                 list = list.Where(c => c.resource_name.ToUpper().Contains(txtSearch.Text.ToUpper()) || c.resource_summary.ToUpper().Contains(txtSearch.Text.ToUpper())).ToList();
 
-                lv_announcements.ItemsSource = list;
+                lv_eresources.ItemsSource = list;
 
             }
             else
             {
                 List<EL_EResourceModel> list = new List<EL_EResourceModel>(JsonConvert.DeserializeObject<List<EL_EResourceModel>>(Preferences.Get("eresources_json", "[]")));
-                lv_announcements.ItemsSource = list;
+                lv_eresources.ItemsSource = list;
             }
         }
 
@@ -95,7 +95,7 @@ namespace ralvoria.Views
             DisplayEResources();
         }
 
-        private async void lv_announcements_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_eresources_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             // Asks first because opening the link leaves the app for the browser.
             var alertConfirm = await DisplayAlert("E-Resources", "View Website?", "Yes", "No");
