@@ -86,19 +86,19 @@ namespace ralvoria.Views
                         Preferences.Get("username", "-"),
                         Preferences.Get("lid","0"));
 
-                    var post = await _client.GetStringAsync(url);
+                    var reply = await _client.GetStringAsync(url);
 
                     var msg_text = "";
 
                     // Success is read only from the reply text: "Added" or "Updates"; any other
                     // reply counts as an error.
-                    if (post.Contains("Added"))
+                    if (reply.Contains("Added"))
                     {
                         msg_text = "Live Lecture Added Successfully";
                         cmdAddNew.Text = "CLOSE";
                         cmdAddNew.BackgroundColor = Color.Red;
                     }else
-                    if(post.Contains("Updates"))
+                    if(reply.Contains("Updates"))
                     {
                         msg_text = "Lecture Updated Successfully";
                         cmdAddNew.Text = "CLOSE";

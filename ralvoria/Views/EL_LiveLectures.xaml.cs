@@ -49,8 +49,7 @@ namespace ralvoria.Views
                 {
                     string url = MobileConfig.GetWebAddress(Preferences.Get("campus","-")) + "staff_api.aspx?data=" + String.Format("LiveLectureList&cid={0}", Preferences.Get("cid", "0"));
 
-                    string liveLectures_json = await _client.GetStringAsync(url);
-                    Preferences.Set("livelecture_json", liveLectures_json);
+                    Preferences.Set("livelecture_json", await _client.GetStringAsync(url));
 
                 }
                 catch (Exception ex)
