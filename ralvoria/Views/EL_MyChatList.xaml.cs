@@ -22,7 +22,7 @@ namespace ralvoria.Views
         {
             InitializeComponent();
         }
-        private async void lv_opac_Refreshing(object sender, EventArgs e)
+        private async void lv_studentlist_Refreshing(object sender, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("Loading...")) { await RefreshMyChats(); }
             // Clears the pull-to-refresh spinner only after the reload has finished.
@@ -83,13 +83,13 @@ namespace ralvoria.Views
             using (UserDialogs.Instance.Loading("Loading...")) { await RefreshMyChats(); }
             base.OnAppearing();
         }
-        private async void lv_chatlist(object sender, ItemTappedEventArgs e)
+        private async void lv_studentlist_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
-            MyChatModel tappedTask = (MyChatModel)e.Item;
+            MyChatModel tappedChat = (MyChatModel)e.Item;
             // The class id is passed through preferences while the student is passed through the
             // constructor.
-            Preferences.Set("cid", tappedTask.class_id.ToString());
-            await Navigation.PushAsync(new EL_IndividualChat(tappedTask.stud_reg_no,tappedTask.stud_name));
+            Preferences.Set("cid", tappedChat.class_id.ToString());
+            await Navigation.PushAsync(new EL_IndividualChat(tappedChat.stud_reg_no,tappedChat.stud_name));
         }
 
         private async void txt_status_SelectedIndexChanged(object sender, EventArgs e)
