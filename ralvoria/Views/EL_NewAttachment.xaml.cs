@@ -40,7 +40,8 @@ namespace ralvoria.Views
         private async void cmdAddNew_Clicked(object sender, EventArgs e)
         {
             // The button doubles as Close and Upload; its caption is the only state telling which
-            // action runs, so the texts set at lines 67, 131 and 158 must match these checks.
+            // action runs, so the texts set in the constructor, PostFile and cmdBrowse_Clicked must
+            // match these checks.
             if (cmdAddNew.Text != "Close")
             {
                 // Only an empty string is rejected here; a comments field that was cleared to null
