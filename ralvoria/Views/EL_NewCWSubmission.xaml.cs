@@ -278,13 +278,13 @@ namespace ralvoria.Views
             {
                 // Falls back to an empty JSON array when nothing is cached, so the list shows
                 // empty rather than failing.
-                var sign = Preferences.Get("stud_CW_submitted", "[]");
+                var submissions_json = Preferences.Get("stud_CW_submitted", "[]");
 
-                var listx = JsonConvert.DeserializeObject<System.Collections.Generic.List<EL_CourseworkSubmissionModel>>(sign);
+                var submissions = JsonConvert.DeserializeObject<System.Collections.Generic.List<EL_CourseworkSubmissionModel>>(submissions_json);
 
                 // Throws when the server returns JSON null, and the catch below then leaves the
                 // list unchanged.
-                var lst = new System.Collections.Generic.List<EL_CourseworkSubmissionModel>(listx);
+                var lst = new System.Collections.Generic.List<EL_CourseworkSubmissionModel>(submissions);
                 lv_CourseWorkSubmissions.ItemsSource = lst;
             }
             catch (Exception ex)
@@ -297,11 +297,11 @@ namespace ralvoria.Views
         {
             var Item = (EL_CourseworkSubmissionModel)e.Item;
 
-            var newValue = await DisplayActionSheet("Coursework Document", "Cancel", null, "View Document", "Delete Document");
+            var action = await DisplayActionSheet("Coursework Document", "Cancel", null, "View Document", "Delete Document");
 
             // DisplayActionSheet returns "Cancel" when dismissed; it can also return null, which
             // matches no branch.
-            if (newValue == "Delete Document")
+            if (action == "Delete Document")
             {
 
                 if (await DisplayAlert("Delete File?", "", "Yes", "No"))
@@ -313,7 +313,7 @@ namespace ralvoria.Views
                 }
 
             }
-            else if (newValue == "View Document")
+            else if (action == "View Document")
             {                    
                 // The stored document name is appended to the campus coursework link without
                 // escaping.

@@ -48,8 +48,7 @@ namespace ralvoria.Views
         /// </summary>
         public static Boolean IsNetworkConnected()
         {
-            NetworkAccess aa = Xamarin.Essentials.Connectivity.NetworkAccess;
-            bool isNetworkUp = aa == NetworkAccess.Internet;
+            bool isNetworkUp = Xamarin.Essentials.Connectivity.NetworkAccess == NetworkAccess.Internet;
 
             // Return result
             if (isNetworkUp == false)
@@ -77,8 +76,8 @@ namespace ralvoria.Views
                     }
 
 
-                    //Refresh Images
-                    await RefreshCWSubmissions();
+                    //Refresh submissions
+                    await RefreshTestSubmissions();
                 }
             }
             else
@@ -174,7 +173,7 @@ namespace ralvoria.Views
             }
         }
 
-        protected async Task RefreshCWSubmissions()
+        protected async Task RefreshTestSubmissions()
         {
 
             try
@@ -213,7 +212,7 @@ namespace ralvoria.Views
             DisplayResults();
         }
 
-        private async Task DeleteCW(int id, string filename)
+        private async Task DeleteTestSubmission(int id, string filename)
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
@@ -228,7 +227,7 @@ namespace ralvoria.Views
                                                                             filename);
                         var result = await client.GetStringAsync(_uri);
 
-                        await RefreshCWSubmissions();
+                        await RefreshTestSubmissions();
                         UserDialogs.Instance.Toast(result);
 
                     }
@@ -257,7 +256,7 @@ namespace ralvoria.Views
             using (UserDialogs.Instance.Loading("Loading..."))
             {
 
-                await RefreshCWSubmissions();
+                await RefreshTestSubmissions();
             }
             base.OnAppearing();
         }
@@ -266,9 +265,8 @@ namespace ralvoria.Views
         {
             try
             {
-                var img_items = JsonConvert.DeserializeObject<List<EL_TestSubmissionModel>>(Preferences.Get("stud_Test_submitted", "[]"));
-                List<EL_TestSubmissionModel> lstImg = new List<EL_TestSubmissionModel>(img_items);
-                lv_CourseWorkSubmissions.ItemsSource = lstImg;
+                var submissions = JsonConvert.DeserializeObject<List<EL_TestSubmissionModel>>(Preferences.Get("stud_Test_submitted", "[]"));
+                lv_TestSubmissions.ItemsSource = new List<EL_TestSubmissionModel>(submissions);
 
 
             }
@@ -279,7 +277,7 @@ namespace ralvoria.Views
         }
 
 
-        private async void lv_CourseWorkSubmissions_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_TestSubmissions_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             EL_TestSubmissionModel Item = (EL_TestSubmissionModel)e.Item;
             var action = await DisplayActionSheet("Test Document", "Cancel", null, "View Document", "Delete Document");
@@ -292,7 +290,7 @@ namespace ralvoria.Views
 
                         using (UserDialogs.Instance.Loading("Deleting..."))
                         {
-                            await DeleteCW(Item.id, Item.doc_name);
+                            await DeleteTestSubmission(Item.id, Item.doc_name);
                         }
 
                     }
@@ -317,10 +315,10 @@ namespace ralvoria.Views
         }
 
 
-        private async void lv_CourseWorkSubmissions_Refreshing(object sender, EventArgs e)
+        private async void lv_TestSubmissions_Refreshing(object sender, EventArgs e)
         {
-            await RefreshCWSubmissions();
-            lv_CourseWorkSubmissions.IsRefreshing = false;
+            await RefreshTestSubmissions();
+            lv_TestSubmissions.IsRefreshing = false;
         }
         #endregion
     }
