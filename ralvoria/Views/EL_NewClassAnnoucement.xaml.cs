@@ -23,18 +23,18 @@ namespace ralvoria.Views
             txtText.Text = Preferences.Get("ann_text", "");
             txtAuthor.Text = Preferences.Get("ann_author", "");
             
-            string value_stAT = "";
+            string display_status = "";
             // "0" means shown and any other value means hidden. Submit sends the same codes back
             // as stat, "0" or "1".
             if (Preferences.Get("ann_stat", "0") == "0")
             {
-                value_stAT = "Displayed";
+                display_status = "Displayed";
             }
             else
             {
-                value_stAT = "Hidden";
+                display_status = "Hidden";
             }
-            txt_DisplayStatus.SelectedItem = value_stAT;
+            txt_DisplayStatus.SelectedItem = display_status;
         }
         private async void cmdAddNew_Clicked(object sender, EventArgs e)
         {

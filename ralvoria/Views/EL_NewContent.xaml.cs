@@ -31,12 +31,12 @@ namespace ralvoria.Views
         /// </summary>
         public static bool IsNetworkConnected()
         {
-            bool s = Connectivity.NetworkAccess == NetworkAccess.Internet;
-            if (s == false)
+            bool connected = Connectivity.NetworkAccess == NetworkAccess.Internet;
+            if (connected == false)
             {
                 UserDialogs.Instance.Toast("Please check you internet connection");
             }
-            return s; // true = connection available else false
+            return connected; // true = connection available else false
         }
 
         /// <summary>
@@ -206,8 +206,7 @@ namespace ralvoria.Views
 
                         if (result.IsSuccessStatusCode)
                         {
-                            var msg = await result.Content.ReadAsStringAsync();
-                            string response = msg;
+                            string response = await result.Content.ReadAsStringAsync();
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 UserDialogs.Instance.Toast(response);

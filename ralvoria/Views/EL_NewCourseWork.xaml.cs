@@ -15,8 +15,8 @@ namespace ralvoria.Views
         public EL_NewCourseWork()
 		{
             InitializeComponent();
-            EL_Headers EL = new EL_Headers();
-            lbl_headerText.Text = EL.class_header ?? "";
+            EL_Headers header = new EL_Headers();
+            lbl_headerText.Text = header.class_header ?? "";
             txtTitle.Text = Xamarin.Essentials.Preferences.Get("cw_text", "");
             // "cw_date" is month first (MM-dd-yyyy, as EL_CourseWork stores it), read the same on any
             // phone culture; with none saved, today's date in that form.

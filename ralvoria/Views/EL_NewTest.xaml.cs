@@ -208,8 +208,7 @@ namespace ralvoria.Views
                 // ("-"); otherwise nothing is shown.
                 if (Preferences.Get("internet", "-") == "-")
                 {
-                    pop_nointernet popupPage = new pop_nointernet();
-                    await Navigation.PushPopupAsync(popupPage);
+                    await Navigation.PushPopupAsync(new pop_nointernet());
                 }
             }
         }

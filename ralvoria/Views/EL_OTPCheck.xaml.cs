@@ -74,10 +74,7 @@ namespace ralvoria.Views
             // "-" is the stored default before any code was requested; it never grants access.
             if (Preferences.Get("OTP", "-") != "-" && Preferences.Get("OTP", "-") == txtOTPCode.Text)
             {
-                string otp;
-                otp = NewOtp();
-
-                Preferences.Set("OTP", otp);
+                Preferences.Set("OTP", NewOtp());
                 Preferences.Set("AuthDate", DateTime.Today.ToString("dd-MM-yyyy"));
 
                 UserDialogs.Instance.Toast("Access Granted");
@@ -119,12 +116,12 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    string msg, subject = "NORNETOR Mobile OTP Code";
+                    string url, subject = "NORNETOR Mobile OTP Code";
 
-                    msg = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + String.Format("DataFinder.aspx?dataFormat=send_email&receipient={0}&subject={1}&message={2}",
+                    url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + String.Format("DataFinder.aspx?dataFormat=send_email&receipient={0}&subject={1}&message={2}",
                         Preferences.Get("email", "-"), subject,OTPMessage);
 
-                    string result = await _client.GetStringAsync(msg);
+                    string result = await _client.GetStringAsync(url);
 
                     if (!result.Contains("Error"))
                     {
