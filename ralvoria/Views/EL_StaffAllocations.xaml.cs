@@ -74,8 +74,8 @@ namespace ralvoria.Views
                 try
                 {
                     string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-"));
-                    var welcome = $"staff_api.aspx?data=StaffAllocations&username={Preferences.Get("userno", "-")}&acad={txt_year.SelectedItem.ToString()}&sem={semester}&stud_system={txt_system.SelectedItem.ToString()}";
-                    var responses = await _client.GetStringAsync(url + welcome);
+                    var query = $"staff_api.aspx?data=StaffAllocations&username={Preferences.Get("userno", "-")}&acad={txt_year.SelectedItem.ToString()}&sem={semester}&stud_system={txt_system.SelectedItem.ToString()}";
+                    var responses = await _client.GetStringAsync(url + query);
 
                     // This keeps the raw JSON so the page and Search can work without the network.
                     Preferences.Set("E_allocations", responses);
@@ -177,14 +177,14 @@ namespace ralvoria.Views
         private void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             // The selected allocation is stored in Preferences before EL_CourseHome is pushed.
-            EL_StaffAllocationModel alocation = (EL_StaffAllocationModel)e.Item;
-            Preferences.Set("cid", alocation.SID);
-            Preferences.Set("prog_name", alocation.prog_name);
-            Preferences.Set("course_id", alocation.course_id);
-            Preferences.Set("course_name", alocation.course_name);
-            Preferences.Set("acad", alocation.acad_year);
-            Preferences.Set("sem", alocation.semester);
-            Preferences.Set("staffno", alocation.staff_code);
+            EL_StaffAllocationModel allocation = (EL_StaffAllocationModel)e.Item;
+            Preferences.Set("cid", allocation.SID);
+            Preferences.Set("prog_name", allocation.prog_name);
+            Preferences.Set("course_id", allocation.course_id);
+            Preferences.Set("course_name", allocation.course_name);
+            Preferences.Set("acad", allocation.acad_year);
+            Preferences.Set("sem", allocation.semester);
+            Preferences.Set("staffno", allocation.staff_code);
             Navigation.PushAsync(new EL_CourseHome());
         }
 

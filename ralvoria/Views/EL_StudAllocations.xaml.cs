@@ -76,7 +76,7 @@ namespace ralvoria.Views
         /// </summary>
         protected async Task RefreshTimetables(string semester)
         {
-            List<EL_StaffAllocationModel> dt;
+            List<EL_StaffAllocationModel> allocations;
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 try
@@ -85,11 +85,11 @@ namespace ralvoria.Views
                     // The sem parameter is the tenth character of the picker text, so "Semester 2"
                     // sends "2"; any item shorter than ten characters throws here and is caught
                     // below.
-                    string ucountry = Web_add + string.Format("stud_api.aspx?data=DigitalClasses&username={0}&acad={1}&sem={2}", Preferences.Get("userno", "-"), txt_year.SelectedItem.ToString(), semester.Substring(9, 1));
-                    var dtl = await _client.GetStringAsync(ucountry);
+                    string url = Web_add + string.Format("stud_api.aspx?data=DigitalClasses&username={0}&acad={1}&sem={2}", Preferences.Get("userno", "-"), txt_year.SelectedItem.ToString(), semester.Substring(9, 1));
+                    var response = await _client.GetStringAsync(url);
                     // The raw response is cached only after a successful fetch, so an error keeps
                     // the previous cache.
-                    Xamarin.Essentials.Preferences.Set("E_allocations", dtl);
+                    Xamarin.Essentials.Preferences.Set("E_allocations", response);
                 }
                 catch (Exception ex)
                 {
@@ -101,8 +101,8 @@ namespace ralvoria.Views
             {
                 await this.Navigation.PushPopupAsync(new pop_nointernet());
             }
-            dt = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations","[]")));
-            this.lv_timetable.ItemsSource = dt;
+            allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations","[]")));
+            this.lv_timetable.ItemsSource = allocations;
         }
         private void txt_system_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -135,23 +135,23 @@ namespace ralvoria.Views
                 {
                     // Filters the cached response, not the items currently shown, so a search
                     // always starts from the full list.
-                    List<EL_StaffAllocationModel> dt = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
+                    List<EL_StaffAllocationModel> allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
                     // Matches only against the upper-cased search text, so course names stored in
                     // lower case never match.
-                    dt = dt.Where(c => c.course_name.Contains(searchText.ToUpper())).ToList();
-                    lv_timetable.ItemsSource = dt;
+                    allocations = allocations.Where(c => c.course_name.Contains(searchText.ToUpper())).ToList();
+                    lv_timetable.ItemsSource = allocations;
                 }
                 else
                 {
-                    List<EL_StaffAllocationModel> dt = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
-                    lv_timetable.ItemsSource = dt;
+                    List<EL_StaffAllocationModel> allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
+                    lv_timetable.ItemsSource = allocations;
                     Acr.UserDialogs.UserDialogs.Instance.Alert("Search Cancelled");
                 }
             }
             catch (Exception)
             {
-                List<EL_StaffAllocationModel> dt = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
-                lv_timetable.ItemsSource = dt;
+                List<EL_StaffAllocationModel> allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
+                lv_timetable.ItemsSource = allocations;
                 Acr.UserDialogs.UserDialogs.Instance.Alert("Search Cancelled");
             }
         }

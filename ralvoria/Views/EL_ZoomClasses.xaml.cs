@@ -77,10 +77,10 @@ namespace ralvoria.Views
 
 				try
 				{
-					string bk = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("staff_api.aspx?data=StaffAllocations&username={0}&acad={1}&sem={2}&stud_system={3}", Preferences.Get("userno", "-"), txt_year.SelectedItem.ToString(), semester, txt_system.SelectedItem.ToString());
+					string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("staff_api.aspx?data=StaffAllocations&username={0}&acad={1}&sem={2}&stud_system={3}", Preferences.Get("userno", "-"), txt_year.SelectedItem.ToString(), semester, txt_system.SelectedItem.ToString());
 					// The raw response is saved before it is parsed, so the next load and every
 					// search read this copy.
-					Preferences.Set("E_allocations", await _client.GetStringAsync(bk));
+					Preferences.Set("E_allocations", await _client.GetStringAsync(url));
 					
 				}
 				catch (Exception ex)
@@ -100,8 +100,8 @@ namespace ralvoria.Views
 
 			// This always reads the stored copy, so offline or after a failed request the list
 			// shows the last saved result, and "[]" when nothing was ever saved.
-			List<EL_StaffAllocationModel> md = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations","[]")));
-			lv_timetable.ItemsSource = md;
+			List<EL_StaffAllocationModel> allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations","[]")));
+			lv_timetable.ItemsSource = allocations;
 		}
 		private void txt_system_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -109,13 +109,13 @@ namespace ralvoria.Views
 			try
 			{
 				txt_semester.ItemsSource = null;
-				List<string> sess = new List<string>
+				List<string> semesters = new List<string>
 				{
 					txt_system.SelectedItem.ToString() + " 1" ,
 					txt_system.SelectedItem.ToString() + " 2" ,
 					txt_system.SelectedItem.ToString() + " 3"
 				};
-				txt_semester.ItemsSource = sess;
+				txt_semester.ItemsSource = semesters;
 				txt_semester.SelectedItem = txt_system.SelectedItem?.ToString()+" "+ MobileConfig.DefaultSemester(txt_system.SelectedItem.ToString(), Preferences.Get("campus", "-"));
 			}
 			catch (Exception ex)
@@ -150,24 +150,24 @@ namespace ralvoria.Views
 				// A cancelled prompt returns null, which restores the full stored list.
 				if (searchText != null)
 				{
-					List<EL_StaffAllocationModel> md = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
+					List<EL_StaffAllocationModel> allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
 					// Course names are matched against the upper-cased search text, and the match
 					// is case-sensitive.
-					md = md.Where(c => c.course_name.Contains(searchText.ToUpper())).ToList();
-					lv_timetable.ItemsSource = md;
+					allocations = allocations.Where(c => c.course_name.Contains(searchText.ToUpper())).ToList();
+					lv_timetable.ItemsSource = allocations;
 
 				}
 				else
 				{
-					List<EL_StaffAllocationModel> md = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
-					lv_timetable.ItemsSource = md;
+					List<EL_StaffAllocationModel> allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
+					lv_timetable.ItemsSource = allocations;
 					UserDialogs.Instance.Alert("Search Cancelled");
 				}
 			}
 			catch (Exception)
 			{
-				List<EL_StaffAllocationModel> md = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
-				lv_timetable.ItemsSource = md;
+				List<EL_StaffAllocationModel> allocations = new List<EL_StaffAllocationModel>(JsonConvert.DeserializeObject<List<EL_StaffAllocationModel>>(Preferences.Get("E_allocations", "[]")));
+				lv_timetable.ItemsSource = allocations;
 				UserDialogs.Instance.Alert("Search Cancelled");
 			}
 		}
@@ -176,21 +176,21 @@ namespace ralvoria.Views
 		{
 			// Only the selected row's details are passed on, through preferences, for the course
 			// home page to read.
-			EL_StaffAllocationModel sstuds = (EL_StaffAllocationModel)e.Item;
-			Preferences.Set("cid", sstuds.SID);
-			Preferences.Set("prog_name", sstuds.prog_name);
-			Preferences.Set("course_id", sstuds.course_id);
-			Preferences.Set("course_name", sstuds.course_name);
-			Preferences.Set("acad", sstuds.acad_year);
-			Preferences.Set("sem", sstuds.semester);
-			Preferences.Set("staffno", sstuds.staff_code);
+			EL_StaffAllocationModel allocation = (EL_StaffAllocationModel)e.Item;
+			Preferences.Set("cid", allocation.SID);
+			Preferences.Set("prog_name", allocation.prog_name);
+			Preferences.Set("course_id", allocation.course_id);
+			Preferences.Set("course_name", allocation.course_name);
+			Preferences.Set("acad", allocation.acad_year);
+			Preferences.Set("sem", allocation.semester);
+			Preferences.Set("staffno", allocation.staff_code);
 			Navigation.PushAsync(new EL_CourseHome());
 			
 		}
 		private async void cmdSearch_Clicked(object sender, EventArgs e)
 		{
-			string action = await this.DisplayPromptAsync("Allocation Search", "Enter Search Text", "OK", "Cancel");
-			Search(action);
+			string searchText = await this.DisplayPromptAsync("Allocation Search", "Enter Search Text", "OK", "Cancel");
+			Search(searchText);
 		}
 	}
 }
