@@ -123,10 +123,10 @@ namespace ralvoria.Views
 
             // Offline, or after a failed download, the list is rebuilt from the last cached
             // response; with nothing cached the "[]" default gives an empty list.
-            var countryDetails = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
+            var evaluations = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
 
 
-            lv_timetable.ItemsSource = countryDetails;
+            lv_timetable.ItemsSource = evaluations;
 
 
         }
@@ -159,34 +159,34 @@ namespace ralvoria.Views
                 {
 
 
-                    List<LecturerEvalListModel> countryDetails;
+                    List<LecturerEvalListModel> evaluations;
 
-                    countryDetails = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
+                    evaluations = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
 
                     // The search text is upper-cased before an ordinal Contains, so matching
                     // relies on course names being stored in upper case.
-                    countryDetails = countryDetails.Where
+                    evaluations = evaluations.Where
                    (c => c.course_name.Contains(searchText.ToUpper())).ToList();
 
-                    lv_timetable.ItemsSource = countryDetails;
+                    lv_timetable.ItemsSource = evaluations;
                 }
                 else
                 {
                     // A null result means the prompt was cancelled, so the full cached list is
                     // restored.
-                    var countryDetails = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
+                    var evaluations = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
 
 
-                    lv_timetable.ItemsSource = countryDetails;
+                    lv_timetable.ItemsSource = evaluations;
                     UserDialogs.Instance.Alert("Search Cancelled");
                 }
             }
             catch (Exception)
             {
-                var countryDetails = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
+                var evaluations = new List<LecturerEvalListModel>(JsonConvert.DeserializeObject<List<LecturerEvalListModel>>(Preferences.Get("Eval_listing", "[]")));
 
 
-                lv_timetable.ItemsSource = countryDetails;
+                lv_timetable.ItemsSource = evaluations;
                 UserDialogs.Instance.Alert("Search Cancelled");
             }
 
