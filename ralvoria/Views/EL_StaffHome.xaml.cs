@@ -28,7 +28,7 @@ namespace ralvoria.Views
         {
         }
 
-        async void Button_Clicked(object sender, EventArgs e)
+        async void cmdLogout_Clicked(object sender, EventArgs e)
         {
             // Logout only proceeds when the user picks "Yes"; "No" leaves every stored value and
             // the navigation stack untouched.
@@ -70,7 +70,7 @@ namespace ralvoria.Views
         {
         }
 
-        private void ToolbarItem_Clicked(object sender, EventArgs e)
+        private void cmdAppHome_Clicked(object sender, EventArgs e)
         {
             // The returned task is not awaited, so this handler finishes before the navigation
             // does.

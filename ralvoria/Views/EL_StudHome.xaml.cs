@@ -39,7 +39,7 @@ namespace ralvoria.Views
         {
         }
 
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void cmdLogout_Clicked(object sender, EventArgs e)
         {
             bool answer = await DisplayAlert("Warning", "You will loose all saved info on the phone. Proceed with Logout?", "Yes", "No");
 
@@ -127,7 +127,7 @@ namespace ralvoria.Views
             mainFeatures.FlowColumnExpand = FlowColumnExpand.Proportional;
         }
 
-        private async void FlowListView_OnFlowItemTapped(object sender, ItemTappedEventArgs e)
+        private async void mainFeatures_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
             // Items in this list are always EL_HomeData, because GenerateMenu is the only code
             // that fills it.
@@ -155,7 +155,7 @@ namespace ralvoria.Views
         {
         }
 
-        private void ToolbarItem_Clicked(object sender, EventArgs e)
+        private void cmdAppHome_Clicked(object sender, EventArgs e)
         {
             Navigation.PopToRootAsync();
         }
