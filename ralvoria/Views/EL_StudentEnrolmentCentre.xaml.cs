@@ -44,7 +44,7 @@ namespace ralvoria.Views
 
 
         }
-        private async void lv_opac_Refreshing(object sender, EventArgs e)
+        private async void lv_studentlist_Refreshing(object sender, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("Loading...", null, null, true, null))
             {
@@ -66,10 +66,10 @@ namespace ralvoria.Views
                     //Fill data from API                    
                     string url = "" + MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + "staff_api.aspx?data=StudentEnrolment&cid=" + Preferences.Get("cid", "-") + "&stat=" + txt_status.SelectedItem.ToString() + "";
 
-                    var jsonx = await _client.GetStringAsync(url);
+                    var json = await _client.GetStringAsync(url);
                     // The last response is cached; searching, the full list and group SMS all read
                     // this cache rather than calling the server again.
-                    Preferences.Set("stud_enrolment_json", jsonx);
+                    Preferences.Set("stud_enrolment_json", json);
                 }
                 catch (Exception ex)
                 {
@@ -121,56 +121,56 @@ namespace ralvoria.Views
 
         }
 
-        private async void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_studentlist_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             try
             {
-                var Item = (EL_StudentModel)e.Item;
+                var student = (EL_StudentModel)e.Item;
                 //display options
 
-                string enroll_option = "Start Chat";
+                string chat_option = "Start Chat";
                 //student cannot message students
                 if (Preferences.Get("role", "-") == "Student")
                 {
                     // A null button is left out of the action sheet, so students see no chat
                     // option.
-                    enroll_option = null;
+                    chat_option = null;
                 }
 
                 // The returned text is compared with these button captions below, so the captions
                 // and the comparisons must change together.
-                string action = await DisplayActionSheet("Student Interactions", "Cancel", null, "Send SMS", "Initiate Call", enroll_option, "Send Email");
+                string action = await DisplayActionSheet("Student Interactions", "Cancel", null, "Send SMS", "Initiate Call", chat_option, "Send Email");
                 if (action.ToString() == "Initiate Call")
                 {
-                    await Launcher.OpenAsync(new Uri("tel:" + Item.stud_phone));
+                    await Launcher.OpenAsync(new Uri("tel:" + student.stud_phone));
                 }//Send Email
                 else if (action.ToString() == "Send Email")
                 {
 
                     // "-" marks a student with no email address.
-                    if (Item.stud_email == "-")
+                    if (student.stud_email == "-")
                     {
                         await DisplayAlert("Email Error!", "Sorry! Student has no valid Email", "OK");
                         return;
 
                     }
-                    await Launcher.OpenAsync(new Uri("mailto:" + Item.stud_email));
+                    await Launcher.OpenAsync(new Uri("mailto:" + student.stud_email));
                 }
                 else if (action.ToString() == "Start Chat")
                 {
 
-                    await Navigation.PushAsync(new EL_IndividualChat(Item.stud_reg_no, Item.stud_name));
+                    await Navigation.PushAsync(new EL_IndividualChat(student.stud_reg_no, student.stud_name));
 
                 }//Send SMS
                 else if (action.ToString() == "Send SMS")
                 {
-                    string messageData = await DisplayPromptAsync("Enter Message to\n " + Item.stud_name, "Message", "OK", "Cancel");
+                    string messageData = await DisplayPromptAsync("Enter Message to\n " + student.stud_name, "Message", "OK", "Cancel");
                     if (messageData != null)
                     {
                         using (UserDialogs.Instance.Loading("Sending SMS...", null, null, true, null))
                         {
                             // The sender's username is appended, e.g. "Class at 9 - By jdoe".
-                            var resp = await SMSSenderDLL.SendSMS(Preferences.Get("username", "Lecturer"), messageData + " - By " + Preferences.Get("username", "Lecturer"), Item.stud_phone);
+                            var resp = await SMSSenderDLL.SendSMS(Preferences.Get("username", "Lecturer"), messageData + " - By " + Preferences.Get("username", "Lecturer"), student.stud_phone);
                             Acr.UserDialogs.UserDialogs.Instance.Toast(resp);
 
                         }
@@ -209,12 +209,12 @@ namespace ralvoria.Views
             List<EL_StudentModel> items = JsonConvert.DeserializeObject<List<EL_StudentModel>>(Preferences.Get("stud_enrolment_json", "[]"));
             List<string> myNumbers = new List<string>();
             string[] numbers = null;
-            foreach (var number in items)
+            foreach (var student in items)
             {
                 // Numbers of 8 characters or fewer, such as a "-" placeholder, are skipped.
-                if (number.stud_phone.Length > 8)
+                if (student.stud_phone.Length > 8)
                 {
-                    myNumbers.Add(number.stud_phone);
+                    myNumbers.Add(student.stud_phone);
                 }
 
             }
