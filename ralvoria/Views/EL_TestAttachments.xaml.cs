@@ -94,17 +94,17 @@ namespace ralvoria.Views
             {
                 // Reads the JSON cached in preferences; the default "[]" gives an empty list when
                 // nothing has been saved yet.
-                List<EL_TestAttachmentModel> json = JsonConvert.DeserializeObject<List<EL_TestAttachmentModel>>
+                List<EL_TestAttachmentModel> attachments = JsonConvert.DeserializeObject<List<EL_TestAttachmentModel>>
                 (Preferences.Get("test_attachment_json", "[]"));
-                lv_CourseWorkSubmissions.ItemsSource = new List<EL_TestAttachmentModel>(json);
+                lv_TestAttachments.ItemsSource = new List<EL_TestAttachmentModel>(attachments);
             }
             catch (Exception) { }
         }
 
-        private async void lv_view_students_Refreshing(object sender, EventArgs e)
+        private async void lv_TestAttachments_Refreshing(object sender, EventArgs e)
         {
             await RefreshResults();
-            lv_CourseWorkSubmissions.IsRefreshing = false;
+            lv_TestAttachments.IsRefreshing = false;
         }
 
         private async void onChangeStatus(object sender, EventArgs e)
@@ -126,21 +126,21 @@ namespace ralvoria.Views
         {
             try
             {
-                List<EL_TestAttachmentModel> json = JsonConvert.DeserializeObject
+                List<EL_TestAttachmentModel> attachments = JsonConvert.DeserializeObject
                 <List<EL_TestAttachmentModel>>(Preferences.Get("test_attachment_json", "[]"));
-                lv_CourseWorkSubmissions.ItemsSource = new List<EL_TestAttachmentModel>(json);
+                lv_TestAttachments.ItemsSource = new List<EL_TestAttachmentModel>(attachments);
             }
             catch (Exception) { }
         }
 
-        private async void lv_CourseWorkSubmissions_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_TestAttachments_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (await DisplayAlert("Test Attachment", "View Document?", "Yes", "No"))
             {
-                EL_TestAttachmentModel ccModel = (EL_TestAttachmentModel)e.Item;
+                EL_TestAttachmentModel attachment = (EL_TestAttachmentModel)e.Item;
                 // The document name is appended to the campus link as is, so a name that makes a
                 // malformed URI throws in the Uri constructor.
-                var strLink = MobileConfig.GetCourseWorkLink(Xamarin.Essentials.Preferences.Get("campus", "-")) + ccModel.docname;
+                var strLink = MobileConfig.GetCourseWorkLink(Xamarin.Essentials.Preferences.Get("campus", "-")) + attachment.docname;
                 Uri uri = new Uri(strLink);
                 await OpenBrowserAsync(uri);
             }

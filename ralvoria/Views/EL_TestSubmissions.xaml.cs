@@ -43,7 +43,7 @@ namespace ralvoria.Views
                     try
                     {
                         string campus = Preferences.Get("campus", "-");
-                        // The staff id comes from the stored "cwid" preference and defaults to "0"
+                        // The test id comes from the stored "cwid" preference and defaults to "0"
                         // when none is stored.
                         string url = MobileConfig.GetWebAddress(campus) + $"staff_api.aspx?data=TestSubmissions&id={Preferences.Get("cwid", "0")}";
                         string content = await _client.GetStringAsync(url);
@@ -99,18 +99,18 @@ namespace ralvoria.Views
             {
                 // With no cache the "[]" default gives an empty list. Any parse error is swallowed
                 // and the previous ItemsSource stays bound.
-                var expenses = new List<EL_TestSubmissionModel>((IEnumerable<EL_TestSubmissionModel>)
+                var submissions = new List<EL_TestSubmissionModel>(
                     JsonConvert.DeserializeObject<List<EL_TestSubmissionModel>>
                     (Preferences.Get("test_submission_json", "[]")));
-                lv_CourseWorkSubmissions.ItemsSource = expenses;
+                lv_TestSubmissions.ItemsSource = submissions;
             }
             catch (Exception) { }
         }
 
-        private async void lv_view_students_Refreshing(object sender, EventArgs e)
+        private async void lv_TestSubmissions_Refreshing(object sender, EventArgs e)
         {
             await RefreshResults();
-            lv_CourseWorkSubmissions.IsRefreshing = false;
+            lv_TestSubmissions.IsRefreshing = false;
         }
 
         private async void onChangeStatus(object sender, EventArgs e)
@@ -133,19 +133,19 @@ namespace ralvoria.Views
             try
             {
                 // Search filters the cached copy, not a fresh fetch.
-                List<EL_TestSubmissionModel> expenses = new List<EL_TestSubmissionModel>((IEnumerable<EL_TestSubmissionModel>)
+                List<EL_TestSubmissionModel> submissions = new List<EL_TestSubmissionModel>(
                     JsonConvert.DeserializeObject<List<EL_TestSubmissionModel>>
                     (Preferences.Get("test_submission_json", "[]")));
 
-                var filteredList = expenses
+                var filteredList = submissions
                 .Where(c => (c.stud_name).Contains(searchText.ToUpper()) || (c.stud_reg_no).Contains(searchText.ToUpper()))
                     .ToList();
-                lv_CourseWorkSubmissions.ItemsSource = filteredList;
+                lv_TestSubmissions.ItemsSource = filteredList;
             }
             catch (Exception) { }
         }
 
-        private async void lv_CourseWorkSubmissions_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_TestSubmissions_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             // The result is matched against the button captions, so Cancel or dismissing the sheet
             // does nothing.

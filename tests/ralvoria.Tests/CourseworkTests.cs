@@ -401,7 +401,7 @@ namespace ralvoria.Tests
                     ["stud_reg_no"] = Amina, ["stud_name"] = "NAKATO AMINA", ["doc_name"] = "x.pdf", ["date_submitted"] = "2026-10-20T18:00:00" });
                 phone.Refresh();
                 Assert.Contains(added, phone.Screen());
-                Assert.False((phone.Page.FindByName<ListView>("lv_CourseWorkSubmissions") ?? phone.Page.FindByName<ListView>("lv_CourseWorkAttachments")).IsRefreshing);
+                Assert.False((phone.Page.FindByName<ListView>("lv_CourseWorkSubmissions") ?? phone.Page.FindByName<ListView>("lv_CourseWorkAttachments") ?? phone.Page.FindByName<ListView>("lv_TestSubmissions") ?? phone.Page.FindByName<ListView>("lv_TestAttachments")).IsRefreshing);
                 phone.Back();
             }
         }
