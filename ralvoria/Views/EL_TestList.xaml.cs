@@ -27,7 +27,7 @@ namespace ralvoria.Views {
             }
         }
         
-        private async void lv_opac_Refreshing(object sender, EventArgs e) {
+        private async void lv_contentlist_Refreshing(object sender, EventArgs e) {
             using (UserDialogs.Instance.Loading("Loading...")) {
                 await RefreshCourseworkList();
             }
@@ -87,7 +87,7 @@ namespace ralvoria.Views {
             RefreshData();
         }
         
-        private async void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e) {
+        private async void lv_contentlist_ItemTapped(object sender, ItemTappedEventArgs e) {
             try {
                 EL_TestModel item = (EL_TestModel)e.Item;
                 string action = "";
@@ -100,7 +100,7 @@ namespace ralvoria.Views {
                 }
                 if (action == "Delete Test") {
                     if (await DisplayAlert("Delete Question?", "", "Yes", "No")) {
-                        await DeleteCourseWork(item.id);
+                        await DeleteTest(item.id);
                         await RefreshCourseworkList();
                         RefreshData();
                         return;
@@ -144,7 +144,7 @@ namespace ralvoria.Views {
             }
         }
         
-        private async Task DeleteCourseWork(int cwid) {
+        private async Task DeleteTest(int cwid) {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet) {
                 try {
                     string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("staff_api.aspx?data=DeleteTest&cwid={0}", cwid);
