@@ -73,27 +73,24 @@ namespace ralvoria.Views
 
 
                     var httpClient = new HttpClient();
-                    string Service = Request;
 
                     // The body is the stored "stud_list" value sent as JSON; if it was never
                     // saved, an empty string is posted.
                     var content = new StringContent(Preferences.Get("stud_list", ""), Encoding.UTF8, "application/json");
 
-                    var response = await httpClient.PostAsync(Service, content);
+                    var response = await httpClient.PostAsync(Request, content);
 
                     // A non-success status shows nothing; only exceptions reach the error alert.
                     if (response.IsSuccessStatusCode)
                     {
                         var responseContent = await response.Content.ReadAsStringAsync();
 
-                        var SuccessResponse = responseContent;
-
                         // Once the server has taken the list, the next exam starts from an empty one.
-                        if (SuccessResponse.Contains("Success")) Preferences.Set("stud_list", null);
+                        if (responseContent.Contains("Success")) Preferences.Set("stud_list", null);
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            UserDialogs.Instance.Alert(SuccessResponse);
+                            UserDialogs.Instance.Alert(responseContent);
                         });
                     }
                 }
@@ -113,8 +110,7 @@ namespace ralvoria.Views
                 zxing.IsScanning = false;
                 zxing.IsVisible = false;
                 cmdStop.Text = "RESUME SCANNING";
-                Color GreenColor = Color.FromHex("#0EAE8A");
-                cmdStop.BackgroundColor = GreenColor;
+                cmdStop.BackgroundColor = Color.FromHex("#0EAE8A");
             }
             else 
             {
