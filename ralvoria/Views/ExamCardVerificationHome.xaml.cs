@@ -131,8 +131,8 @@ namespace ralvoria.Views
                 // The list always comes from the cached Preferences value, not straight from the
                 // request. If offline or the request fails, the last saved exams are shown, or an
                 // empty list when nothing was ever saved.
-                var Registered_units = new List<FacultyExamModel>(JsonConvert.DeserializeObject<List<FacultyExamModel>>(Preferences.Get("faculty_examdata", "[]")).ToList());
-                lv_timetable.ItemsSource = Registered_units;
+                var exams = new List<FacultyExamModel>(JsonConvert.DeserializeObject<List<FacultyExamModel>>(Preferences.Get("faculty_examdata", "[]")).ToList());
+                lv_timetable.ItemsSource = exams;
                 // Re-applies a search already in the box, so a refresh does not drop the user's
                 // filter.
                 if (txtSearch.Text != null && txtSearch.Text != "")
@@ -194,16 +194,16 @@ namespace ralvoria.Views
                     var response = await _client.GetStringAsync(remote);
                     // The server returns error text in place of JSON. Any response with "error" in
                     // it, in any case, is shown and never cached, so the previous card data stays.
-                    if (response.ToString().ToLower().Contains("error"))
+                    if (response.ToLower().Contains("error"))
                     {
-                        await UserDialogs.Instance.AlertAsync(response.ToString());
+                        await UserDialogs.Instance.AlertAsync(response);
                         return;
                     }
                     Preferences.Set("exam_card_data", response);
                     // The count is parsed from the stored copy, so it matches what the scanner
                     // will read.
-                    var Course_units = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")).ToList());
-                    await UserDialogs.Instance.AlertAsync(Course_units.Count.ToString() + " Candidates Found");
+                    var candidates = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")).ToList());
+                    await UserDialogs.Instance.AlertAsync(candidates.Count.ToString() + " Candidates Found");
                 }
                 catch (Exception ex)
                 {
@@ -249,20 +249,20 @@ namespace ralvoria.Views
         /// </summary>
         private string GetSemester()
         {
-            string p = "0";
+            string sem = "0";
             if (txt_system.SelectedItem.ToString() == "Quarter")
             {
-                p = txt_semester.SelectedItem.ToString().Substring(8, 1);
+                sem = txt_semester.SelectedItem.ToString().Substring(8, 1);
             }
             else if (txt_system.SelectedItem.ToString() == "Term")
             {
-                p = txt_semester.SelectedItem.ToString().Substring(5, 1);
+                sem = txt_semester.SelectedItem.ToString().Substring(5, 1);
             }
             else
             {
-                p = txt_semester.SelectedItem.ToString().Substring(9, 1);
+                sem = txt_semester.SelectedItem.ToString().Substring(9, 1);
             }
-            return p;
+            return sem;
         }
 
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
@@ -273,18 +273,18 @@ namespace ralvoria.Views
         {
             try
             {
-                var Registered_units = new List<FacultyExamModel>(JsonConvert.DeserializeObject<List<FacultyExamModel>>(Preferences.Get("faculty_examdata", "[]")).ToList());
+                var exams = new List<FacultyExamModel>(JsonConvert.DeserializeObject<List<FacultyExamModel>>(Preferences.Get("faculty_examdata", "[]")).ToList());
                 // Filtering starts at four characters, and shorter text shows every exam. The
                 // match ignores case and can be anywhere in course_name.
                 if (txtSearch.Text.Length > 3)
                 {
-                    var filtered = Registered_units.Where(item => item.course_name.ToLower().Contains(txtSearch.Text.ToLower())).ToList();
+                    var filtered = exams.Where(item => item.course_name.ToLower().Contains(txtSearch.Text.ToLower())).ToList();
                     lv_timetable.ItemsSource = filtered;
 
                 }
                 else
                 {
-                    lv_timetable.ItemsSource = Registered_units;
+                    lv_timetable.ItemsSource = exams;
                 }
 
             }
@@ -296,15 +296,15 @@ namespace ralvoria.Views
 
         private async void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var s = (FacultyExamModel)e.Item;
+            var exam = (FacultyExamModel)e.Item;
 
             // Resets the popup-details flag before the scanner opens. The values that follow are
             // read from Preferences by the scanner page for the tapped exam.
             Preferences.Set("pop_details","-");
 
-            Preferences.Set("SID", s.SID);
-            Preferences.Set("cur_room", s.roomNo);
-            Preferences.Set("prog", s.prog_id);
+            Preferences.Set("SID", exam.SID);
+            Preferences.Set("cur_room", exam.roomNo);
+            Preferences.Set("prog", exam.prog_id);
             await Navigation.PushAsync(new ExamCardScanner());
         }
 
