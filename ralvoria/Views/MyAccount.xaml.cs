@@ -32,7 +32,7 @@ namespace ralvoria.Views
         {
             using (var dialog = UserDialogs.Instance.Loading("Updating..."))
             {
-                await Verificication();
+                await Verification();
                 ShowData();
             }
 
@@ -42,29 +42,29 @@ namespace ralvoria.Views
             ShowData();
             base.OnAppearing();
         }
-        protected async Task Verificication()
+        protected async Task Verification()
         {
             var client = new HttpClient();
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                string aadd = "-";
+                string loginAddress = "-";
                 try
                 {
-                    aadd = MobileConfig.GetWebAddress(Preferences.Get("campus", "0").ToString()) + "remote_login.aspx";
-                    var requestAddress = aadd + "?dataFormat=Login&unm=" + Preferences.Get("userno", "0") + "&passwd=" + Uri.EscapeDataString(Preferences.Get("password", "0"));
-                    var responce = await client.GetStringAsync(requestAddress);
-                    if (responce != "[]")
+                    loginAddress = MobileConfig.GetWebAddress(Preferences.Get("campus", "0").ToString()) + "remote_login.aspx";
+                    var requestAddress = loginAddress + "?dataFormat=Login&unm=" + Preferences.Get("userno", "0") + "&passwd=" + Uri.EscapeDataString(Preferences.Get("password", "0"));
+                    var response = await client.GetStringAsync(requestAddress);
+                    if (response != "[]")
                     {
-                        List<UserModel> daata = new List<UserModel>(JsonConvert.DeserializeObject<List<UserModel>>(responce));
-                        foreach (var item in daata)
+                        List<UserModel> users = new List<UserModel>(JsonConvert.DeserializeObject<List<UserModel>>(response));
+                        foreach (var item in users)
                         {
                             if (item.user_role == "Student")
                             {
-                                cww(item.user_no, item.user_names, item.user_photo, item.user_phone, item.user_email, item.user_role);
+                                SaveUserDetails(item.user_no, item.user_names, item.user_photo, item.user_phone, item.user_email, item.user_role);
                             }
                             else if (item.user_role == "Staff")
                             {
-                                cww(item.user_no, item.user_names, item.user_photo, item.user_phone, item.user_email, item.user_role);
+                                SaveUserDetails(item.user_no, item.user_names, item.user_photo, item.user_phone, item.user_email, item.user_role);
                             }
                             else
                             {
@@ -84,7 +84,7 @@ namespace ralvoria.Views
                 }
                 catch (Exception exp)
                 {
-                    await DisplayAlert("General Error!  ", (exp.InnerException ?? exp).Message + "[" + aadd + "]", "Ok");
+                    await DisplayAlert("General Error!  ", (exp.InnerException ?? exp).Message + "[" + loginAddress + "]", "Ok");
                 }
             }
             else
@@ -132,7 +132,7 @@ namespace ralvoria.Views
             }
         }
 
-        private void cww(string userno, string username, string photo, string phone, string email, string  role)
+        private void SaveUserDetails(string userno, string username, string photo, string phone, string email, string  role)
         {
             Preferences.Set("userno", userno);
             Preferences.Set("username", username);
