@@ -42,12 +42,12 @@ namespace ralvoria.Views
         }
 
 
-        async void lv_mycourses_Refreshing(object sender, EventArgs e)
+        async void lv_passouts_Refreshing(object sender, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("Loading...")) { await RefreshPassoutData(); }
 
             DisplayPassoutList();
-            lv_mycourses.IsRefreshing = false;
+            lv_passouts.IsRefreshing = false;
         }
 
 
@@ -96,17 +96,17 @@ namespace ralvoria.Views
                 passouts = passouts.Where(c => c.acadyear == txt_acadyear.SelectedItem.ToString() &&
                      c.semester == int.Parse(txt_semester.SelectedItem.ToString().Substring(9, 1))).ToList();
 
-                lv_mycourses.ItemsSource = passouts;
+                lv_passouts.ItemsSource = passouts;
             }
             catch (System.Exception) { }
         }
 
 
-        async void lv_courses_ItemTapped(object sender, ItemTappedEventArgs e)
+        async void lv_passouts_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            PassoutModel Pass = (PassoutModel)e.Item;
+            PassoutModel passout = (PassoutModel)e.Item;
 
-            if (Pass.usr_roles.Contains("Security"))
+            if (passout.usr_roles.Contains("Security"))
             {
                 string action = await DisplayActionSheet("NORNETOR Mobile", "Cancel", "", "Checkout Student", "Check-in Student");
 
@@ -116,8 +116,8 @@ namespace ralvoria.Views
                     {
                         using (UserDialogs.Instance.Loading("Processing..."))
                         {
-                            await ProcessPassout(Pass._id, Pass.PassoutStatus, Pass.stud_reg_no, "EXITED",
-                                Pass.acadyear, Pass.semester.ToString());
+                            await ProcessPassout(passout._id, passout.PassoutStatus, passout.stud_reg_no, "EXITED",
+                                passout.acadyear, passout.semester.ToString());
                         }
 
                         DisplayPassoutList();
@@ -129,8 +129,8 @@ namespace ralvoria.Views
                     {
                         using (UserDialogs.Instance.Loading("Processing..."))
                         {
-                            await ProcessPassout(Pass._id, Pass.PassoutStatus, Pass.stud_reg_no, "RETURNED",
-                                Pass.acadyear, Pass.semester.ToString());
+                            await ProcessPassout(passout._id, passout.PassoutStatus, passout.stud_reg_no, "RETURNED",
+                                passout.acadyear, passout.semester.ToString());
                         }
 
                         DisplayPassoutList();
@@ -146,18 +146,18 @@ namespace ralvoria.Views
                 {
                     if (await DisplayAlert("Warning", "Do you want to Delete Passout?", "Yes", "No"))
                     {
-                        await DeletePassout(Pass._id);
+                        await DeletePassout(passout._id);
                     }
 
                 }
                 else if (action == "Process Passout")
                 {
-                    pop_process_passout fb = new pop_process_passout(Pass._id, Pass.stud_reg_no, txt_acadyear.SelectedItem.ToString(),
-                        txt_semester.SelectedItem.ToString().Substring(9, 1), Pass.PassoutStatus);
+                    pop_process_passout popup = new pop_process_passout(passout._id, passout.stud_reg_no, txt_acadyear.SelectedItem.ToString(),
+                        txt_semester.SelectedItem.ToString().Substring(9, 1), passout.PassoutStatus);
 
-                    fb.Disappearing += txt_semester_SelectedIndexChanged;
+                    popup.Disappearing += txt_semester_SelectedIndexChanged;
 
-                    await Navigation.PushPopupAsync(fb, true);
+                    await Navigation.PushPopupAsync(popup, true);
                 }
             }
         }
@@ -248,7 +248,7 @@ namespace ralvoria.Views
                    c.semester == int.Parse(txt_semester.SelectedItem.ToString().Substring(9, 1)) &&
                     c.stud_reg_no.Contains(txtSearch.Text)).ToList();
 
-                lv_mycourses.ItemsSource = passouts;
+                lv_passouts.ItemsSource = passouts;
             }
             catch (Exception)
             {
