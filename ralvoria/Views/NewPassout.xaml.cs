@@ -38,18 +38,18 @@ namespace ralvoria.Views
             base.OnAppearing();
         }
        
-        async void Button_Clicked(object sender, EventArgs e)
+        async void cmdSubmit_Clicked(object sender, EventArgs e)
         {
             using (var userdialog = UserDialogs.Instance.Loading("Loading..."))
             {
                 
-                await AddClaim();
+                await SubmitPassout();
             }
 
         }
 
 
-        protected async Task AddClaim()
+        protected async Task SubmitPassout()
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
