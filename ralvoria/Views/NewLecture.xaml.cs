@@ -64,18 +64,18 @@ namespace ralvoria.Views
             // This runs whether or not the fetch worked, so offline or after an error the picker
             // shows the last saved timetable of this period. If nothing was ever saved, "[]" gives an empty list.
             var lst = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, "[]")));
-            List<TimetableModel> c = new List<TimetableModel>();
+            List<TimetableModel> classes = new List<TimetableModel>();
             foreach (var item in lst)
             {
                 // Only SID and lecture_day are copied over, and AddClaim sends only those two.
-                c.Add(new TimetableModel
+                classes.Add(new TimetableModel
                 {
                     SID = item.SID,
                     duration = String.Format("{0} - {2} {1}", item.course_name, item.duration, item.lecture_day),
                     lecture_day = item.lecture_day
                 });
             }
-            txtclass.ItemsSource = c;
+            txtclass.ItemsSource = classes;
         }
 
         protected async void AddClaim()
@@ -108,7 +108,7 @@ namespace ralvoria.Views
 
         }
 
-        void Button_Clicked(object sender, EventArgs e)
+        void cmdAddLecture_Clicked(object sender, EventArgs e)
         {
             AddClaim();
         }
