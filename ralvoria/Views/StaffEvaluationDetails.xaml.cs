@@ -34,7 +34,7 @@ namespace ralvoria.Views
             _ID = ID;
             new EL_Headers();
 
-            txt_profile_username.Text = string.Format("{1} - {0} EVALUATION DETAILS", Preferences.Get("course_name", "-"), Preferences.Get("course_id", "-"));
+            lbl_header.Text = string.Format("{1} - {0} EVALUATION DETAILS", Preferences.Get("course_name", "-"), Preferences.Get("course_id", "-"));
             txt_comments.Text = comment;
         }
         protected async override void OnAppearing()
@@ -62,7 +62,7 @@ namespace ralvoria.Views
         {
             try
             {
-                LecturerEvaluationScoreModel Item = (LecturerEvaluationScoreModel)e.Item;
+                LecturerEvaluationScoreModel tappedItem = (LecturerEvaluationScoreModel)e.Item;
                 var result = await UserDialogs.Instance.ActionSheetAsync("Evauation Score", "Cancel", null, null,
                     "5 - " + new Libraries.Emoji(0x1f970).ToString()+" Excellent", 
                     "4 - " + new Libraries.Emoji(0x1f60D).ToString()+"Very Good",
@@ -79,12 +79,12 @@ namespace ralvoria.Views
                 // The tapped item comes from a list built earlier, so the score is written to a
                 // fresh copy of the cache, matched by ID, and then saved back. Preferences stays
                 // the single source of truth for every score.
-                List<LecturerEvaluationScoreModel> Items =
-                (List<LecturerEvaluationScoreModel>)JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]"));
+                List<LecturerEvaluationScoreModel> savedItems =
+                JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]"));
 
-                foreach (var item in Items)
+                foreach (var item in savedItems)
                 {
-                    if (item.ID == Item.ID)
+                    if (item.ID == tappedItem.ID)
                     {
                         item.Score = selected;
                         UserDialogs.Instance.Alert("You Have Scored: " + result, null, null);
@@ -92,7 +92,7 @@ namespace ralvoria.Views
                     }
                 }
 
-                string json = JsonConvert.SerializeObject(Items);
+                string json = JsonConvert.SerializeObject(savedItems);
                 Preferences.Set("Eval_QuestionsListing", json);
 
                 // The list and the average are rebuilt from the saved JSON, so the row shows the
@@ -142,7 +142,7 @@ namespace ralvoria.Views
             // This runs even when offline or after an error. The cached list, or "[]" giving an
             // empty page and an average of 0.00, is shown either way.
             List<LecturerEvaluationScoreModel> items = new List<LecturerEvaluationScoreModel>(
-                (List<LecturerEvaluationScoreModel>)JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]")));
+                JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]")));
 
 
             subEvaluationDetails.FlowItemsSource = items;
@@ -168,7 +168,7 @@ namespace ralvoria.Views
         private void DisplayScores() 
         {
             List<LecturerEvaluationScoreModel> items = new List<LecturerEvaluationScoreModel>(
-               (List<LecturerEvaluationScoreModel>)JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]")));
+               JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]")));
 
 
             subEvaluationDetails.FlowItemsSource = items;
@@ -202,7 +202,7 @@ namespace ralvoria.Views
             {
 
                 List<LecturerEvaluationScoreModel> items = new List<LecturerEvaluationScoreModel>(
-                    (List<LecturerEvaluationScoreModel>)JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]")));
+                    JsonConvert.DeserializeObject<List<LecturerEvaluationScoreModel>>(Preferences.Get("Eval_QuestionsListing", "[]")));
 
 
                 // One request is sent per question, one after another. A failure shows an alert
@@ -234,7 +234,7 @@ namespace ralvoria.Views
                 // fields change from call to call.
                 webaddress += string.Format("&QnID={0}&RegNo={1}&course_id={2}&Semester={3}&Acad_year={4}&Score={5}", QnID, RegNo, course_id, Semester, Acad_year, Score);
 
-                string s = await _client.GetStringAsync(webaddress);
+                await _client.GetStringAsync(webaddress);
                 return true;
             }
             catch (Exception ex)
