@@ -65,7 +65,7 @@ RefreshData();
 }
 catch (Exception)
 {
-lv_timetable.ItemsSource = null;
+lv_courses.ItemsSource = null;
 }
 }
 
@@ -74,23 +74,23 @@ protected async Task RefreshAllocations()
 try
 {
 string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=mycontentcourses&empcode={0}&acad={1}&sem={2}&role={3}", Preferences.Get("userno", "-"), txt_year.SelectedItem.ToString(), txt_semester.SelectedItem.ToString().Substring(9, 1), Application.Current.Properties["role"]);
-string obj = await _client.GetStringAsync(url);
-Application.Current.Properties["content_courses"] = obj;
+string response = await _client.GetStringAsync(url);
+Application.Current.Properties["content_courses"] = response;
 
-var allocation = JsonConvert.DeserializeObject<List<CourseAllocationModel>>(obj);
+var allocation = JsonConvert.DeserializeObject<List<CourseAllocationModel>>(response);
 if (allocation.Count > 0)
 {
 // Only a non-empty result replaces the cached list, so an empty response never wipes it.
-Preferences.Set("content_courses", obj);
+Preferences.Set("content_courses", response);
 }
 else
 {
-lv_timetable.ItemsSource = null;
+lv_courses.ItemsSource = null;
 }
 }
 catch (Exception)
 {
-lv_timetable.ItemsSource = null;
+lv_courses.ItemsSource = null;
 }
 // Runs even after a failed fetch or an empty result: the last non-empty course list saved in
 // Preferences is shown, narrowed to the picked year and semester.
@@ -98,7 +98,7 @@ var list = JsonConvert.DeserializeObject<List<CourseAllocationModel>>(Preference
 // Substring(9, 1) takes the digit after "Semester " (e.g. "Semester 2" gives 2), so it relies on
 // the picker items keeping that exact prefix.
 list = list.Where(c => c.sem == int.Parse(txt_semester.SelectedItem.ToString().Substring(9, 1)) && c.acad_year == txt_year.SelectedItem.ToString()).ToList();
-lv_timetable.ItemsSource = list;
+lv_courses.ItemsSource = list;
 }
 
 /// <summary>
@@ -116,12 +116,12 @@ await RefreshAllocations();
 }
 catch (Exception)
 {
-lv_timetable.ItemsSource = null;
+lv_courses.ItemsSource = null;
 }
 finally
 {
 // Ends the pull-to-refresh spinner whether or not loading succeeded.
-lv_timetable.IsRefreshing = false;
+lv_courses.IsRefreshing = false;
 }
 }
 
@@ -142,16 +142,16 @@ var theSearch = list;
 // Names are matched against the upper-cased search text, so the match assumes course names are
 // stored upper case.
 theSearch = theSearch.Where(c => c.course_name.Contains(searchText.ToUpper()) && c.sem == int.Parse(txt_semester.SelectedItem.ToString().Substring(9, 1)) && c.acad_year == txt_year.SelectedItem.ToString()).ToList();
-lv_timetable.ItemsSource = theSearch;
+lv_courses.ItemsSource = theSearch;
 }
 catch (Exception)
 {
-lv_timetable.ItemsSource = null;
+lv_courses.ItemsSource = null;
 DisplayAlert("Error ", "Error! Try again", "OK");
 }
 }
 
-void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
+void lv_courses_ItemTapped(object sender, ItemTappedEventArgs e)
 {
 CourseAllocationModel model = (CourseAllocationModel)e.Item;
 
