@@ -69,8 +69,8 @@ namespace ralvoria.Views
                     String courseWebPath = Libraries.MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + @"DataFinder.aspx?dataFormat=deleteretakecourse&regno=" + Preferences.Get("userno", "-") + "&acad=" + acadyear + "&sem=" + semester + "&csid=" + courseID;
                     // The server's response text is shown to the user as is, as the outcome
                     // message of the delete.
-                    String RegisteredCourses = await _client.GetStringAsync(courseWebPath);
-                    await DisplayAlert("NORNETOR Mobile", RegisteredCourses, "OK");
+                    String reply = await _client.GetStringAsync(courseWebPath);
+                    await DisplayAlert("NORNETOR Mobile", reply, "OK");
                 }
                 catch (Exception ex)
                 {
@@ -83,7 +83,7 @@ namespace ralvoria.Views
                 if (Preferences.Get("internet", "-").Equals("-"))
                     await Navigation.PushPopupAsync(new pop_nointernet());
             }
-            // This runs even after line 77 refreshed, so an online delete fetches the list twice;
+            // This runs even after the refresh above, so an online delete fetches the list twice;
             // offline it redraws from the cached "myretakelist" copy.
             await RefreshRegisteredCourses();
 
@@ -120,9 +120,9 @@ namespace ralvoria.Views
             {
                 // Falls back to "[]" when nothing has been cached yet, so a first offline visit
                 // shows the blank panel instead of failing.
-                List<RegistrationCourseModel> rcl = new List<RegistrationCourseModel>(JsonConvert.DeserializeObject<List<RegistrationCourseModel>>(Preferences.Get("myretakelist", "[]")));
-                lv_registration.ItemsSource = rcl;
-                if (rcl.Count == 0)
+                List<RegistrationCourseModel> courses = new List<RegistrationCourseModel>(JsonConvert.DeserializeObject<List<RegistrationCourseModel>>(Preferences.Get("myretakelist", "[]")));
+                lv_registration.ItemsSource = courses;
+                if (courses.Count == 0)
                 {
                     panel_blank.IsVisible = true;
                 }
