@@ -48,11 +48,11 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    string urll = Libraries.MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=singlestaffprofile&scode=" + Preferences.Get("userno", "-"));
+                    string url = Libraries.MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=singlestaffprofile&scode=" + Preferences.Get("userno", "-"));
                     // The response is cached before display, so the next visit shows it
                     // immediately and ProfileDisplay always renders from the stored copy, never
                     // from the response directly.
-                    Preferences.Set("staff_json", await _client.GetStringAsync(urll));
+                    Preferences.Set("staff_json", await _client.GetStringAsync(url));
                     ProfileDisplay();
                 }
                 catch (Exception ee) { }
@@ -72,7 +72,7 @@ namespace ralvoria.Views
             try
             {
                 // Reads only the cached JSON, so it works offline; the default "[]" yields an
-                // empty list, stafflist[0] then throws and the catch leaves every label at its "-"
+                // empty list, stafflist[0] then throws and the catch leaves every label at its XAML
                 // placeholder.
                 List<StaffModel> stafflist = new List<StaffModel>(JsonConvert.DeserializeObject<List<StaffModel>>(Preferences.Get("staff_json", "[]")));
                 // Throws on a null name, which the catch absorbs after no label has been set.

@@ -57,13 +57,13 @@ namespace ralvoria.Views
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 try
                 {
-                    var newsURLString = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) +
+                    var url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) +
                                         string.Format("DataFinder.aspx?dataFormat=studentprofile&regno=" +
                                                       Preferences.Get("userno", "-"));
 
                     // The raw response is stored as the offline copy before parsing; a failed
                     // request throws here and keeps the previous copy.
-                    Preferences.Set("stud_json", await _client.GetStringAsync(newsURLString));
+                    Preferences.Set("stud_json", await _client.GetStringAsync(url));
 
                     ProfileDisplay();
                 }
