@@ -11,10 +11,10 @@ namespace ralvoria.Views
         {
             InitializeComponent();
             // Falls back to "-" when no campus is stored; coursework tab receives it unchanged.
-            string bus_cen = Xamarin.Essentials.Preferences.Get("campus", "-");
+            string campus = Xamarin.Essentials.Preferences.Get("campus", "-");
             // Android only; set during construction, before any tab is added.
             On<Xamarin.Forms.PlatformConfiguration.Android>().SetToolbarPlacement(Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ToolbarPlacement.Bottom);
-            var tab1 = new StaffCourseworkResults(Xamarin.Essentials.Preferences.Get("userno", "-").ToString(), cs_code,course_nm,sem,yr,acad,prog,sess,bus_cen,prog_id)
+            var tab1 = new StaffCourseworkResults(Xamarin.Essentials.Preferences.Get("userno", "-").ToString(), cs_code,course_nm,sem,yr,acad,prog,sess,campus,prog_id)
             {
                 IconImageSource = "tab_courses.png"
             };
