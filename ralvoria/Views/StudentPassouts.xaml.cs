@@ -25,12 +25,12 @@ namespace ralvoria.Views
 
             try
             {
-                int curentyear = DateTime.Today.Year;
+                int currentyear = DateTime.Today.Year;
                 if (DateTime.Today.Month < 7)
-                    curentyear -= 1;
+                    currentyear -= 1;
                 for (int i = 0; i < 5; i++)
                 {
-                    txt_acadyear.Items.Add($"{(curentyear-i)}/{(curentyear-i + 1)}");
+                    txt_acadyear.Items.Add($"{(currentyear-i)}/{(currentyear-i + 1)}");
                 }
 
                 txt_acadyear.SelectedIndex = 0;
@@ -46,16 +46,16 @@ namespace ralvoria.Views
 
 
         }
-        private async void lv_mycourses_Refreshing(object sender, EventArgs e)
+        private async void lv_passouts_Refreshing(object sender, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("Loading..."))
             {
-                await RefreshCourses();
+                await RefreshPassouts();
             }
-            DisplayCourses(); lv_mycourses.IsRefreshing = false;
+            DisplayPassouts(); lv_passouts.IsRefreshing = false;
         }
 
-        protected async Task RefreshCourses()
+        protected async Task RefreshPassouts()
         {
             //check conncectivity
             if (Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet)//internet access
@@ -90,45 +90,45 @@ namespace ralvoria.Views
         protected override async void OnAppearing()
         {
             //check conncectivity
-            await RefreshCourses();
+            await RefreshPassouts();
 
 
-            DisplayCourses();
+            DisplayPassouts();
            base.OnAppearing();
         }
 
-        private void DisplayCourses()
+        private void DisplayPassouts()
         {
             try
             {
-                List<PassoutModel> Passoutnames = new List<PassoutModel>(JsonConvert.DeserializeObject<List<PassoutModel>>(Preferences.Get("mypassouts", "[]")));
-                //display these courses
-                Passoutnames = Passoutnames
+                List<PassoutModel> passouts = new List<PassoutModel>(JsonConvert.DeserializeObject<List<PassoutModel>>(Preferences.Get("mypassouts", "[]")));
+                //display these passouts
+                passouts = passouts
                     .Where(c => c.acadyear == txt_acadyear.SelectedItem.ToString() && c.semester == int.Parse(txt_semester.SelectedItem.ToString().Substring(9, 1)))
                     .ToList();
 
-                lv_mycourses.ItemsSource = Passoutnames;
+                lv_passouts.ItemsSource = passouts;
             }
             catch (Exception)
             {
             }
         }
-        private async void lv_courses_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void lv_passouts_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            PassoutModel Pass = (PassoutModel)e.Item;
-            var courseselected = await DisplayAlert("Warning", "Do you want to Delete Passout?", "Yes", "No");
+            PassoutModel passout = (PassoutModel)e.Item;
+            var confirmed = await DisplayAlert("Warning", "Do you want to Delete Passout?", "Yes", "No");
 
-            if (courseselected)
+            if (confirmed)
             { 
-               await DeletePassout(Pass._id);
+               await DeletePassout(passout._id);
             }
         }
 
         private async void txt_semester_SelectedIndexChanged(object sender, EventArgs e)
         {
-            await RefreshCourses();
+            await RefreshPassouts();
 
-            DisplayCourses();
+            DisplayPassouts();
         }
 
         private async void NewPassout(object sender, EventArgs e)
@@ -154,9 +154,9 @@ namespace ralvoria.Views
                     UserDialogs.Instance.Alert("Error! " + ex.Message);
                 
                 }
-                await RefreshCourses();
+                await RefreshPassouts();
 
-                DisplayCourses();
+                DisplayPassouts();
             }
             else if (Preferences.Get("internet", "-") == "-") // no connectivity
             {
