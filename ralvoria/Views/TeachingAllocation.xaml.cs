@@ -40,7 +40,7 @@ namespace ralvoria.Views
             }
             catch (Exception ex)
             {
-                lv_timetable.ItemsSource = null;
+                lv_allocations.ItemsSource = null;
             }
         }
 
@@ -49,17 +49,17 @@ namespace ralvoria.Views
         /// cleared at once while loading continues under the Loading dialog. Its errors are caught
         /// inside RefreshData, not here.
         /// </summary>
-        private void txt_semester_SelectedIndexChanged(object sender, EventArgs e)
+        private void lv_allocations_Refreshing(object sender, EventArgs e)
         {
             try
             {
                 RefreshData();
 
-                lv_timetable.IsRefreshing = false;
+                lv_allocations.IsRefreshing = false;
             }
             catch (Exception ex)
             {
-                lv_timetable.ItemsSource = null;
+                lv_allocations.ItemsSource = null;
             }
         }
 
@@ -99,13 +99,13 @@ namespace ralvoria.Views
                     {
                         // The list is reassigned from the cache at the end of this method, so this
                         // null does not last.
-                        lv_timetable.ItemsSource = null;
+                        lv_allocations.ItemsSource = null;
                     }
                 }
                 catch (Exception ex)
                 {
                     // A failed fetch or parse falls through to the cached data below.
-                    lv_timetable.ItemsSource = null;
+                    lv_allocations.ItemsSource = null;
                 }
             }
             else
@@ -125,7 +125,7 @@ namespace ralvoria.Views
             allocations = allocations.Where(c => c.sem == int.Parse(Preferences.Get("sem", "0")) && c.acad_year == Preferences.Get("acad", "0").ToString() && c.lecturerID == Preferences.Get("userno", "-")).ToList();
             
             //populate staff allocations
-            lv_timetable.ItemsSource = allocations;
+            lv_allocations.ItemsSource = allocations;
         }
 
         private async void RefreshData()
@@ -137,7 +137,7 @@ namespace ralvoria.Views
             }
             catch (Exception ex)
             {
-                lv_timetable.ItemsSource = null;
+                lv_allocations.ItemsSource = null;
             }
         }
 
@@ -145,7 +145,7 @@ namespace ralvoria.Views
         /// The cast throws if the tapped item is not a CourseAllocationModel. PushAsync is not
         /// awaited, so only errors raised before it yields are caught.
         /// </summary>
-        private void lv_timetable_ItemTapped(object sender, ItemTappedEventArgs e)
+        private void lv_allocations_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             //navigate to students list
 
@@ -167,7 +167,7 @@ namespace ralvoria.Views
         {
         }
 
-        private void lv_timetable_FlowItemTapped(object sender, ItemTappedEventArgs e)
+        private void lv_allocations_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
             //navigate to students list
 
