@@ -72,18 +72,18 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    String postat = txt_new_status.SelectedItem.ToString(); // values are Under Investigation, Rejected, Resolved
+                    String status = txt_new_status.SelectedItem.ToString(); // values are Under Investigation, Rejected, Resolved
 
                     // The comment and status are escaped so spaces or '&' in them cannot split the
                     // query string. The status goes out as the picker's display text.
-                    string link = MobileConfig.Version4api + "CompTicketNotesWebAPI/" + "MobileUpdateTicketStatus" + "?ticketID=" + _cno + "&comments=" + Uri.EscapeDataString(txt_comment.Text) + "&status=" + Uri.EscapeDataString(postat);
-                    string soInfoJson = await _client.GetStringAsync(link);
+                    string link = MobileConfig.Version4api + "CompTicketNotesWebAPI/" + "MobileUpdateTicketStatus" + "?ticketID=" + _cno + "&comments=" + Uri.EscapeDataString(txt_comment.Text) + "&status=" + Uri.EscapeDataString(status);
+                    string reply = await _client.GetStringAsync(link);
 
                     // The reply is one JSON object. Wrapping it in brackets lets it deserialize as
                     // a one-item list, so index 0 holds the server's answer.
-                    List<Model.Comments> so_posts_listinfo = JsonConvert.DeserializeObject<List<Model.Comments>>("[" + soInfoJson + "]");//Convert string to array
+                    List<Model.Comments> replies = JsonConvert.DeserializeObject<List<Model.Comments>>("[" + reply + "]");//Convert string to array
 
-                    UserDialogs.Instance.Alert("Ticket Info " + so_posts_listinfo[0].mresponse);
+                    UserDialogs.Instance.Alert("Ticket Info " + replies[0].mresponse);
                 }
                 catch (Exception exmsg)
                 {
