@@ -49,7 +49,7 @@ namespace ralvoria.Views
                 using (UserDialogs.Instance.Loading("Processing...", null, null, true))
                 { await ProcessPassout(); }
             }
-            catch (Exception E2) { await DisplayAlert("Academica ERP", "Error! [" + E2.Message + "]", "OK"); }
+            catch (Exception ex) { await DisplayAlert("Academica ERP", "Error! [" + ex.Message + "]", "OK"); }
         }
 
         void cmdClose_Clicked(object sender, EventArgs e)
