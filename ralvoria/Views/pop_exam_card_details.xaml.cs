@@ -46,21 +46,21 @@ namespace ralvoria.Views
             try
             {
                 // Cached cards are stored as a JSON array; the "[]" default gives an empty list.
-                // No card with this regid makes loginRecord[0] throw, which the catch turns into
+                // No card with this regid makes matches[0] throw, which the catch turns into
                 // the alert.
-                var ss = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")));
+                var cards = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")));
                 // Cards are matched on regid, not on the registration number text; the first match
                 // wins if there are several.
-                var loginRecord = ss.Where(a => a.regid == cardid).ToList();
+                var matches = cards.Where(a => a.regid == cardid).ToList();
 
-                txt_student_name.Text = loginRecord[0].stud_name;
-                txt_cleared_by.Text = loginRecord[0].Teller;
-                txt_date_cleared.Text = loginRecord[0].DateClear;
-                txt_regno.Text = loginRecord[0].stud_reg_no;
-                txt_prog_session.Text = loginRecord[0].prog;
-                txt_clear_stat.Text = loginRecord[0].clear_status;
-                txt_fees_balance.Text = loginRecord[0].curr_balance;
-                txt_cardno.Text = loginRecord[0].regid.ToString();
+                txt_student_name.Text = matches[0].stud_name;
+                txt_cleared_by.Text = matches[0].Teller;
+                txt_date_cleared.Text = matches[0].DateClear;
+                txt_regno.Text = matches[0].stud_reg_no;
+                txt_prog_session.Text = matches[0].prog;
+                txt_clear_stat.Text = matches[0].clear_status;
+                txt_fees_balance.Text = matches[0].curr_balance;
+                txt_cardno.Text = matches[0].regid.ToString();
 
 
                 string cur_campus = Preferences.Get("campus", "Main Campus");
@@ -68,7 +68,7 @@ namespace ralvoria.Views
                 img_profilepic.Source = "no_photo.png";
                 img_profilepic.Source = ImageSource.FromUri(
                     new Uri(MobileConfig.GetPhotoAddress(cur_campus)
-                    + loginRecord[0].stud_reg_no
+                    + matches[0].stud_reg_no
                     + "_photo.jpg"));
             }
             catch (Exception)
@@ -99,13 +99,13 @@ namespace ralvoria.Views
      {
          try
          {
-                    var ss = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")));
-                    var loginRecord = ss.Where(a => a.regid == cardid).ToList();
+                    var cards = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")));
+                    var matches = cards.Where(a => a.regid == cardid).ToList();
 
                    // The year and semester of the matched card are stored so later steps can read
                    // them without this card.
-                   Preferences.Set("acadyear", loginRecord[0].academicyr);
-                   Preferences.Set("semester", loginRecord[0].semester);
+                   Preferences.Set("acadyear", matches[0].academicyr);
+                   Preferences.Set("semester", matches[0].semester);
 
                    // stud_list holds comma-joined JSON objects without enclosing brackets, e.g.
                    // {"regno":"A1","scriptno":"7"},{"regno":"B2","scriptno":"9"}. The first entry
@@ -137,11 +137,11 @@ namespace ralvoria.Views
         {
             var httpClient = new HttpClient();
 
-             var ss = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")));
-             var loginRecord = ss.Where(a => a.regid == cardid).ToList();
+             var cards = new List<ExamCardDataModel>(JsonConvert.DeserializeObject<List<ExamCardDataModel>>(Preferences.Get("exam_card_data", "[]")));
+             var matches = cards.Where(a => a.regid == cardid).ToList();
         
-            string acadyear = loginRecord[0].academicyr;
-            string semester = loginRecord[0].semester;
+            string acadyear = matches[0].academicyr;
+            string semester = matches[0].semester;
             
             var ssid = Preferences.Get("SID", "-");
             var phone_id = Preferences.Get("phone_id", "-");
