@@ -84,10 +84,10 @@ namespace ralvoria.Views
                     // Every value goes into the query string escaped, and the POST body is null.
                     // The "examstat" preference picks the result type and also sets the title,
                     // with "Regular" when unset.
-                    string cs = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=MobileUpdateExamMarks&q1={0}&q2={1}&q3={2}&q4={3}&q5={4}&q6={5}&q7={6}&q8={7}&q9={8}&q10={9}&typ={10}&exid={11}&regno={12}", Uri.EscapeDataString(txtAss1.Text), Uri.EscapeDataString(txtAss2.Text), Uri.EscapeDataString(txtAss3.Text), Uri.EscapeDataString(txtAss4.Text), Uri.EscapeDataString(txtAss5.Text), Uri.EscapeDataString(txtAss6.Text), Uri.EscapeDataString(txtAss7.Text), Uri.EscapeDataString(txtAss8.Text), Uri.EscapeDataString(txtAss9.Text), Uri.EscapeDataString(txtAss10.Text), Uri.EscapeDataString(Preferences.Get("examstat", "Regular")), Uri.EscapeDataString(_EXID.ToString()), Uri.EscapeDataString(Preferences.Get("cur_regno", "-")));
+                    string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=MobileUpdateExamMarks&q1={0}&q2={1}&q3={2}&q4={3}&q5={4}&q6={5}&q7={6}&q8={7}&q9={8}&q10={9}&typ={10}&exid={11}&regno={12}", Uri.EscapeDataString(txtAss1.Text), Uri.EscapeDataString(txtAss2.Text), Uri.EscapeDataString(txtAss3.Text), Uri.EscapeDataString(txtAss4.Text), Uri.EscapeDataString(txtAss5.Text), Uri.EscapeDataString(txtAss6.Text), Uri.EscapeDataString(txtAss7.Text), Uri.EscapeDataString(txtAss8.Text), Uri.EscapeDataString(txtAss9.Text), Uri.EscapeDataString(txtAss10.Text), Uri.EscapeDataString(Preferences.Get("examstat", "Regular")), Uri.EscapeDataString(_EXID.ToString()), Uri.EscapeDataString(Preferences.Get("cur_regno", "-")));
                     // The status code is never checked, so an error page from the server is shown
                     // as the toast text.
-                    HttpResponseMessage res = await _client.PostAsync(cs, null);
+                    HttpResponseMessage res = await _client.PostAsync(url, null);
 
                     string Body = await res.Content.ReadAsStringAsync();
                     UserDialogs.Instance.Toast(Body);
@@ -110,16 +110,16 @@ namespace ralvoria.Views
         {
             // A missing "max_N" preference reads as 0.0, so any positive mark on that question
             // fails. The value is formatted and parsed again with the current culture.
-            double a1 = double.Parse(Preferences.Get("max_1", 0.0).ToString());
-            double a2 = double.Parse(Preferences.Get("max_2", 0.0).ToString());
-            double a3 = double.Parse(Preferences.Get("max_3", 0.0).ToString());
-            double a4 = double.Parse(Preferences.Get("max_4", 0.0).ToString());
-            double a5 = double.Parse(Preferences.Get("max_5", 0.0).ToString());
-            double a6 = double.Parse(Preferences.Get("max_6", 0.0).ToString());
-            double a7 = double.Parse(Preferences.Get("max_7", 0.0).ToString());
-            double a8 = double.Parse(Preferences.Get("max_8", 0.0).ToString());
-            double a9 = double.Parse(Preferences.Get("max_9", 0.0).ToString());
-            double a10 = double.Parse(Preferences.Get("max_10", 0.0).ToString());
+            double max1 = double.Parse(Preferences.Get("max_1", 0.0).ToString());
+            double max2 = double.Parse(Preferences.Get("max_2", 0.0).ToString());
+            double max3 = double.Parse(Preferences.Get("max_3", 0.0).ToString());
+            double max4 = double.Parse(Preferences.Get("max_4", 0.0).ToString());
+            double max5 = double.Parse(Preferences.Get("max_5", 0.0).ToString());
+            double max6 = double.Parse(Preferences.Get("max_6", 0.0).ToString());
+            double max7 = double.Parse(Preferences.Get("max_7", 0.0).ToString());
+            double max8 = double.Parse(Preferences.Get("max_8", 0.0).ToString());
+            double max9 = double.Parse(Preferences.Get("max_9", 0.0).ToString());
+            double max10 = double.Parse(Preferences.Get("max_10", 0.0).ToString());
 
 
             // double.Parse throws on an empty or non-numeric entry, and that exception reaches the
@@ -135,45 +135,45 @@ namespace ralvoria.Views
             double q9 = double.Parse(txtAss9.Text);
             double q10 = double.Parse(txtAss10.Text);
 
-            if (a1 < q1)
+            if (max1 < q1)
             {
-                return "Error! Maximum mark for Q1 is " + a1;
+                return "Error! Maximum mark for Q1 is " + max1;
             }
-            else if (a2 < q2)
+            else if (max2 < q2)
             {
-                return "Error! Maximum mark for Q2 is " + a2;
+                return "Error! Maximum mark for Q2 is " + max2;
             }
-            else if (a3 < q3)
+            else if (max3 < q3)
             {
-                return "Error! Maximum mark for Q3 is " + a3;
+                return "Error! Maximum mark for Q3 is " + max3;
             }
-            else if (a4 < q4)
+            else if (max4 < q4)
             {
-                return "Error! Maximum mark for Q4 is " + a4;
+                return "Error! Maximum mark for Q4 is " + max4;
             }
-            else if (a5 < q5)
+            else if (max5 < q5)
             {
-                return "Error! Maximum mark for Q5 is " + a5;
+                return "Error! Maximum mark for Q5 is " + max5;
             }
-            else if (a6 < q6)
+            else if (max6 < q6)
             {
-                return "Error! Maximum mark for Q6 is " + a6;
+                return "Error! Maximum mark for Q6 is " + max6;
             }
-            else if (a7 < q7)
+            else if (max7 < q7)
             {
-                return "Error! Maximum mark for Q7 is " + a7;
+                return "Error! Maximum mark for Q7 is " + max7;
             }
-            else if (a8 < q8)
+            else if (max8 < q8)
             {
-                return "Error! Maximum mark for Q8 is " + a8;
+                return "Error! Maximum mark for Q8 is " + max8;
             }
-            else if (a9 < q9)
+            else if (max9 < q9)
             {
-                return "Error! Maximum mark for Q9 is " + a9;
+                return "Error! Maximum mark for Q9 is " + max9;
             }
-            else if (a10 < q10)
+            else if (max10 < q10)
             {
-                return "Error! Maximum mark for Q10 is " + a10;
+                return "Error! Maximum mark for Q10 is " + max10;
 
             }
             else
