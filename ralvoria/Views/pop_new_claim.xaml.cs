@@ -77,18 +77,18 @@ namespace ralvoria.Views
                 try
                 {
 
-                    string downloadpelayan = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=personaltimetable&code={0}&acad={1}&sem={2}&system={3}", Preferences.Get("userno", "-"), acad_year, Sem, study_sys);
+                    string url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=personaltimetable&code={0}&acad={1}&sem={2}&system={3}", Preferences.Get("userno", "-"), acad_year, Sem, study_sys);
 
-                    var x_respone = await _client.GetStringAsync(downloadpelayan);
+                    var response = await _client.GetStringAsync(url);
 
-                    List<TimetableModel> x_data = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(x_respone));
+                    List<TimetableModel> downloaded = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(response));
 
-                    if (x_data.Count > 0)
+                    if (downloaded.Count > 0)
                     {
 
                         // The cache of this period is overwritten only when the server returns
                         // at least one class, so an empty reply never wipes its saved timetable.
-                        Preferences.Set("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, x_respone);
+                        Preferences.Set("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, response);
 
                     }
                     else
@@ -125,11 +125,11 @@ namespace ralvoria.Views
 
             // Reads the cache even after a failed or offline fetch, so the picker falls back to
             // the last saved timetable of this period; the "[]" default gives an empty list on first run.
-            List<TimetableModel> x_data1 = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, "[]")));
+            List<TimetableModel> cached = new List<TimetableModel>(JsonConvert.DeserializeObject<List<TimetableModel>>(Preferences.Get("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, "[]")));
 
             data = new List<TimetableModel>();
 
-            foreach (TimetableModel item in x_data1)
+            foreach (TimetableModel item in cached)
             {
 
                 TimetableModel tm = new TimetableModel();
@@ -159,22 +159,22 @@ namespace ralvoria.Views
                 try
                 {
 
-                    TimetableModel slecttimetable = new TimetableModel();
+                    TimetableModel selected = new TimetableModel();
 
                     // Holds null when no class is picked; the dereference below then throws and
                     // the catch shows it as an error alert.
-                    slecttimetable = (TimetableModel)txtclass.SelectedItem;
+                    selected = (TimetableModel)txtclass.SelectedItem;
 
-                    string claimserver = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=newclaim&usr={0}&acad={1}&sem={2}&csid={3}&cls={4}", Preferences.Get("userno", "-"), acad_year, semester, slecttimetable.course_id, slecttimetable.prog_name);
+                    string claimserver = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=newclaim&usr={0}&acad={1}&sem={2}&csid={3}&cls={4}", Preferences.Get("userno", "-"), acad_year, semester, selected.course_id, selected.prog_name);
 
-                    var x_respone = await _client.GetStringAsync(claimserver);
+                    var response = await _client.GetStringAsync(claimserver);
 
                     // Success is decided only by the reply containing "Created"; the popup closes
                     // just in that case.
-                    if (x_respone.Contains("Created"))
+                    if (response.Contains("Created"))
                     {
                         //Show message
-                        UserDialogs.Instance.Toast(x_respone, null);
+                        UserDialogs.Instance.Toast(response, null);
 
                        await  Navigation.PopPopupAsync();
 

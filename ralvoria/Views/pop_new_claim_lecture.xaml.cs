@@ -56,7 +56,7 @@ namespace ralvoria.Views
                     // The timetable is cached in preferences, once it parses, per period so the
                     // picker below can still be filled from the last download of this period when
                     // offline or when the request fails.
-                    List<TimetableModel> tcoures = new List<TimetableModel>(
+                    List<TimetableModel> timetable = new List<TimetableModel>(
                         JsonConvert.DeserializeObject<List<TimetableModel>>(_result));
                     Preferences.Set("personaltimetable_" + acad_year + "_" + Sem + "_" + study_sys, _result);
                 }
@@ -80,13 +80,13 @@ namespace ralvoria.Views
 
             foreach (var g in courses)
             {
-                TimetableModel tcoures = new TimetableModel();
-                tcoures.SID = g.SID;
+                TimetableModel entry = new TimetableModel();
+                entry.SID = g.SID;
                 // The display string is held in duration because the picker's ItemDisplayBinding
                 // reads that property; format order is course, day, duration, status.
-                tcoures.duration = string.Format("* {0} - {2} {1} ({3})\n", g.course_name, g.duration, g.lecture_day, g.lecture_status);
-                tcoures.lecture_day = g.lecture_day;
-                stu_courses.Add(tcoures);
+                entry.duration = string.Format("* {0} - {2} {1} ({3})\n", g.course_name, g.duration, g.lecture_day, g.lecture_status);
+                entry.lecture_day = g.lecture_day;
+                stu_courses.Add(entry);
             }
 
             txtclass.ItemsSource = stu_courses;
@@ -98,15 +98,15 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    TimetableModel b = new TimetableModel();
-                    // SelectedItem is null when no class was picked, so the b.SID read below
+                    TimetableModel selected = new TimetableModel();
+                    // SelectedItem is null when no class was picked, so the selected.SID read below
                     // throws and the catch shows the message.
-                    b = ((TimetableModel)txtclass.SelectedItem);
+                    selected = ((TimetableModel)txtclass.SelectedItem);
 
-                    string getTimetable = string.Format("DataFinder.aspx?dataFormat=newlecture&SID={0}&day={1}&date={2}&claimID={3}&empcode={4}",
-                        b.SID, b.lecture_day, txtDate.Date.ToString("yyyy-MM-dd"), _claimID, Xamarin.Essentials.Preferences.Get("userno", "-"));
+                    string query = string.Format("DataFinder.aspx?dataFormat=newlecture&SID={0}&day={1}&date={2}&claimID={3}&empcode={4}",
+                        selected.SID, selected.lecture_day, txtDate.Date.ToString("yyyy-MM-dd"), _claimID, Xamarin.Essentials.Preferences.Get("userno", "-"));
 
-                    var Url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + getTimetable;
+                    var Url = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + query;
 
                     var _result = await _client.GetStringAsync(Url);
 
