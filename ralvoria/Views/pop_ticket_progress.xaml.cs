@@ -53,12 +53,12 @@ namespace ralvoria.Views
         {
             try
             {
-                // With nothing cached the default "[]" gives an empty list, users_[0] throws, and
+                // With nothing cached the default "[]" gives an empty list, progress[0] throws, and
                 // the catch shows the same no-progress alert.
-                var users_ = JsonConvert.DeserializeObject<List<TicketProgressData>>(Preferences.Get("ticket_progress_" + _tid, "[]"));
+                var progress = JsonConvert.DeserializeObject<List<TicketProgressData>>(Preferences.Get("ticket_progress_" + _tid, "[]"));
 
-                var _list = new List<TicketProgress>(users_[0].data);
-                lv_salary_summary.ItemsSource = _list;
+                var _list = new List<TicketProgress>(progress[0].data);
+                lv_ticket_progress.ItemsSource = _list;
 
 
                 if (_list.Count == 0)
