@@ -26,14 +26,14 @@ namespace ralvoria.Views
             this.lbl_header.Text = "TICKET: " + subject.ToUpper();
         }
 
-        protected async Task RefreshTicketProgress()
+        protected async Task RefreshTicketDocuments()
         {
             try
             {
-                string _uri0 = Libraries.MobileConfig.Version4api + string.Format("CompDocumentsWebAPI/Get?ticketID={0}", _tid);
+                string url = Libraries.MobileConfig.Version4api + string.Format("CompDocumentsWebAPI/Get?ticketID={0}", _tid);
                 // The response body is wrapped in brackets so it parses as a one-element list;
-                // DisplayProgressInfo reads element [0].data from it. Each ticket has its own cache.
-                Preferences.Set("ticket_docs_" + _tid, "[" + await _client.GetStringAsync(_uri0) + "]");
+                // DisplayDocuments reads element [0].data from it. Each ticket has its own cache.
+                Preferences.Set("ticket_docs_" + _tid, "[" + await _client.GetStringAsync(url) + "]");
             }
             catch (Exception ex)
             {
@@ -41,14 +41,14 @@ namespace ralvoria.Views
             }
         }
 
-        private void DisplayProgressInfo()
+        private void DisplayDocuments()
         {
             try
             {
-                List<TicketDocuments> _datalist = new List<TicketDocuments>(JsonConvert.DeserializeObject<List<TicketDocumentsData>>(Preferences.Get("ticket_docs_" + _tid, "[]"))[0].data);
-                this.lv_ticket_docs.ItemsSource = _datalist;
+                List<TicketDocuments> documents = new List<TicketDocuments>(JsonConvert.DeserializeObject<List<TicketDocumentsData>>(Preferences.Get("ticket_docs_" + _tid, "[]"))[0].data);
+                this.lv_ticket_docs.ItemsSource = documents;
 
-                if (_datalist.Count == 0)
+                if (documents.Count == 0)
                 {
                     DisplayAlert("No Attachments", "There are no attachments", "OK");
                 }
@@ -68,11 +68,11 @@ namespace ralvoria.Views
             {
                 // On failure the error is shown and the list saved for this ticket by a previous
                 // load is shown instead.
-                await RefreshTicketProgress();
+                await RefreshTicketDocuments();
             }
 
             // Runs after the loading dialog is disposed, so alerts are not shown behind it.
-            DisplayProgressInfo();
+            DisplayDocuments();
 
             base.OnAppearing();
         }
@@ -89,11 +89,11 @@ namespace ralvoria.Views
 
         private async void lv_ticket_docs_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            TicketDocuments _tdata = (TicketDocuments)e.Item;
+            TicketDocuments document = (TicketDocuments)e.Item;
 
             // DocLink is appended unescaped; a value that is not a valid URI makes the Uri
             // constructor throw.
-            String file_url = "https://portal.example/images/staff_images/" + _tdata.DocLink;
+            String file_url = "https://portal.example/images/staff_images/" + document.DocLink;
 
             await OpenBrowserAsync(new Uri(file_url));
 
