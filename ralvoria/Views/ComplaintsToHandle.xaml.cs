@@ -43,11 +43,11 @@ namespace ralvoria.Views
 
 			using (UserDialogs.Instance.Loading("Refreshing Tickets..."))
 			{
-				await RefreshMyTickets();
+				await RefreshTicketsToHandle();
 			}
 		}
 
-		protected async System.Threading.Tasks.Task RefreshMyTickets()
+		protected async System.Threading.Tasks.Task RefreshTicketsToHandle()
 		{
 			if (Connectivity.NetworkAccess == NetworkAccess.Internet)
 			{
@@ -139,7 +139,7 @@ namespace ralvoria.Views
 		{
 			using (UserDialogs.Instance.Loading("Refreshing Tickets..."))
 			{
-				await RefreshMyTickets();
+				await RefreshTicketsToHandle();
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace ralvoria.Views
         }
 
 
-        protected async Task RefreshResults()
+        protected async Task RefreshAttachments()
         {
             try
             {
@@ -97,7 +97,7 @@ namespace ralvoria.Views
             // Disposing the loading dialog hides it once the refresh finishes, whether it
             // succeeded or alerted.
             using (var loading = UserDialogs.Instance.Loading("Loading...")) {
-                await RefreshResults();
+                await RefreshAttachments();
             };
 
             base.OnAppearing();
@@ -118,19 +118,19 @@ namespace ralvoria.Views
         private async void lv_CourseWorkAttachments_Refreshing(object sender, EventArgs e)
         {
 
-            await RefreshResults();
+            await RefreshAttachments();
             lv_CourseWorkAttachments.IsRefreshing = false;
         }
 
 		private async void onChangeStatus(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshAttachments();
 		}
 
 
 		private async void onChangeStream(object sender, EventArgs e)
 		{
-			await RefreshResults();			
+			await RefreshAttachments();			
 		}
 
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)

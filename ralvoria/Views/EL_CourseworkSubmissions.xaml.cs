@@ -33,7 +33,7 @@ namespace ralvoria.Views
             await Launcher.OpenAsync(uri);
         }
 
-        protected async Task RefreshResults()
+        protected async Task RefreshSubmissions()
         {
             try
             {
@@ -89,10 +89,10 @@ namespace ralvoria.Views
         protected override async void OnAppearing()
         {
             // Disposing the loading dialog hides it once the refresh finishes, including when
-            // RefreshResults catches an error.
+            // RefreshSubmissions catches an error.
             using (UserDialogs.Instance.Loading("Loading..."))
             {
-                await RefreshResults();
+                await RefreshSubmissions();
             }
             base.OnAppearing();
         }
@@ -113,19 +113,19 @@ namespace ralvoria.Views
 
         private async void lv_CourseWorkSubmissions_Refreshing(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshSubmissions();
             lv_CourseWorkSubmissions.IsRefreshing = false;
         }
 
 
         private async void onChangeStatus(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshSubmissions();
         }
 
         private async void onChangeStream(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshSubmissions();
         }
 
         private void txtSearch_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)

@@ -31,7 +31,7 @@ namespace ralvoria.Views
             await Launcher.OpenAsync(uri);
         }
 
-        protected async System.Threading.Tasks.Task RefreshResults()
+        protected async System.Threading.Tasks.Task RefreshAttachments()
         {
             try
             {
@@ -49,7 +49,7 @@ namespace ralvoria.Views
                         if (content != "[]")
                         {
                             Preferences.Set("test_attachment_json", content);
-                            DisplayResults();
+                            DisplayAttachments();
                         }
                         else
                         {
@@ -59,7 +59,7 @@ namespace ralvoria.Views
 
                         // Rebinds from the cached JSON on every path, including after an error, so
                         // a failed refresh still shows the last saved list.
-                        DisplayResults();
+                        DisplayAttachments();
 
                     }
                     catch (Exception ex)
@@ -71,7 +71,7 @@ namespace ralvoria.Views
             }
             catch (Exception ex) { UserDialogs.Instance.Alert("Error! " + ex.Message); }
             
-            DisplayResults();
+            DisplayAttachments();
         }
 
         /// <summary>
@@ -83,12 +83,12 @@ namespace ralvoria.Views
             // has shown an alert.
             using (UserDialogs.Instance.Loading("Loading..."))
             {
-                await RefreshResults();
+                await RefreshAttachments();
             }
             base.OnAppearing();
         }
 
-        private void DisplayResults()
+        private void DisplayAttachments()
         {
             try
             {
@@ -103,18 +103,18 @@ namespace ralvoria.Views
 
         private async void lv_TestAttachments_Refreshing(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshAttachments();
             lv_TestAttachments.IsRefreshing = false;
         }
 
         private async void onChangeStatus(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshAttachments();
         }
 
         private async void onChangeStream(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshAttachments();
         }
 
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)

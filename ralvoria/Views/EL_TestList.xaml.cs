@@ -29,14 +29,14 @@ namespace ralvoria.Views {
         
         private async void lv_contentlist_Refreshing(object sender, EventArgs e) {
             using (UserDialogs.Instance.Loading("Loading...")) {
-                await RefreshCourseworkList();
+                await RefreshTestList();
             }
             // The pull-to-refresh spinner is stopped only after the loading dialog has been
             // disposed.
             lv_contentlist.IsRefreshing = false;
         }
         
-        protected async Task RefreshCourseworkList() {
+        protected async Task RefreshTestList() {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet) {
                 try {
                     string url = "";
@@ -80,9 +80,9 @@ namespace ralvoria.Views {
         
         protected override async void OnAppearing() {
             using (UserDialogs.Instance.Loading("Loading...")) {
-                await RefreshCourseworkList();
+                await RefreshTestList();
             }
-            // When offline, RefreshCourseworkList never calls RefreshData, so only this call shows
+            // When offline, RefreshTestList never calls RefreshData, so only this call shows
             // the cached list. When online, the list binds twice.
             RefreshData();
         }
@@ -101,7 +101,7 @@ namespace ralvoria.Views {
                 if (action == "Delete Test") {
                     if (await DisplayAlert("Delete Question?", "", "Yes", "No")) {
                         await DeleteTest(item.id);
-                        await RefreshCourseworkList();
+                        await RefreshTestList();
                         RefreshData();
                         return;
                     }

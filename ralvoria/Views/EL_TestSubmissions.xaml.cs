@@ -34,7 +34,7 @@ namespace ralvoria.Views
         /// The cached list is redisplayed on every path, so a failed fetch still shows the last
         /// stored submissions.
         /// </summary>
-        protected async Task RefreshResults()
+        protected async Task RefreshSubmissions()
         {
             try
             {
@@ -51,10 +51,10 @@ namespace ralvoria.Views
                         // screen after the alert.
                         if (content != "[]")
                         {
-                            // This preference is the only source DisplayResults and Search read
+                            // This preference is the only source DisplaySubmissions and Search read
                             // from.
                             Preferences.Set("test_submission_json", content);
-                            DisplayResults();
+                            DisplaySubmissions();
                         }
                         else
                         {
@@ -62,7 +62,7 @@ namespace ralvoria.Views
                             UserDialogs.Instance.Alert("No Results Found");
                         }
 
-                        DisplayResults();
+                        DisplaySubmissions();
                     }
                     catch (Exception ex)
                     {
@@ -79,21 +79,21 @@ namespace ralvoria.Views
                 UserDialogs.Instance.Alert("Error! " + ex.Message);
             }
 
-            this.DisplayResults();
+            this.DisplaySubmissions();
         }
 
         protected async override void OnAppearing()
         {
             // Disposing the loading dialog after the await hides it even when the refresh fails,
-            // because RefreshResults handles its own errors.
+            // because RefreshSubmissions handles its own errors.
             using (UserDialogs.Instance.Loading("Loading..."))
             {
-                await RefreshResults();
+                await RefreshSubmissions();
             }
             base.OnAppearing();
         }
 
-        private void DisplayResults()
+        private void DisplaySubmissions()
         {
             try
             {
@@ -109,18 +109,18 @@ namespace ralvoria.Views
 
         private async void lv_TestSubmissions_Refreshing(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshSubmissions();
             lv_TestSubmissions.IsRefreshing = false;
         }
 
         private async void onChangeStatus(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshSubmissions();
         }
 
         private async void onChangeStream(object sender, EventArgs e)
         {
-            await RefreshResults();
+            await RefreshSubmissions();
         }
 
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
