@@ -37,7 +37,7 @@ namespace ralvoria.Views
             // prints before the semester.
             lbl_header.Text = string.Format("NEW CLAIM FOR\n{0}, {2} {1}", acad, sem, studysys).ToUpper();
         }
-        async void Button_Clicked(object sender, EventArgs e)
+        async void cmdAddClaim_Clicked(object sender, EventArgs e)
         {
 
             // The loading dialog is disposed once the claim attempt finishes, whether it succeeded

@@ -124,7 +124,7 @@ namespace ralvoria.Views
             }
         }
 
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void cmdAddNew_Clicked(object sender, EventArgs e)
         {
             // The loading dialog is disposed even when AddClaim throws.
             using (UserDialogs.Instance.Loading("Adding Lecture...")) {
