@@ -29,7 +29,7 @@ namespace ralvoria.Views
             if (Preferences.Get("formlock", "0") == "1")
             {
                 cmdNewPayment.IsEnabled = false;
-                cmdCart.IsEnabled = false;
+                img_payment.IsEnabled = false;
             }
             // The loading dialog closes when disposed after the load finishes. LoadPaymentsData
             // catches its own errors, so the dialog never stays open.
