@@ -390,8 +390,9 @@ namespace ralvoria.Tests
         public void Pulling_a_list_of_attachments_or_submissions_reloads_it_and_stops_refreshing()
         {
             Enter("EL_CourseWork");
-            foreach (var (row, open, table, added) in new[] { (Sorting, "Manage Attachments", "attachments", "Sorting hints"), (Sorting, "View Submissions", "submissions", "Late report"),
-                (Test1, "Manage Attachments", "attachments", "Test 1 marking guide"), (Test1, "View Submissions", "submissions", "Late answers") })
+            foreach (var (row, open, table, added, list) in new[] { (Sorting, "Manage Attachments", "attachments", "Sorting hints", "lv_CourseWorkAttachments"),
+                (Sorting, "View Submissions", "submissions", "Late report", "lv_CourseWorkSubmissions"),
+                (Test1, "Manage Attachments", "attachments", "Test 1 marking guide", "lv_TestAttachments"), (Test1, "View Submissions", "submissions", "Late answers", "lv_TestSubmissions") })
             {
                 if (row == Test1 && phone.Page is EL_CourseWork) { phone.Back(); phone.TapRow("Class Tests"); }
                 phone.TapRow(row);
@@ -401,7 +402,7 @@ namespace ralvoria.Tests
                     ["stud_reg_no"] = Amina, ["stud_name"] = "NAKATO AMINA", ["doc_name"] = "x.pdf", ["date_submitted"] = "2026-10-20T18:00:00" });
                 phone.Refresh();
                 Assert.Contains(added, phone.Screen());
-                Assert.False((phone.Page.FindByName<ListView>("lv_CourseWorkSubmissions") ?? phone.Page.FindByName<ListView>("lv_CourseWorkAttachments") ?? phone.Page.FindByName<ListView>("lv_TestSubmissions") ?? phone.Page.FindByName<ListView>("lv_TestAttachments")).IsRefreshing);
+                Assert.False(phone.Page.FindByName<ListView>(list).IsRefreshing);
                 phone.Back();
             }
         }
