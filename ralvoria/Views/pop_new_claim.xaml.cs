@@ -159,11 +159,9 @@ namespace ralvoria.Views
                 try
                 {
 
-                    TimetableModel selected = new TimetableModel();
-
                     // Holds null when no class is picked; the dereference below then throws and
                     // the catch shows it as an error alert.
-                    selected = (TimetableModel)txtclass.SelectedItem;
+                    TimetableModel selected = (TimetableModel)txtclass.SelectedItem;
 
                     string claimserver = MobileConfig.GetWebAddress(Preferences.Get("campus", "-")) + string.Format("DataFinder.aspx?dataFormat=newclaim&usr={0}&acad={1}&sem={2}&csid={3}&cls={4}", Preferences.Get("userno", "-"), acad_year, semester, selected.course_id, selected.prog_name);
 

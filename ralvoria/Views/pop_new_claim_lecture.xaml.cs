@@ -98,10 +98,9 @@ namespace ralvoria.Views
             {
                 try
                 {
-                    TimetableModel selected = new TimetableModel();
                     // SelectedItem is null when no class was picked, so the selected.SID read below
                     // throws and the catch shows the message.
-                    selected = ((TimetableModel)txtclass.SelectedItem);
+                    TimetableModel selected = (TimetableModel)txtclass.SelectedItem;
 
                     string query = string.Format("DataFinder.aspx?dataFormat=newlecture&SID={0}&day={1}&date={2}&claimID={3}&empcode={4}",
                         selected.SID, selected.lecture_day, txtDate.Date.ToString("yyyy-MM-dd"), _claimID, Xamarin.Essentials.Preferences.Get("userno", "-"));
